@@ -1,0 +1,62 @@
+using Godot;
+using System;
+
+[Tool]
+public partial class AbilityPickup : Area3D
+{
+	[Export]
+	private Ability.Equip whichability;
+	[Export] private Mesh ablmodel;
+	[Export] private string key = string.Empty;
+	[Export] private float model_scale = 1.0f;
+	private bool initready;
+	[Export]
+	private bool refresh { get => true; set => _Ready(); }
+	private PackedScene dialogbox;
+	private CanvasLayer canvas;
+	private MeshInstance3D Mesh;
+
+	public override void _Ready()
+	{
+		// The first _Ready only sets initready; an owned pickup is freed only when _Ready runs
+		// again.
+		if (!Engine.IsEditorHint() && Ability.unlocked.Contains(whichability))
+		{
+			if (initready)
+				QueueFree();
+			initready = true;
+		}
+
+		Mesh = GetNode<MeshInstance3D>("MeshInstance3D");
+		if (ablmodel != null)
+			Mesh.Mesh = ablmodel;
+		Mesh.Scale = Vector3.One * model_scale;
+
+		dialogbox = ResourceLoader.Load<PackedScene>("uid://cwqm5o3ihuste");
+		canvas = GetNodeOrNull<CanvasLayer>("%UserInterface");
+	}
+
+	public override void _PhysicsProcess(double delta)
+	{
+		// 0.05235988 radians is 3 degrees per physics tick.
+		Mesh.RotateY(0.05235988f);
+	}
+
+	private void _on_body_entered(Node body)
+	{
+		if (body is player)
+		{
+			Ability.unlocked.Add(whichability);
+			Flags.SaveData();
+
+			if (key != string.Empty)
+			{
+				var box = dialogbox.Instantiate<DialogBox>();
+				box.key = key;
+				canvas.AddChild(box);
+			}
+
+			QueueFree();
+		}
+	}
+}

@@ -1,0 +1,22 @@
+using Godot;
+using System;
+
+public partial class DeathRecieve : Entities
+{
+	[Export] private Node3D door;
+	[Export] private Node3D victim;
+	public override void _Ready()
+	{
+		// With flag 19 set, the victim is freed on load, so its death handler never reveals the
+		// door.
+		if (Flags.array[19])
+		{
+			victim.QueueFree();
+		}
+	}
+	void _on_victim_death()
+	{
+		GetNode<AudioManager>("/root/AudioManager").Play(127, 1f, 0f, 1f);
+		door.Visible = true;
+	}
+}

@@ -1,0 +1,21 @@
+using Godot;
+
+
+public partial class FactoryForge : Area3D
+{
+	private void _on_body_entered(Node3D body)
+	{
+		// A gem reveals the key; any other rigid body is destroyed.
+		if (body.IsInGroup("Gem"))
+		{
+			var overlay = GetNode<AudioManager>("/root/AudioManager");
+			overlay.Play(23, 1f, 0f, 1f);
+			// This path only resolves when the scene root is named Factory.
+			var g = (Node3D)GetNode("/root/Factory/Shards/Key");
+			g.Visible = true;
+			body.QueueFree();
+		}
+		else if (body is RigidBody3D)
+			body.QueueFree();
+	}
+}

@@ -1,0 +1,48 @@
+using Godot;
+using System;
+using System.Collections.Generic;
+
+public partial class FloatArea : Area3D
+{
+    List<CharacterBody3D> rbs=new List<CharacterBody3D>();
+    List<RigidBody3D> bes=new List<RigidBody3D>();
+    public override void _Ready()
+    {
+
+        // Passing true keeps this timer running while the tree is paused.
+        GetTree().CreateTimer(0.25,true).Timeout+=Boost;
+    }
+
+    void Boost(){
+        // Only falling characters get +5 upward speed per tick. Rising ones are untouched.
+        foreach(CharacterBody3D body in rbs){
+            if(body.Velocity.Y<0){
+            body.Velocity=new Vector3(body.Velocity.X,body.Velocity.Y+5f,body.Velocity.Z);
+            }
+        }
+        foreach(RigidBody3D body in bes){
+            // Scaling by mass gives every body the same 2.55 speed gain per tick, about 10.2 per
+            // second.
+            body.ApplyCentralImpulse(Vector3.Up*(body.Mass*2.55f));
+        }
+
+        GetTree().CreateTimer(0.25,true).Timeout+=Boost;
+    }
+
+    private void _on_body_entered(Node body){
+        if(body is CharacterBody3D cba){
+            rbs.Add(cba);
+        }
+        if(body is RigidBody3D rb){
+            bes.Add(rb);
+        }
+    }
+    private void _on_body_exited(Node body){
+        if(body is CharacterBody3D cba && rbs.Contains(cba)){
+            rbs.Remove(cba);
+        }
+        if(body is RigidBody3D rb && bes.Contains(rb)){
+            bes.Remove(rb);
+        }
+    }
+}

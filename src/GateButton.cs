@@ -1,0 +1,38 @@
+using Godot;
+
+public partial class GateButton : Button
+{
+    private Node3D gate;
+	public override void _Ready()
+	{
+		base._Ready();
+		gate = GetNodeOrNull<Node3D>("/root/Factory/NavigationRegion3D/Tunnel/Bars");
+
+        // When flag 52 is set, the toggle runs once on load to put the gate back in its saved
+        // state.
+        if (Flags.array[52] == true)
+        {
+            function();
+        }
+	}
+	
+	protected override void function() {
+		if (gate != null)
+		{
+			if (gate.Visible)
+			{
+                gate.Visible = false;
+						// Both branches shift the gate by 30 units, so toggling twice returns it
+						// to its start height.
+						gate.Position = new Vector3(gate.Position.X, gate.Position.Y - 30, gate.Position.Z);
+						Flags.array[52] = true;
+			}
+			else
+			{
+                gate.Visible = true;
+						gate.Position = new Vector3(gate.Position.X, gate.Position.Y + 30, gate.Position.Z);
+						Flags.array[52] = false;
+			}
+		}
+	}
+}

@@ -1,0 +1,91 @@
+using Godot;
+using System;
+
+public partial class Giggler : Area3D
+{
+	public Vector3 TargetVector;
+
+	/// <summary>
+	/// Static, so the count is shared by every Giggler and reset whenever any one of them enters
+	/// the tree.
+	/// </summary>
+	private static int gigglesUntilDigging = 0;
+
+	private player pp;
+
+	private bool captured = false;
+
+	public override void _Ready()
+	{
+		gigglesUntilDigging = 0;
+		pp = (player)GetTree().GetFirstNodeInGroup("Player");
+		TargetVector = pp.GlobalPosition;
+	}
+
+	public override void _PhysicsProcess(double delta)
+	{
+		if (!captured)
+		{
+			TargetVector = pp.GlobalPosition;
+		}
+		var dir = (TargetVector - GlobalPosition).Normalized();
+		// Fixed step of 0.08 units per physics tick, independent of delta, so speed follows the
+		// physics rate.
+		var targetPos = dir * 0.08f;
+
+		Position += targetPos;
+
+		// Stays true until reset runs, so this block repeats every tick and starts a new 10 second
+		// timer each time.
+		if (gigglesUntilDigging >= 3)
+		{
+			captured = true;
+			// Snaps the player to the Giggler each tick, which is how the carry works.
+			pp.Position = Position;
+			TargetVector = new Vector3(player.initpos.X, player.initpos.Y + 20f, player.initpos.Z);
+			GetTree().CreateTimer(10, processAlways: true).Timeout += reset;
+		}
+	}
+
+	private async void reset()
+	{
+		gigglesUntilDigging = 0;
+		TargetVector = new Vector3(GD.RandRange(-500,500), GD.RandRange(0,100), GD.RandRange(-500,500));
+		await ToSignal(GetTree().CreateTimer(60, processAlways: true), SceneTreeTimer.SignalName.Timeout);
+		captured = false;
+	}
+
+
+	private void _on_body_entered(Node3D body)
+	{
+		if (body is player)
+		{
+			if (gigglesUntilDigging < 3 && !captured)
+			{
+				gigglesUntilDigging += 1;
+			}
+			// Each entry adds 0.5 to the slowdown and each exit removes it, so the two must stay
+			// paired.
+			pp.speedsubtract += 0.5f;
+		}
+	}
+
+
+	private void _on_body_exited(Node3D body)
+	{
+		if (body is player)
+		{
+			if (gigglesUntilDigging > 0 && !captured)
+			{
+				gigglesUntilDigging -= 1;
+			}
+			pp.speedsubtract -= 0.5f;
+		}
+	}
+
+	public void crossbowShot()
+	{
+		pp.speedsubtract = 0;
+		QueueFree();
+	}
+}

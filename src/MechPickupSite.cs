@@ -1,0 +1,39 @@
+using Godot;
+
+public partial class MechPickupSite : Area3D
+{
+	Node3D UFO;
+	Node3D beam;
+    bool done=false;
+	MechVehicle mech;
+	AudioManager Audio;
+    public override void _Ready()
+    {
+		beam=GetNode<Node3D>("Beam");
+		UFO=GetNode<Node3D>("Fighterjet");
+		Audio=GetNode<AudioManager>("/root/AudioManager");
+    }
+
+    private void _on_body_entered(Node3D body)
+    {
+		if(!done && body.IsInGroup("Mech")){
+			mech=(MechVehicle)body;
+			Audio.Play(25);
+			UFO.Visible=true;
+			Tween tween=GetTree().CreateTween();
+			// Slides the craft 245 units along local Z over 6 seconds at constant speed. Reveal
+			// runs only when it arrives.
+			tween.TweenProperty(UFO,"position",new Vector3(UFO.Position.X,UFO.Position.Y,UFO.Position.Z+245f),6).SetTrans(Tween.TransitionType.Linear);
+			tween.Finished+=Reveal;
+		}
+    }
+
+	void Reveal(){
+		Audio.Play(26);
+		mech.unMount();
+		mech.QueueFree();
+		beam.Visible=true;
+		// This is set only after the carry-off completes, and nothing clears it.
+		done=true;
+	}
+}

@@ -1,0 +1,7 @@
+using Godot;
+
+
+
+public partial class ObscureOcean : levelinit
+{
+}

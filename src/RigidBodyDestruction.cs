@@ -1,0 +1,28 @@
+using Godot;
+using System;
+
+public partial class RigidBodyDestruction : Area3D
+{
+	private bool warpactive;
+	private void _on_body_entered(Node body)
+	{
+		if (body is RigidBody3D)
+			body.QueueFree();
+		// Warping happens only after CorrectKeyInput has run and while flag 47 is unset.
+		if(body is player && warpactive && !Flags.array[47])
+		{
+			var p = (player)body;
+			// The landing marker is looked up by name in the current scene on every warp.
+			var level = GetTree().CurrentScene.GetNode<Marker3D>("RoomLandMarker");
+			p.GlobalPosition = level.GlobalPosition;
+			p.rotateCamera(level.Rotation);
+			p.SetVelocity(Vector3.Zero);
+		}
+	}
+	private void CorrectKeyInput()
+	{
+		GetNode<Node3D>("MeshInstance3D").Visible = true;
+		GetNode<AudioManager>("/root/AudioManager").Play(14,1.5f);
+		warpactive = true;
+	}
+}

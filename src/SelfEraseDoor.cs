@@ -1,0 +1,16 @@
+using Godot;
+
+public partial class SelfEraseDoor : RoomEnterDoor
+{
+	
+	protected override void _on_area_entered(Node3D body){
+		base._on_area_entered(body);
+		if(body is player){
+			
+			GetNode<AudioManager>("/root/AudioManager").Play(113, 0.85f); 
+			// Frees the parent, so the whole door goes, not just this node.
+			GetParent().QueueFree();
+			
+		}
+	}
+}

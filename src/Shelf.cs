@@ -1,0 +1,15 @@
+using Godot;
+
+public partial class Shelf : MeshInstance3D
+{
+	[Export] private Node3D Trophy;
+
+	public override void _Ready(){
+		// Only ever shows the trophy; an unset flag leaves it as placed.
+		if (Flags.array[25] == true)
+		{
+			Trophy.Visible = true;
+		}
+	}
+
+}

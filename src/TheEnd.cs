@@ -1,0 +1,6 @@
+using Godot;
+using KAI.Data;
+
+public partial class TheEnd : levelinit
+{
+}

@@ -1,0 +1,6 @@
+using Godot;
+
+public partial class TutorialTempTrigger2 : Area3D
+{
+	
+}

@@ -1,0 +1,54 @@
+using Godot;
+using static Flags;
+
+public partial class Warp : Area3D
+{
+	[Export] public string path;
+	[Export] Flags.Saves flag;
+	[Export] byte warppos;
+	[Export] public bool locked;
+
+	AudioManager Audio;
+	bool warping;
+
+
+	public override void _Ready()
+	{
+		Audio = GetNode<AudioManager>("/root/AudioManager");
+		tryUnlock();
+	}
+
+	private void _on_body_entered(Node3D body)
+	{
+		// An empty path makes the zone inert.
+		if (!Visible || path == string.Empty || warping || !body.IsInGroup("Player")) return;
+		if (!locked)
+		{
+			if (!array[(ushort)flag])
+			{
+				array[(ushort)flag] = true;
+			}
+			if (!GameManager.debug)
+			{
+				SaveData();
+			}
+			// Set before loading so further body entries during the transition return early; it is
+			// never cleared here.
+			warping = true;
+			GameManager.warppos = warppos;
+			var load = GetNode<Load>("/root/Load");
+			// If another load is already running, no scene loads, yet this zone stays marked as
+			// warping.
+			if (!Load.loading) load.LoadScene(path, true);
+		}
+		else
+		{
+			Audio.Play(116, 1f, 0f, 1f);
+		}
+	}
+
+	public virtual void tryUnlock()
+	{
+		
+	}
+}

@@ -19,6 +19,13 @@ public partial class Ability : Node3D
 		Coaster = 10,
 		Catwand = 11,
 		Rifle = 12,
+		// Tools the tutorial hands out for its last free-play step; no handler of their own.
+		Dash = 13,
+		Orb = 14,
+		PopcornGun = 15,
+		Grapple = 16,
+		Starbolt = 17,
+		Ball = 18,
 
 		Flashlight = 250,
 		Cross = 251,

@@ -11,6 +11,9 @@ public partial class AlvetixWorld : levelinit
 
     private bool done = false;
 
+    // This level's sounds, on the closest AudioManager.Ids entries.
+    enum Sounds { SECRET_INTERACT = AudioManager.Ids.Success, BONUS_SCARE_2 = AudioManager.Ids.Scare, BONUS_SCARE_3 = AudioManager.Ids.OddScream, I_LIED = AudioManager.Ids.DemonLaugh }
+
     public override void _Ready()
     {
         base._Ready();
@@ -58,7 +61,7 @@ public partial class AlvetixWorld : levelinit
 
             victory.dialogKey = "AlvetixQuestComplete";
 
-            od.Play((int)Sounds.SECRET_INTERACT, 0.85f, 0f, 2f);
+            a.Play((int)Sounds.SECRET_INTERACT, 0.85f, 0f, 2f);
 
             done = true;
         }
@@ -74,9 +77,9 @@ public partial class AlvetixWorld : levelinit
 
         // Stopping everything first keeps the scare sound from playing over whatever was already
         // running.
-        od.StopAll();
+        a.StopAll();
 
-        od.Play((int)Sounds.BONUS_SCARE_2, 0.85f, 0f, 2f);
+        a.Play((int)Sounds.BONUS_SCARE_2, 0.85f, 0f, 2f);
 
         // The image stays up for three seconds before _jumpscareend hides it and plays the
         // follow-up sound.
@@ -101,6 +104,6 @@ public partial class AlvetixWorld : levelinit
     {
         GetNode<TextureRect>("UserInterface/Jumpscare").Visible = false;
 
-        od.Play((int)Sounds.BONUS_SCARE_3, 1.00f, 0f, 1f);
+        a.Play((int)Sounds.BONUS_SCARE_3, 1.00f, 0f, 1f);
     }
 }

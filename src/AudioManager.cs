@@ -171,6 +171,9 @@ public partial class AudioManager : Node
 	/// Each value is an index into sounds, so it must match that node's position among the
 	/// children. Setting stress8 to 138 fixes the count from that point on.
 	/// </summary>
+	// Sounds named by older level scripts, on the Ids entries closest to them.
+	public enum City { GetLedgeSound = Ids.Paper, SquareOnTheMap = Ids.Key, MonagainerLeon = Ids.Clapping }
+	public enum Sound { Maze = Ids.Success, Burn = Ids.BigExplosion }
 	public enum Ids : UInt16
 	{
 		PrankReaction,
@@ -310,6 +313,7 @@ public partial class AudioManager : Node
 		cyberspace,
 		alvetixworld,
 		zeal9,
+		dialogue_dr,
 		stress8 = 138,
 		happy11,
 		happy12,

@@ -20,8 +20,8 @@ public partial class CSPlayer : CharacterBody3D
 
 	public override void _Ready()
 	{	//set up stuff
-		if (BrimenixMultiplayer.client.IsConnected)
-		{ BrimenixMultiplayer.SendAbility(252); }
+		if (KaiMultiplayer.client.IsConnected)
+		{ KaiMultiplayer.SendAbility(252); }
 		bulletscene = GD.Load<PackedScene>("uid://bq8he8wa0pjqq");
 
 		model = GetNode<Node3D>("collide");
@@ -66,9 +66,9 @@ public partial class CSPlayer : CharacterBody3D
 			Knock(c.GetNormal(0), 12); //else, you bounce off the thing you hit
 		}
 		head.Position = head.Position.Lerp(Position, (float)delta * 6.5f); //delta transition head over to body position
-		if (BrimenixMultiplayer.client.IsConnected)
+		if (KaiMultiplayer.client.IsConnected)
 		{
-			BrimenixMultiplayer.SendTransform(GlobalPosition, this.model.GlobalRotation, head.Basis.Z);
+			KaiMultiplayer.SendTransform(GlobalPosition, this.model.GlobalRotation, head.Basis.Z);
 		}
 		if (Input.IsActionJustPressed("meow")) Shoot();
 	}
@@ -109,10 +109,10 @@ public partial class CSPlayer : CharacterBody3D
 			// Set after AddChild so the global position resolves inside the tree.
 			bullet.GlobalPosition = firearea.GlobalPosition; //NOW, the projectile is placed at the firearea
 			cooldown = 0.25f;
-			if (BrimenixMultiplayer.client.IsConnected)
+			if (KaiMultiplayer.client.IsConnected)
 			{
-				BrimenixMultiplayer.SendAbility(252);
-				BrimenixMultiplayer.SendAbilUsage();
+				KaiMultiplayer.SendAbility(252);
+				KaiMultiplayer.SendAbilUsage();
 			}
 		}
 	}

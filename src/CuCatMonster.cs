@@ -1,5 +1,4 @@
 using Godot;
-using KAI;
 using System.Runtime.CompilerServices;
 
 public partial class CuCatMonster : Enemy
@@ -27,13 +26,13 @@ public partial class CuCatMonster : Enemy
 	{
         if (Velocity != Vector3.Zero && hp > 0)
 		{
-            if (state == pursuitstate.Normal)
+            if (state == States.Wandering)
             {
                 Animatior.SpeedScale = 1;
             }
 			else
 			{
-                // The walk animation plays at half speed in every state but Normal.
+                // The walk animation plays at half speed in every state but Wandering.
                 Animatior.SpeedScale=.5f;
             }
             Animatior.Play("cu_cat_spine|Monsterwalk");

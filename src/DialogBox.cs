@@ -220,7 +220,7 @@ public partial class DialogBox : ColorRect
                 var button_text = vars[i];
                 i++;
                 var route = vars[i];
-                var btn = new Button();
+                var btn = new Godot.Button();
                 btn.Text = button_text;
                 // Each button jumps to line 0 of its route key. ChangeKey also hides the panel and
                 // frees these buttons.

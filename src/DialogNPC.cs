@@ -221,6 +221,14 @@ public partial class DialogNPC : CharacterBody3D
 		dialogKey = newKey;
 	}
 
+	private void EmitS_DialogTrigger() => EmitSignal(SignalName.DialogTrigger);
+	private void EmitS_DialogTrigger2() => EmitSignal(SignalName.DialogTrigger2);
+	private void EmitS_DialogTrigger3() => EmitSignal(SignalName.DialogTrigger3);
+	private void EmitS_SwapKey(string newKey) => ReplaceKey(newKey);
+	private void ToggleNavReady() => ready = true;
+	private void SETTOPRETALK() => state = pretalkstate;
+	private void TW1() => QueueFree();
+
 	protected virtual void damageReaction(Node3D source)
 	{
         state = State.Fleeing;

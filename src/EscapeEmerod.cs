@@ -3,7 +3,6 @@ using Godot;
 using Godot.Collections;
 using static Flags;
 using static Load;
-using static UserInterface;
 
 public partial class EscapeEmerod : Area3D
 {

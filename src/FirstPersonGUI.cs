@@ -324,8 +324,8 @@ public partial class FirstPersonGUI : Control
             else
             {
                 LabelReference.Text += string.Join(LabelReference.Text, $"\n{TextOut}");
-                string[] txttmp = LabelReference.Text.Split(Environment.NewLine.ToCharArray(), StringSplitOptions.RemoveEmptyEntries).Skip(1).ToArray();
-                LabelReference.Text = string.Join(Environment.NewLine, txttmp);
+                string[] txttmp = LabelReference.Text.Split(System.Environment.NewLine.ToCharArray(), StringSplitOptions.RemoveEmptyEntries).Skip(1).ToArray();
+                LabelReference.Text = string.Join(System.Environment.NewLine, txttmp);
             }
         }
     }
@@ -421,7 +421,7 @@ public partial class FirstPersonGUI : Control
                 }
                 FirstPersonPlayer.hascontrol = false;
                 Input.MouseMode = Input.MouseModeEnum.Visible;
-                Audio.Play(SoundEffects.UIOpen, 1);
+                Audio.Play((int)AudioManager.Ids.MenuSelect, 1);
                 BottomBar.Visible = false;
             }
             else

@@ -385,7 +385,7 @@ public partial class FirstPersonPlayer : CharacterBody3D {
 
 	public override void _UnhandledInput(InputEvent @event) {
 		if (dead && Input.IsActionJustPressed("click")) {
-			GetNode<Load>("/root/SceneManager").LoadScene("res://Scenes/System/GameOver.tscn", true);
+			GetNode<Load>("/root/Load").LoadScene("res://Scenes/System/GameOver.tscn", true);
 			hascontrol = true;
 		}
 

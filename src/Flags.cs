@@ -29,6 +29,8 @@ public class Flags
 		UnlockedGarden, UnlockedCyberspace, VisitedCyberspace, CyberspaceEmerod, CyberspaceRoom,
 		LikesKittens, DislikesKittens, KilledTheKittens, KilledLover, PriestScare, LoverScare, PoolcatDied, VisitedPool, UnlockedFlowerworld
 	}
+	// Flags that gate a dialog; a race won is not launched again.
+	public enum CanDialog : UInt16 { chess_intro_launch_race = Saves.WonTheRace }
 	/// <summary>
 	/// Sized above the enum's member count so new flags fit without changing old save files.
 	/// </summary>
@@ -224,8 +226,8 @@ public class Flags
 		GameManager.time[1] = 0;
 		GameManager.time[2] = 0;
 		// A new list replaces the old one, so a loaded save never shares the reference.
-		Ability.unlocked = new List<Ability.Equip>() { Ability.Equip.jump, Ability.Equip.sprint, Ability.Equip.romantic, Ability.Equip.loving, 
-			Ability.Equip.shooting, Ability.Equip.force, Ability.Equip.dash, Ability.Equip.hyperjump };
+		Ability.unlocked = new List<Ability.Equip>() { Ability.Equip.Pickup, Ability.Equip.Heartwand, Ability.Equip.Flight, Ability.Equip.Spherewand, 
+			Ability.Equip.Cubewand, Ability.Equip.Coaster, Ability.Equip.Marker, Ability.Equip.Rifle };
 	}
 	
 	public static void LoadAndroid(byte slot)

@@ -55,7 +55,7 @@ public partial class FlowerWorld : levelinit
     private void FlowerWorldCreatureKilled()
 	{
 		GetNode<Node>("Entities").AddChild(NPC);
-		Globals.Play(128, 3);
+		a.Play(128, 3);
 	}
 	private void RoomNPCTrigger()
 	{

@@ -236,9 +236,9 @@ public partial class GameManager : Node
 					DebugOut.Text += string.Join(DebugOut.Text, ["\n[color=green]" + TextOut + "[/color]"]);
 				// Splitting on each character of NewLine and dropping empty entries treats "\r\n"
 				// and "\n" alike; Skip(1) drops the oldest line so the log stays near five lines.
-				string[] BufferOutput = DebugOut.Text.Split(Environment.NewLine.ToCharArray(),
+				string[] BufferOutput = DebugOut.Text.Split(System.Environment.NewLine.ToCharArray(),
 					StringSplitOptions.RemoveEmptyEntries).Skip(1).ToArray();
-				DebugOut.Text = string.Join(Environment.NewLine, BufferOutput);
+				DebugOut.Text = string.Join(System.Environment.NewLine, BufferOutput);
 			}
 			else
 			{

@@ -1,6 +1,5 @@
 using Godot;
 using static Godot.DisplayServer;
-using static BrimenixMath;
 
 public partial class GoblinEnemy : Enemy
 {

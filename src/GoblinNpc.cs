@@ -1,7 +1,6 @@
 using Godot;
 using System;
 using static Godot.DisplayServer;
-using static BrimenixMath;
 
 public partial class GoblinNpc : DialogNPC
 {

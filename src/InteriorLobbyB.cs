@@ -46,7 +46,7 @@ public partial class InteriorLobbyB : levelinit
 		// The fourth death plays the sound and reveals the door once.
 		if (killednpcs >= quota)
 		{
-			audioManager.Play(157, 1.5f, 0f, 1f);
+			a.Play(157, 1.5f, 0f, 1f);
 			GetNode<Node3D>("RoomEnterDoor").Visible = true;
 			done = true;
 		}

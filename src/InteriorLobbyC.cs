@@ -8,8 +8,8 @@ public partial class InteriorLobbyC : levelinit
         // Both bounds are inclusive, so the tune plays on about 1 in 501 loads.
         if (GD.RandRange (0, 500) == 0)
         {
-            od.StopAll();
-            od.Play (167, 1.0f, 0.0f, 1f);
+            a.StopAll();
+            a.Play (167, 1.0f, 0.0f, 1f);
         }
     }
 

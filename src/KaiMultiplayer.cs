@@ -31,6 +31,7 @@ public partial class KaiMultiplayer : Node{
 	private static readonly int ProtocolVersion = 2;
 	public static bool sentSkin = false;
 	public static bool internalserver = false;
+	public static string address = "203.0.113.10:25595";
 	private static Thread mr;
 
 	/// <summary>
@@ -46,7 +47,7 @@ public partial class KaiMultiplayer : Node{
 			msg.AddInt(ProtocolVersion);
 			if(internalserver == false){
 				// Five connection attempts before ConnectionFailed is raised.
-				if(client.Connect("203.0.113.10:25595", 5, 0, msg)){
+				if(client.Connect(address, 5, 0, msg)){
 					GD.Print("Attempting connection...");
 				}
 			}else{
@@ -73,13 +74,12 @@ public partial class KaiMultiplayer : Node{
 		UserUpdate(null, EventArgs.Empty);
 	}
 	/// <summary>
-	/// Only a server rejection ends the process; timeouts and other failures retry straight away.
+	/// A server rejection keeps its reason for the menus and stops retrying; timeouts and other failures retry straight away.
 	/// </summary>
 	private static void OnFail(object sender, Riptide.ConnectionFailedEventArgs e){
 		if(e.Reason == Riptide.RejectReason.Rejected){
 			GameManager.offline = true;
 			OS.Alert("Denied by server.", "Connection failed.");
-			Environment.Exit(0);
 			rejectreason = (byte)e.Message.GetInt();
 		}else{
 			GD.Print("Failed to connect " + e.Reason);
@@ -96,6 +96,7 @@ public partial class KaiMultiplayer : Node{
 	/// </summary>
 	public override void _Ready(){
 		client = new Riptide.Client();
+		foreach(string arg in OS.GetCmdlineUserArgs()){if(arg.StartsWith("--server=")){address = arg.Substring(9);}}
 		// Always keeps _Process polling the client while the tree is paused, so the connection
 		// keeps its heartbeat and messages still arrive.
 		ProcessMode = ProcessModeEnum.Always;
@@ -107,7 +108,7 @@ public partial class KaiMultiplayer : Node{
 	/// are kept, so a peer id that comes back reuses its texture.
 	/// </summary>
 	private static void OnDisconnect(object sender, Riptide.DisconnectedEventArgs e){
-		if(e.Reason == Riptide.DisconnectReason.Kicked){Environment.Exit(0);}
+		if(e.Reason == Riptide.DisconnectReason.Kicked){System.Environment.Exit(0);}
 		ids.Clear();
 		transforms.Clear();
 		peerinfo.Clear();
@@ -153,11 +154,11 @@ public partial class KaiMultiplayer : Node{
 	}
 
 	/// <summary>
-	/// The id passed in is used only to drop a key from channels; the message itself has no
-	/// payload.
+	/// The id passed in is not used; the own entry is dropped from channels, and the message itself
+	/// has no payload.
 	/// </summary>
 	public static void ChangeChannel(int channelid){
-		channels.Remove(channelid);
+		channels.Remove(client.Id);
 		Riptide.Message message = Riptide.Message.Create(Riptide.MessageSendMode.Unreliable, 2);
 		client.Send(message);
 	}

@@ -21,9 +21,9 @@ public partial class KeyPad : Control
 
         foreach (Node child in parent.GetChildren())
         {
-            if (child is Button)
+            if (child is Godot.Button)
             {
-                Button button = child as Button;
+                Godot.Button button = child as Godot.Button;
                 button.Pressed += () => audioManager.Play(31, 1, 0, 5);
                 button.MouseEntered += () => audioManager.Play(30, 1, 0, 5);
             }

@@ -23,7 +23,7 @@ public partial class KittenGraveyard : levelinit
         // With >=, every ghost death from the third on replays sound 23 and reshows the key.
         if (banishedghosts >= 3)
         {
-            od.Play(23);
+            a.Play(23);
             GetNode<Node3D>("Shards/Key").Visible = true;
         }
     }

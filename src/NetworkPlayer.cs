@@ -68,15 +68,15 @@ public partial class NetworkPlayer : CharacterBody3D
 
 		// Cosmetic choices come from the peer table, which must already hold this id before the
 		// node enters the tree, or the lookup throws.
-		curremotehat = (Hat.Hats)BrimenixMultiplayer.peerinfo[id].hat;
-		curremoteglasses = (Glasses.Types)BrimenixMultiplayer.peerinfo[id].glasses;
+		curremotehat = (Hat.Hats)KaiMultiplayer.peerinfo[id].hat;
+		curremoteglasses = (Glasses.Types)KaiMultiplayer.peerinfo[id].glasses;
 		if (remoteHat != null)
 		{
 			remoteHat.SwapHat((byte)curremotehat, false);
 		}
 		remoteParticle = GetNodeOrNull<CosmeticParticles>("RootNode/cu_cat/Skeleton3D/BoneAttachment3D3/Cosmetic");
 
-		curremotepart = (CosmeticParticles.ParticleType)BrimenixMultiplayer.peerinfo[id].particle;
+		curremotepart = (CosmeticParticles.ParticleType)KaiMultiplayer.peerinfo[id].particle;
 		if(remoteParticle != null)
 		remoteParticle.SwapParticle((byte)curremotepart, false);
 		remoteGlasses = GetNodeOrNull<Glasses>("RootNode/cu_cat/Skeleton3D/BoneAttachment3D4/glasses");
@@ -95,8 +95,8 @@ public partial class NetworkPlayer : CharacterBody3D
 
 		// Places the cat at its last known position at spawn, so the first frames do not lerp in
 		// from the origin.
-		if (BrimenixMultiplayer.transforms.ContainsKey(id))
-			GlobalPosition = BrimenixMultiplayer.transforms[id].Pos;
+		if (KaiMultiplayer.transforms.ContainsKey(id))
+			GlobalPosition = KaiMultiplayer.transforms[id].Pos;
 
         CacheMeshes();
 
@@ -108,19 +108,19 @@ public partial class NetworkPlayer : CharacterBody3D
     public override void _Process(double delta)
 	{
         Vector3 OldPosition = GlobalPosition;
-        if (BrimenixMultiplayer.transforms.ContainsKey(id))
+        if (KaiMultiplayer.transforms.ContainsKey(id))
         {
             // Each frame moves 20% of the remaining distance toward the synced position, so a
             // 10-unit gap shrinks to 8 after one frame and to about 1.07 after ten; the cat never
             // snaps, even on large corrections.
-            GlobalPosition = GlobalPosition.Lerp(BrimenixMultiplayer.transforms[id].Pos, 0.2f);
+            GlobalPosition = GlobalPosition.Lerp(KaiMultiplayer.transforms[id].Pos, 0.2f);
             Quaternion NOW = Quaternion;
-            Quaternion TO = Quaternion.FromEuler(BrimenixMultiplayer.transforms[id].Rot);
+            Quaternion TO = Quaternion.FromEuler(KaiMultiplayer.transforms[id].Rot);
             // Rotation eases 25% of the remaining arc per frame toward the synced Euler rotation,
             // so a jump in the received angle is smoothed over several frames.
             Quaternion STEP = NOW.Slerp(TO, 0.25f);
             Quaternion = STEP;
-            looking = BrimenixMultiplayer.transforms[id].Look;
+            looking = KaiMultiplayer.transforms[id].Look;
         }
 
         // Compares absolute coordinates rather than the raw displacement, so a move that only
@@ -487,7 +487,7 @@ public partial class NetworkPlayer : CharacterBody3D
                     spawnitem.speed = 0.8f;
                     // Spawns at the raw synced position instead of the smoothed one, and throws if
                     // this peer has no transform entry yet.
-                    spawnitem.Position = BrimenixMultiplayer.transforms[id].Pos;
+                    spawnitem.Position = KaiMultiplayer.transforms[id].Pos;
                     if (GodotObject.IsInstanceValid(spawnitem))
                         GetTree().CurrentScene.AddChild(spawnitem);
                     break;
@@ -538,11 +538,11 @@ public partial class NetworkPlayer : CharacterBody3D
 			// The material is duplicated so the skin change affects only this player's cat and not
 			// every instance sharing the material.
 			var matdupe = (StandardMaterial3D)GetNode<MeshInstance3D>("RootNode/cu_cat/Skeleton3D/cu_cat_mesh").GetActiveMaterial(0).Duplicate(false);
-			matdupe.AlbedoTexture = ResourceLoader.Load<CompressedTexture2D>(GameManager.skinsArray[BrimenixMultiplayer.peerinfo[id].skin]);
+			matdupe.AlbedoTexture = ResourceLoader.Load<CompressedTexture2D>(GameManager.skinsArray[KaiMultiplayer.peerinfo[id].skin]);
 			// A custom skin uploaded by this peer takes precedence over the preset skin index.
-			if (BrimenixMultiplayer.customskins.ContainsKey(id))
+			if (KaiMultiplayer.customskins.ContainsKey(id))
 			{
-				matdupe.AlbedoTexture = BrimenixMultiplayer.customskins[id];
+				matdupe.AlbedoTexture = KaiMultiplayer.customskins[id];
 			}
 			CatMesh.MaterialOverride = matdupe;
 		}

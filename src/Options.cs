@@ -142,7 +142,7 @@ public partial class Options : Control
 
         GetNode<Control>("LevelSelectRect").Visible = true;
         Control VC = GetNode<Control>("LevelSelectRect/ScrollContainer/VBoxContainer");
-		Button btn = new Button();
+		Godot.Button btn = new Godot.Button();
 		btn.Text = "Back";
 		btn.MouseDefaultCursorShape = CursorShape.PointingHand;
 		// Back frees every child of the list, including this button, so the next visit rebuilds
@@ -170,7 +170,7 @@ public partial class Options : Control
         {
             if(file.ToLower().EndsWith(".tscn"))
 			{
-				btn = new Button();
+				btn = new Godot.Button();
 				btn.Text = file;
 				btn.MouseDefaultCursorShape = CursorShape.PointingHand;
 				// Each button captures its own copy of the file name, so it loads the file it was
@@ -191,6 +191,9 @@ public partial class Options : Control
 
 	private void _on_server_edit_text_submitted(string NewServer)
 	{
+		KaiMultiplayer.address = NewServer;
+		// Disconnect raises Disconnected, and OnDisconnect connects again, now to this address.
+		if(KaiMultiplayer.client.IsNotConnected){KaiMultiplayer.Connect();}else{KaiMultiplayer.client.Disconnect();}
 	}
 
 	private void _on_use_custom_skin_pressed()
@@ -216,7 +219,7 @@ public partial class Options : Control
 
         GetNode<Control>("CustomSkinRect").Visible = true;
         Control VC = GetNode<Control>("CustomSkinRect/ScrollContainer/VBoxContainer");
-		Button btn = new Button();
+		Godot.Button btn = new Godot.Button();
 		btn.Text = "Back";
 		btn.MouseDefaultCursorShape = CursorShape.PointingHand;
 		btn.Pressed += () => { 
@@ -237,7 +240,7 @@ public partial class Options : Control
         {
             if(file.ToLower().EndsWith(".png"))
 			{
-				btn = new Button();
+				btn = new Godot.Button();
 				btn.Text = file;
 				btn.MouseDefaultCursorShape = CursorShape.PointingHand;
 				string file_scoped = file;
@@ -372,7 +375,7 @@ public partial class Options : Control
 
 	private void _on_dcg_toggled(bool toggle)
 	{
-		KaiMultiplayer.internalserver = toggle;
+		Flags.array[20] = toggle;
 		// The description follows Flags.array[20], the same flag _Ready uses to set the button.
 		if(Flags.array[20])
 		{

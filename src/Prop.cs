@@ -22,7 +22,7 @@ public partial class Prop : RigidBody3D
 	public bool CanBePicked;
 
 
-	[Export(PropertyHint.Enum, ItemManager.ToString)]
+	[Export]
 	ItemManager.Types itemtype
 	{
 		get { return type; }
@@ -46,7 +46,7 @@ public partial class Prop : RigidBody3D
 		mesh = GetNode<MeshInstance3D>("MeshInstance3D");
 		col = GetNode<CollisionShape3D>("CollisionShape3D");
 
-		if (type == ItemManager.Types.EMPTY)
+		if (type == ItemManager.Types.None)
 		{
 			if (Engine.IsEditorHint())
 			{
@@ -95,7 +95,7 @@ public partial class Prop : RigidBody3D
 
         // Handle Physics Material Override
         ItemManager.Physics physicsMaterialToApply = ItemManager.PropDataArray[(int)type].PhysicsMaterial;
-        if (physicsMaterialToApply != ItemManager.Physics.None)
+        if (physicsMaterialToApply != ItemManager.Physics.Default)
         {
             if (physicsMaterialToApply == ItemManager.Physics.Bouncy)
             {

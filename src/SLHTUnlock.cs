@@ -1,5 +1,4 @@
 using Godot;
-using KAI;
 
 public partial class SLHTUnlock : MeshInstance3D
 {

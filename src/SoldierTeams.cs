@@ -88,12 +88,12 @@ public partial class SoldierTeams : Node3D
 		{
 			if (RedTeam.Contains(playa))
 			{
-				Audio.Play(AudioManager.SoundEffect.Win, 1f, 0, 1f);
+				Audio.Play((int)AudioManager.Ids.Success, 1f, 0, 1f);
 				show.Visible = true;
 			}
 			else
 			{
-				Audio.Play(AudioManager.SoundEffect.Lose, 1f, 0, 1f);
+				Audio.Play((int)AudioManager.Ids.Booyousuck, 1f, 0, 1f);
 			}
 
 			RebelWinShow.Visible = true;
@@ -117,13 +117,13 @@ public partial class SoldierTeams : Node3D
 		{
 			if (BlueTeam.Contains(playa))
 			{
-				Audio.Play(AudioManager.SoundEffect.Win, 1f, 0, 1f);
+				Audio.Play((int)AudioManager.Ids.Success, 1f, 0, 1f);
 				show.Visible = true;
 				GameUI.showImg("uid://cxe4def7x8y8h", 5000);
 			}
 			else
 			{
-				Audio.Play(AudioManager.SoundEffect.Lose, 1f, 0, 1f);
+				Audio.Play((int)AudioManager.Ids.Booyousuck, 1f, 0, 1f);
 
 			}
 

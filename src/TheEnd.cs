@@ -1,5 +1,4 @@
 using Godot;
-using KAI.Data;
 
 public partial class TheEnd : levelinit
 {

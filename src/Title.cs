@@ -31,7 +31,7 @@ public partial class Title : Godot.Control
 		bg = GetNode<TextureRect>("Suv/Background");
 		AudioManager = GetNode<AudioManager>("/root/AudioManager");
 		AudioManager.StopAll();
-		AudioManager.Play((int)AudioResource.menu_music,1f,0);
+		AudioManager.Play((int)AudioManager.Ids.MusMenu,1f,0);
 		// CosmeticIds holds the hat at index 0, the particles at 1 and the glasses at 2.
 		GetNode<Hat>("RootNode/cu_cat/Skeleton3D/BoneAttachment3D/hat").SwapHat(GameManager.CosmeticIds[0],true);
 		GetNode<CosmeticParticles>("RootNode/cu_cat/Skeleton3D/BoneAttachment3D3/Cosmetic").SwapParticle(GameManager.CosmeticIds[1],true);
@@ -52,7 +52,7 @@ public partial class Title : Godot.Control
 			{
 				GameManager.offline = false;
 			}
-			AudioManager.Play((int)AudioResource.sword,1f,0);
+			AudioManager.Play((int)AudioManager.Ids.MenuSelect,1f,0);
 			var load = GetNode<Load>("/root/Load");
 			AudioManager.StopAll();
 			if(Flags.array[53])
@@ -120,7 +120,7 @@ public partial class Title : Godot.Control
 	{
 		if(!loading)
 		{
-			AudioManager.Play((int)AudioResource.sword,1f,0);
+			AudioManager.Play((int)AudioManager.Ids.MenuSelect,1f,0);
 			GetTree().ChangeSceneToFile("uid://bex0pj3mns8qw");
 		}
 	}
@@ -128,7 +128,7 @@ public partial class Title : Godot.Control
 	{
 		if(!loading)
 		{
-			AudioManager.Play((int)AudioResource.sword,1f,0);
+			AudioManager.Play((int)AudioManager.Ids.MenuSelect,1f,0);
 			GetNode<TextureRect>("Suv/TutorialGraphic").Visible = true;
 		}
 	}
@@ -140,7 +140,7 @@ public partial class Title : Godot.Control
 	{
 		if(!loading)
 		{
-			AudioManager.Play((int)AudioResource.cursor,1f,0);
+			AudioManager.Play((int)AudioManager.Ids.MenuHover,1f,0);
 		}
 	}
 }

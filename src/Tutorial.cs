@@ -40,7 +40,7 @@ public partial class Tutorial : levelinit
 			return;
 		}
 		Step = (Steps)ste;
-		od.Play(15, 1.7f, 0f, Mathf.LinearToDb(0.25f));
+		a.Play(15, 1.7f, 0f, Mathf.LinearToDb(0.25f));
 		// Steps count from zero, so this prints them counting from one. Movement prints as 1.
 		GameManager.PrintDebug("Current Tutorial Step: " + (Step+1).ToString(), GameManager.OutputType.Standard);
 		switch (Step)
@@ -109,7 +109,7 @@ public partial class Tutorial : levelinit
 				// set to Pickup before RefreshAbility, so the player never holds a tool that was
 				// just removed.
 				Ability.unlocked.Remove(Ability.Equip.RPG);
-				Ability.unlocked.Remove(Ability.Equip.FlightWand);
+				Ability.unlocked.Remove(Ability.Equip.Flight);
 				playa.Equip.activeability = Ability.Equip.Pickup;
 				Ability.unlocked.Add(Ability.Equip.Dash);
 				Ability.unlocked.Add(Ability.Equip.Orb);
@@ -132,7 +132,7 @@ public partial class Tutorial : levelinit
 
 	public void TargetDestroyed()
 	{
-		od.Play(14, 2f, 0f, 1f);
+		a.Play(14, 2f, 0f, 1f);
 		destroyedtargets++;
 		// Uses >= rather than ==, so that extra target deaths from respawned targets only repeat
 		// step 4, which StepComplete ignores.
@@ -251,7 +251,7 @@ public partial class Tutorial : levelinit
 	}
 	private void _on_sign_7_dialog_trigger()
 	{
-		Ability.unlocked.Add(Ability.Equip.FlightWand);
+		Ability.unlocked.Add(Ability.Equip.Flight);
 		Ability.unlocked.Add(Ability.Equip.RPG);
 		playa.Equip.activeability = Ability.Equip.RPG;
 		playa.Equip.RefreshAbility();
@@ -311,15 +311,15 @@ public partial class Tutorial : levelinit
 	{
 		// This switches the music while keeping the current track's progress, then records the new
 		// track so that the next switch copies from it.
-		od.PlayCopyProgress((ushort)whichmusic, 163, 0.9f, 0f, 1f); whichmusic = AudioManager.Ids.TutorialLoud;
+		a.PlayCopyProgress((ushort)whichmusic, 163, 0.9f, 0f, 1f); whichmusic = AudioManager.Ids.TutorialLoud;
 	}
 
 	public void DeIntensifyMusic()
 	{
-		od.PlayCopyProgress((ushort)whichmusic, 164, 0.9f, 0f, 1f); whichmusic = AudioManager.Ids.TutorialQuiet;
+		a.PlayCopyProgress((ushort)whichmusic, 164, 0.9f, 0f, 1f); whichmusic = AudioManager.Ids.TutorialQuiet;
 	}
 	public void NormalMusic()
 	{
-		od.PlayCopyProgress((ushort)whichmusic, 145, 0.9f, 0f, 1f); whichmusic = AudioManager.Ids.Tutorial;
+		a.PlayCopyProgress((ushort)whichmusic, 145, 0.9f, 0f, 1f); whichmusic = AudioManager.Ids.Tutorial;
 	}
 }

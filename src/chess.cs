@@ -34,7 +34,7 @@ public partial class chess : levelinit
 		if (popped == 5)
 		{
 			ledoor.Visible = true;
-			AM.Play(60, fpitch: 1);
+			AM.Play(60, speed: 1);
 		}
 	}
 
@@ -51,8 +51,8 @@ public partial class chess : levelinit
 
 	private void WarpReveal()
 	{
-		od.StopAll();
-		od.Play(37, fpitch: 0.85f, fvol: Mathf.LinearToDb(0.5f));
+		a.StopAll();
+		a.Play(37, speed: 0.85f, volume: Mathf.LinearToDb(0.5f));
 		GameUI.showImg("uid://dcsg8cqpg54br", 5000);
 		playa.Position = new Vector3(334.74f, 38.0f, 0.256f);
 		playa.SetVelocity(Vector3.Zero);
@@ -77,7 +77,7 @@ public partial class chess : levelinit
 			if (!done)
 			{
 				done = true;
-				od.Play(128, fpitch: 3, fvol: Mathf.LinearToDb(2));
+				a.Play(128, speed: 3, volume: Mathf.LinearToDb(2));
 				FlowerReveal();
 				Flags.SetFlagTrue(Flags.Saves.UnlockedFlowerworld);
 			}

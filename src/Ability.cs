@@ -309,9 +309,9 @@ public partial class Ability : Node3D
 
 		// A throw aims 7.5 units past the hold point along the camera forward (-Z), minus the
 		// body's position. For example, a hold point at the body plus forward (0,0,-1) gives a
-		// throw velocity of (0,0,-7.5). If interact dropped the body earlier this same tick, grab
-		// is null here.
-		if (Input.IsActionJustPressed("meow"))
+		// throw velocity of (0,0,-7.5). If interact dropped the body earlier this same tick, there
+		// is nothing left to throw.
+		if (Input.IsActionJustPressed("meow") && grab != null)
 		{
 			Throw(hitpos + (-spring_arm.GlobalTransform.Basis.Z * 7.5f) - grab.GlobalTransform.Origin);
 		}
@@ -680,9 +680,9 @@ public partial class Ability : Node3D
 		if (cooldown <= 0 && GameManager.hascontrol && Input.IsActionJustPressed("interact"))
 		{
 
-			// The ray is shortened to 0.5 here without a forced update, so the hit still comes
-			// from the previous physics step's ray length.
+			// The ray is shortened to 0.5 and updated at once, so the hit uses this length.
 			Grabber.TargetPosition = new Vector3(0, 0, -0.5f);
+			Grabber.ForceRaycastUpdate();
 			Node3D col = (Node3D)Grabber.GetCollider();
 			if (col != null)
 			{
@@ -844,7 +844,7 @@ public partial class Ability : Node3D
 		if (GameManager.hascontrol && Input.IsActionJustPressed("meow"))
 		{
 
-			audio.Play(115, 0, 1f);
+			audio.Play(115);
             if (!GameManager.offline)
             {
                 KaiMultiplayer.SendAbilUsage();

@@ -18,12 +18,10 @@ public partial class AbilityPickup : Area3D
 
 	public override void _Ready()
 	{
-		// The first _Ready only sets initready; an owned pickup is freed only when _Ready runs
-		// again.
+		// A pickup of a tool already owned is freed, so touching it cannot add the tool twice.
 		if (!Engine.IsEditorHint() && Ability.unlocked.Contains(whichability))
 		{
-			if (initready)
-				QueueFree();
+			QueueFree();
 			initready = true;
 		}
 

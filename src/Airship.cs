@@ -14,8 +14,8 @@ public partial class Airship : Vehicle
         {
             inputDir.X = Input.GetAxis("move_left", "move_right");
             inputDir.Z = Input.GetAxis("move_forward", "move_back");
-            // Y comes from "up" minus "down", so holding up gives a negative Y here.
-            inputDir.Y = Input.GetAxis("up", "down");
+            // Y comes from "up" minus "down", so holding up climbs.
+            inputDir.Y = Input.GetAxis("down", "up");
         }
         return inputDir;
     }

@@ -23,7 +23,7 @@ public partial class AudioManager : Node
 	//You can also change the speed and volume and fadein here
 	public void Play(int id, float speed = 1, float fadein = 0, float volume = 1)
 	{
-		audio = sounds.ElementAt(id);
+		var audio = sounds.ElementAt(id);
 		if (fadein > 0)
 		{
 			//If there's a fade in, create a tween and start the tween at zero volume in order to gradually fade audio in
@@ -97,7 +97,7 @@ public partial class AudioManager : Node
 
 	public void solo(int song, float fadein = 0.5f)
 	{
-		audio = sounds[song];
+		var audio = sounds[song];
 		float volume = audio.VolumeDb;
 		// Pause all music first so only the solo track is heard.
 		pause();
@@ -141,7 +141,7 @@ public partial class AudioManager : Node
 
 	public async void Stop(int id, float fadeout = 3)
 	{
-		audio = sounds[id];
+		var audio = sounds[id];
 		Tween fade_out = GetTree().CreateTween();
 		fade_out.TweenProperty(audio, "volume_db", -80, fadeout);
 		// Wait for the fade before stopping. As an async void method, the caller does not wait.

@@ -82,7 +82,7 @@ public partial class CSEnemy : CharacterBody3D
 		{
 			hp -= amount;
 		}
-		else
+		else if (!dead)
 		{
 			EmitSignal(SignalName.Died);
 			dead = true;

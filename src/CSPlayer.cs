@@ -84,16 +84,16 @@ public partial class CSPlayer : CharacterBody3D
 	public void takeDamage(Node3D source, sbyte amount)
 	{
 		// Damage during the 0.25 s of i-frames is ignored, so enemy contact every tick lands about
-		// four times a second. A lethal hit leaves hp unchanged, so this method never takes hp
-		// below 1.
+		// four times a second. A lethal hit takes hp to 0 and raises PlayerDied once.
 		if ((hp - amount > 0) && iframes <= 0f)
 		{ //if they have any hp left, and do {x} damage, and are free of active i-frames, grant i-frames
 			iframes = 0.25f;
 			hp -= (sbyte)(amount); //THEN hp goes down, inform damaged
 			EmitSignal(SignalName.DamageTaken);
 		}
-		else if (iframes <= 0f) //if they're out of i-frames and no hp left, emit death
+		else if (iframes <= 0f && hp > 0) //if they're out of i-frames and no hp left, emit death
 		{
+			hp = 0;
 			EmitSignal(SignalName.PlayerDied);
 		}
 	}

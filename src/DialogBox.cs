@@ -156,7 +156,7 @@ public partial class DialogBox : ColorRect
                 else { nextLine(); }
             }
         }
-        else if (EmotionManager.domEmotion == EmotionManager.Emotion.None && contx.Contains("EMO%"))
+        else if (contx.Contains("EMO%"))
         {
             bool condition = false;
             string[] param = contx.Split('%');

@@ -36,13 +36,13 @@ public partial class Emerod : Area3D
 			if (body.IsInGroup("Player"))
 			{
 				GetNode<AudioManager>("/root/AudioManager").Play(15);
-				if (important)
-				{
-					Flags.SetFlagTrue(val);
-				}
 				if (count)
 				{
 					GameManager.emerodcount += 1;
+				}
+				if (important)
+				{
+					Flags.SetFlagTrue(val);
 				}
 				QueueFree();
 			}

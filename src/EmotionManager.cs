@@ -41,5 +41,6 @@ public static class EmotionManager
 	public static void resetEmotions()
 	{
 		npoints = hpoints = apoints = spoints = lpoints = zpoints = 0;
+		findDominant();
 	}
 }

@@ -23,6 +23,7 @@ public partial class FirstPersonAbility : Node3D
 			prop.GetParent().RemoveChild(prop);
 			ItemManager.Inventory.Add(prop);
 			EmitSignal(SignalName.PickedUp);
+			FirstPersonGUI.PrintStatus("Picked up " + prop.type);
 		}
 	}
 

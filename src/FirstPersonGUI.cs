@@ -77,6 +77,7 @@ public partial class FirstPersonGUI : Control
         Audio=GetNode<AudioManager>("/root/AudioManager");
         LabelReference = GetNode<Label>("Status");
         BottomBar = GetNode<HBoxContainer>("BottomBar");
+        SaleLabel = GetNode<Label>("SaleLabel");
 
 
         // Subscribe to the reload signal in AbilityControl.
@@ -171,6 +172,18 @@ public partial class FirstPersonGUI : Control
     }
     private void ReloadBar()
     {
+        // The bar shows the first inventory items; an empty slot has no button.
+        foreach (Node node in BottomBar.GetChildren())
+        {
+            node.QueueFree();
+        }
+        baricons = new TextureButton[5];
+        for (int i = 0; i < baricons.Length && i < ItemManager.Inventory.Count; i++)
+        {
+            baricons[i] = new TextureButton() { TextureNormal = Create3DIcon(ItemManager.Inventory[i].type), StretchMode = TextureButton.StretchModeEnum.Scale, IgnoreTextureSize = true, CustomMinimumSize = new Vector2(64, 64) };
+            BottomBar.AddChild(baricons[i]);
+        }
+        SelectBarIcon(Playa.ability.itemSlot, true);
     }
     ViewportTexture Create3DIcon(ItemManager.Types type)
     {

@@ -194,6 +194,7 @@ public partial class FirstPersonPlayer : CharacterBody3D {
 				}
 
 				//play corrispondant footstep sound
+				Audio.Play((int)AudioManager.Ids.Footstep);
 				if(speed == RUNSPEED){
 					fsTime = 0.15f;
 				} else {
@@ -307,7 +308,7 @@ public partial class FirstPersonPlayer : CharacterBody3D {
 
 	TextureRect HurtMask;
 
-	public void TakeDamage(float Damage) {
+	public void takeDamage(Node source, float Damage) {
 		// Damage is ignored once health is below zero, but a hit landing at exactly 0 still runs
 		// and calls Die again.
 		if (health >= 0){
@@ -337,7 +338,7 @@ public partial class FirstPersonPlayer : CharacterBody3D {
 	private Vector3 InputProcess() {
 		Vector3 moveDir = Vector3.Zero;
 		if (hascontrol) {
-			moveDir.X = Input.GetAxis("move_right", "move_left");
+			moveDir.X = Input.GetAxis("move_left", "move_right");
 			moveDir.Z = Input.GetAxis("move_forward", "move_back");
 		}
 		return moveDir;

@@ -225,6 +225,7 @@ public class Flags
 		GameManager.time[0] = 0;
 		GameManager.time[1] = 0;
 		GameManager.time[2] = 0;
+		ints = new int[15];
 		// A new list replaces the old one, so a loaded save never shares the reference.
 		Ability.unlocked = new List<Ability.Equip>() { Ability.Equip.Pickup, Ability.Equip.Heartwand, Ability.Equip.Flight, Ability.Equip.Spherewand, 
 			Ability.Equip.Cubewand, Ability.Equip.Coaster, Ability.Equip.Marker, Ability.Equip.Rifle };
@@ -328,7 +329,7 @@ public class Flags
 				byte[] encryptedlastscene = Convert.FromBase64String(lastscene);
 				byte[] encryptedints = Convert.FromBase64String(intstring);
 
-				// DecryptString returns an empty string when decryption fails, so the Parse and
+				// DecryptString returns null when decryption fails, so the Parse and
 				// Deserialize calls that follow throw and the catch below resets all progress.
 				savestring = DecryptString(encryptedarray, myAes.Key, myAes.IV);
 				intstring = DecryptString(encryptedints, myAes.Key, myAes.IV);
@@ -434,7 +435,7 @@ public class Flags
 		{
 			GD.Print("DECRYPT FAILED " + e.Message);
 			GameManager.PrintDebug("Decryption failed! " + e.Message, GameManager.OutputType.Standard);
-			return string.Empty;
+			return null;
 		}
 	}
 

@@ -40,6 +40,7 @@ public partial class GameUI : Control
         if (Flags.array[53]) { GetNode<TextureButton>("PauseMenu/GoHome").Disabled = true; }
         else { GetNode<TextureButton>("PauseMenu/GoHome").Disabled = false; }
         canvas = (CanvasLayer)GetParent();
+        mobileui = GetNode<Control>("Mobile");
         mooddisp = GetNodeOrNull<TextureRect>("mood");
         moodanim = GetNodeOrNull<AnimationPlayer>("moodanimate");
         CurrAbil = GetNode<TextureRect>("HBoxContainer/Ability/abilityrect");

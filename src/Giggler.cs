@@ -35,15 +35,15 @@ public partial class Giggler : Area3D
 
 		Position += targetPos;
 
-		// Stays true until reset runs, so this block repeats every tick and starts a new 10 second
-		// timer each time.
+		// Stays true until reset runs, so this block repeats every tick; the 10 second timer starts
+		// only on the tick of capture.
 		if (gigglesUntilDigging >= 3)
 		{
+			if (!captured) GetTree().CreateTimer(10, processAlways: true).Timeout += reset;
 			captured = true;
 			// Snaps the player to the Giggler each tick, which is how the carry works.
 			pp.Position = Position;
 			TargetVector = new Vector3(player.initpos.X, player.initpos.Y + 20f, player.initpos.Z);
-			GetTree().CreateTimer(10, processAlways: true).Timeout += reset;
 		}
 	}
 

@@ -66,6 +66,7 @@ public partial class KaiMultiplayer : Node{
 	}
 	private static void OnDrop(object sender, Riptide.ClientDisconnectedEventArgs e){
 		var Id = e.Id;
+		ids.Remove(Id);
 		peerinfo.Remove(Id);
 		transforms.Remove(Id);
 		channels.Remove(Id);

@@ -30,7 +30,6 @@ public partial class MazeStarter : Area3D {
         }
         // 300 seconds is the five-minute limit; processAlways is true so it runs while paused.
         killme = GetTree().CreateTimer(300, true, false, false);
-        // Timeout still fires End after a win, since the timer is never stopped.
         killme.Timeout += End;
     }
     public override void _PhysicsProcess(double delta){
@@ -40,6 +39,7 @@ public partial class MazeStarter : Area3D {
         }
     }
     private void End(){
+        killme.Timeout -= End;
         MazeTime.Text = "";
         GameUI.showImg("uid://c4tfuy8h4nlwq", 10000);
         started = false;
@@ -66,6 +66,7 @@ public partial class MazeStarter : Area3D {
             }
             won = true;
             started = false;
+            killme.Timeout -= End;
             GetNode<AudioManager>("/root/AudioManager").Play((int)AudioManager.Sound.Maze);
             GameUI.showImg("uid://dyygecjtlw3b0", 5000);
             GetNode<Key>("/root/Tower/Shards/Key").Visible = true;

@@ -22,5 +22,5 @@ public partial class Minerock : StaticBody3D
 			cleanUp();
 		}
 	}
-	protected virtual void cleanUp() { }
+	protected virtual void cleanUp() { QueueFree(); }
 }

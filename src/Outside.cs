@@ -17,6 +17,7 @@ public partial class Outside : levelinit
 		if(!Flags.array[1]){
 			var box = ResourceLoader.Load<PackedScene>("uid://cwqm5o3ihuste").Instantiate<DialogBox>();
 			box.key = "Intro";
+			GetNode<CanvasLayer>("%UserInterface").AddChild(box);
 			Flags.array[1] = true;
 		}
 

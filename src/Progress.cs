@@ -69,7 +69,7 @@ public partial class Progress : NinePatchRect
 					}
 					break;	
 				}
-				case "Indoor":
+				case "Interior":
 				{
 					// Without the unlock flag, the tile keeps whatever texture the scene gave it.
 					if (arr[2]) 

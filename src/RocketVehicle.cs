@@ -15,7 +15,7 @@ public partial class RocketVehicle : Vehicle
 		if(mounted){
 			d.X = Input.GetAxis("move_left", "move_right");
 			d.Z = Input.GetAxis("move_forward", "move_back");
-			d.Y = Input.GetAxis("up", "down");
+			d.Y = Input.GetAxis("down", "up");
 		}
 		
 		// Play and Stop run only when the moving state changes, so the sound isn't restarted every

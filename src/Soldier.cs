@@ -157,7 +157,6 @@ public partial class Soldier : CharacterBody3D
             {
 				die.Play();
 				velocity = Vector3.Zero;
-				EmitSignal(SignalName.Died);
 				deathAnim();
 				dead = true;
 				if (parent.playerjoinedteam)
@@ -170,6 +169,7 @@ public partial class Soldier : CharacterBody3D
 						parent.rscore++;
 					}
 				}
+				EmitSignal(SignalName.Died);
 			}
 			// This hands the velocity to avoidance. Actual movement happens in
 			// _on_velocity_computed.

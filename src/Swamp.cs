@@ -25,6 +25,7 @@ public partial class Swamp : levelinit
 			);
 		// The flag is set before the delayed load, so it is already recorded when the new scene
 		// starts.
+		GameManager.lastscene = "uid://cf2161kl43edt";
 		Flags.SetFlagTrue(Flags.Saves.Trapped);
 		GetTree().CreateTimer(1).Timeout += () => {
 			dd.LoadScene("uid://cf2161kl43edt", true);

@@ -78,7 +78,6 @@ public partial class TankEnemy : Soldier
 			// rather than being freed.
 			if (hp <= 0)
 			{
-				EmitSignal("Died");
 				hp = 3;
 				if (redteam)
 				{
@@ -88,6 +87,7 @@ public partial class TankEnemy : Soldier
 				{
 					parent.rscore++;
 				}
+				EmitSignal("Died");
 				Position = SpawnPos;
 			}
 		}

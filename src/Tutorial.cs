@@ -233,6 +233,7 @@ public partial class Tutorial : levelinit
 	}
 	public override void _ExitTree()
 	{
+		base._ExitTree();
 		// The player's own tools are put back no matter which step the tutorial has reached.
 		Ability.unlocked = oldequipped;
 		Flags.SaveData();

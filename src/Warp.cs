@@ -20,8 +20,8 @@ public partial class Warp : Area3D
 
 	private void _on_body_entered(Node3D body)
 	{
-		// An empty path makes the zone inert.
-		if (!Visible || path == string.Empty || warping || !body.IsInGroup("Player")) return;
+		// An empty path makes the zone inert; so does a load that is still running.
+		if (!Visible || path == string.Empty || warping || Load.loading || !body.IsInGroup("Player")) return;
 		if (!locked)
 		{
 			if (!array[(ushort)flag])
@@ -32,13 +32,10 @@ public partial class Warp : Area3D
 			{
 				SaveData();
 			}
-			// Set before loading so further body entries during the transition return early; it is
-			// never cleared here.
+			// Set before loading so further body entries during the transition return early.
 			warping = true;
 			GameManager.warppos = warppos;
 			var load = GetNode<Load>("/root/Load");
-			// If another load is already running, no scene loads, yet this zone stays marked as
-			// warping.
 			if (!Load.loading) load.LoadScene(path, true);
 		}
 		else

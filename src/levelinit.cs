@@ -71,12 +71,12 @@ public partial class levelinit : Node3D
 
 	public override void _EnterTree()
 	{
+		GameUI = GetNode<GameUI>("UserInterface/GameUI");
 		if (!GameManager.offline)
 		{
 			// Keyed by network client id; filled and emptied only by the network handlers below.
 			networkplayers = new Dictionary<int, NetworkPlayer>(); // Create the networked players dictionary
 
-			GameUI = GetNode<GameUI>("UserInterface/GameUI");
 			if (KaiMultiplayer.client.IsConnected)
 			{
 				KaiMultiplayer.EnterChannel(multiplayerchannel);
@@ -151,7 +151,7 @@ public partial class levelinit : Node3D
                 }
                 // The local client never gets a NetworkPlayer, and an id is only added once
                 // because the dictionary is checked first.
-                if (!networkplayers.ContainsKey(id) && KaiMultiplayer.client.Id != id && KaiMultiplayer.channels[id] == multiplayerchannel)
+                if (!networkplayers.ContainsKey(id) && KaiMultiplayer.client.Id != id && KaiMultiplayer.channels[id] == multiplayerchannel && KaiMultiplayer.peerinfo.ContainsKey(id))
                 {
                     NetworkPlayer n = ps.Instantiate<NetworkPlayer>();
                     n.id = id;

@@ -212,7 +212,7 @@ public partial class player : CharacterBody3D
 		switch(currState)
 		{
 			case State.FloorMoving:
-				velocity = velocity.Lerp(direction * RUN_SPEED, 2.0f * (float)delta); //floor moving
+				velocity = velocity.Lerp(direction * (RUN_SPEED - speedsubtract), 2.0f * (float)delta); //floor moving
 				break;
 			case State.AirMoving:
 				{

@@ -39,7 +39,7 @@ public partial class robotenemy : Enemy
     public override void deathAnim()
     {
         death.Play(0);
-        QueueFree();
+        death.Finished += QueueFree;
     }
 
     public void Attack()

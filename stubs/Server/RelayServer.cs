@@ -32,8 +32,8 @@ namespace RelayStandIn
 		{
 			// A refused client reads the reason as an int: 1 = client and server version do not match.
 			Server.CheckConnection = payload => payload.GetInt() == ProtocolVersion ? null : Message.Create(MessageSendMode.Reliable).AddInt(1);
-			Server.ClientConnected += (s, e) => peers[e.Id] = new Peer { Id = e.Id };
-			Server.ClientDisconnected += (s, e) => peers.Remove(e.Id);
+			Server.ClientConnected += (s, e) => { peers[e.Id] = new Peer { Id = e.Id }; Console.WriteLine("Client " + e.Id + " connected"); };
+			Server.ClientDisconnected += (s, e) => { peers.Remove(e.Id); Console.WriteLine("Client " + e.Id + " left"); };
 			Server.MessageReceived += (s, e) => { if (peers.TryGetValue(e.FromClientId, out Peer p)) Relay(p, e.MessageId, e.Message); };
 			Server.Start(port);
 		}
@@ -66,8 +66,8 @@ namespace RelayStandIn
 					p.Channel = m.GetInt();
 					foreach (Peer o in Others(p))
 					{
-						Server.Send(Info(p, o), o.Id);
-						Server.Send(Info(o, p), p.Id);
+						Server.Send(Info(p), o.Id);
+						Server.Send(Info(o), p.Id);
 						Server.Send(Message.Create(MessageSendMode.Reliable, 3).AddInt(o.Id).AddInt(o.Ability), p.Id);
 					}
 					break;
@@ -101,15 +101,14 @@ namespace RelayStandIn
 
 		private void InfoToOthers(Peer p)
 		{
-			foreach (Peer o in Others(p)) Server.Send(Info(p, o), o.Id);
+			foreach (Peer o in Others(p)) Server.Send(Info(p), o.Id);
 		}
 
-		/// <summary>PlayerInfo about p for the receiver r: id, channel, and the cosmetics and name only when r shares the channel.</summary>
-		private static Message Info(Peer p, Peer r)
+		/// <summary>PlayerInfo about p: id, channel, cosmetics and name; a receiver in another channel reads only the channel.</summary>
+		private static Message Info(Peer p)
 		{
-			var m = Message.Create(MessageSendMode.Reliable, 2).AddInt(p.Id).AddInt(p.Channel);
-			if (p.Channel == r.Channel) m.AddInt(p.Skin).AddInt(p.Hat).AddInt(p.Particle).AddInt(p.Glasses).AddString(p.Name);
-			return m;
+			// Always whole: the client reads the rest when the channel is the last one it entered, which it keeps after leaving.
+			return Message.Create(MessageSendMode.Reliable, 2).AddInt(p.Id).AddInt(p.Channel).AddInt(p.Skin).AddInt(p.Hat).AddInt(p.Particle).AddInt(p.Glasses).AddString(p.Name);
 		}
 	}
 }

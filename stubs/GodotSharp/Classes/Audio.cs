@@ -5,6 +5,7 @@ namespace Godot
 {
 	public class AudioStream : Resource
 	{
+		public double Length { get; set; } // stand-in only: seconds a play lasts (0, a blank stream: it ends on the next frame)
 		public new class MethodName : Resource.MethodName { }
 		public new class PropertyName : Resource.PropertyName { }
 		public new class SignalName : Resource.SignalName { }
@@ -36,6 +37,7 @@ namespace Godot
 		internal override void ProcessInternal(double delta, bool physics)
 		{
 			if (physics || !Playing || StreamPaused) return;
+			if ((_position += (float)delta) < (Stream?.Length ?? 0)) return;
 			Playing = false;
 			EmitSignal(SignalName.Finished);
 		}

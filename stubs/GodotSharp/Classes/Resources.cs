@@ -68,6 +68,9 @@ namespace Godot
 
 	public class PrimitiveMesh : Mesh
 	{
+		public PrimitiveMesh() => Surfaces.Add((new Array(), null));
+		public Material Material { get => Surfaces[0].Material; set => SurfaceSetMaterial(0, value); }
+
 		public new class MethodName : Mesh.MethodName { }
 		public new class PropertyName : Mesh.PropertyName { }
 		public new class SignalName : Mesh.SignalName { }

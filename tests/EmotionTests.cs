@@ -1,0 +1,278 @@
+using Godot;
+using System;
+using System.Linq;
+using Xunit;
+using Emo = EmotionManager.Emotion;
+
+// J17 emotions, J13 cosmetics and dress-up, J19 collectibles and shop (issue 8).
+public class EmotionTests
+{
+	const string CalmFilter = "uid://c0gqmd1r3iir2";
+
+	static void Until(Func<bool> done, int max = 1200)
+	{
+		for (int i = 0; i < max && !done(); i++) Boot.Step();
+		Assert.True(done());
+	}
+
+	static AudioStreamPlayer Sound(int id) => Boot.Tree.Root.GetNode<AudioManager>("AudioManager").sounds[id];
+
+	// A new game entering a plain scene; Init turns debug off in a release build.
+	static Node3D Start()
+	{
+		Boot.Start();
+		Flags.ResetData();
+		GameManager.debug = false;
+		Load.loading = false;
+		return Boot.Scene<Node3D>();
+	}
+
+	// A level scene with the HUD parts its scene gives: the UserInterface layer, the mood icon, the tinted materials.
+	static T Level<T>() where T : levelinit, new()
+	{
+		Start();
+		var level = new T { Name = typeof(T).Name };
+		var ui = new CanvasLayer { Name = "UserInterface" };
+		level.AddChild(ui);
+		var hud = ui.GetNode<GameUI>("GameUI");
+		hud.GetNode<HBoxContainer>("HBoxContainer").Material = new ShaderMaterial();
+		hud.GetNode<TextureRect>("SentchatTex").Material = new ShaderMaterial();
+		hud.GetNode<TextureRect>("HBoxContainer/HPMeter").Texture = new AtlasTexture();
+		hud.GetNode<TextureRect>("mood");
+		hud.GetNode<AnimationPlayer>("moodanimate");
+		Boot.Tree.CurrentScene = level;
+		Boot.Tree.Root.AddChild(level);
+		return level;
+	}
+
+	// The player as its scene gives it (the imported skin is a CompressedTexture2D).
+	static player Cat(Node level)
+	{
+		foreach (var skin in GameManager.skinsArray) ResourceLoader.Load<CompressedTexture2D>(skin);
+		var cat = new player();
+		cat.AddChild(cat.Equip = new Ability { Name = "Ability" });
+		cat.GetNode<MeshInstance3D>("RootNode/cu_cat/Skeleton3D/cu_cat_mesh").MaterialOverride = new StandardMaterial3D();
+		cat.GetNode<CosmeticParticles>("RootNode/cu_cat/Skeleton3D/BoneAttachment3D3/Cosmetic").DrawPass1 = new QuadMesh { Material = new StandardMaterial3D() };
+		cat.AddToGroup("Player");
+		level.AddChild(cat);
+		return cat;
+	}
+
+	static Node3D Touch()
+	{
+		var body = new Node3D();
+		body.AddToGroup("Player");
+		return body;
+	}
+
+	static byte Points(Emo e) => e switch
+	{
+		Emo.Happy => EmotionManager.hpoints, Emo.Anger => EmotionManager.apoints, Emo.Stress => EmotionManager.spoints,
+		Emo.Love => EmotionManager.lpoints, Emo.Zeal => EmotionManager.zpoints, _ => EmotionManager.npoints
+	};
+
+	[Fact]
+	public void MoodObjectRaisesItsEmotionAndTheHudFollows()
+	{
+		var level = Level<levelinit>();
+		var filter = level.GetNode<ColorRect>("UserInterface/GameUI/ScreenShader");
+		Assert.Equal(CalmFilter, filter.Material.ResourcePath);
+		var moods = level.GetChildren().OfType<moodObject>().ToList();
+		Assert.Equal(45, moods.Count);
+		var mood = moods.First(m => m.emotion != Emo.None);
+		mood.Call("_on_body_entered", Touch());
+		Assert.Equal(25, Points(mood.emotion));
+		Assert.Equal(mood.emotion, EmotionManager.domEmotion);
+		Assert.True(level.GetNode<TextureRect>("UserInterface/GameUI/mood").Visible);
+		Console.WriteLine($"DBG {mood.emotion} {EmotionManager.prevEmotion} {Boot.Tree.CurrentScene} {Engine.GetMainLoop() == Boot.Tree} {string.Join(",", Boot.Tree.Errors)}");
+		Assert.NotEqual(CalmFilter, filter.Material.ResourcePath);
+		Assert.Contains(Enumerable.Range(107, 6), id => Sound(id).Playing);
+		Boot.Step();
+		Assert.False(GodotObject.IsInstanceValid(mood));
+		Assert.Empty(Boot.Tree.Errors);
+	}
+
+	[Fact]
+	public void EmotionsSaturateAndTheStrongestDominates()
+	{
+		Start();
+		for (int i = 0; i < 12; i++) EmotionManager.increaseEmotion(Emo.Love, 25);
+		Assert.Equal(255, EmotionManager.lpoints); // saturates instead of wrapping
+		Assert.Equal(Emo.Love, EmotionManager.domEmotion);
+		EmotionManager.increaseEmotion(Emo.Zeal, 255);
+		Assert.Equal(Emo.Love, EmotionManager.domEmotion); // a tie keeps the first
+		EmotionManager.resetEmotions();
+		EmotionManager.npoints = 255; // as the beds leave it
+		EmotionManager.increaseEmotion(Emo.Stress, 100);
+		Assert.Equal(Emo.None, EmotionManager.domEmotion); // a calm reset outweighs a partial emotion
+		EmotionManager.increaseEmotion(Emo.Stress, 255);
+		Assert.Equal(Emo.Stress, EmotionManager.domEmotion);
+	}
+
+	[Fact]
+	public void BedClearsTheMoodAndReloadsTheLevel()
+	{
+		var level = Level<levelinit>();
+		level.SceneFilePath = "res://Scenes/Levels/Outside.tscn";
+		var bed = new EmotionReset();
+		var sfx = new AudioStreamPlayer();
+		var label = new Label3D { Visible = false };
+		bed.AddChild(sfx);
+		bed.AddChild(label);
+		bed.Set("sfx", sfx);
+		bed.Set("label", label);
+		level.AddChild(bed);
+		var cat = new player();
+		bed.Call("_on_subarea_body_entered", cat);
+		Assert.True(label.Visible);
+		bed.Call("_on_body_entered", cat); // calm already: nothing happens
+		Assert.False(sfx.Playing);
+		EmotionManager.increaseEmotion(Emo.Anger, 100);
+		bed.Call("_on_body_entered", cat);
+		Assert.Equal(new byte[] { 255, 0, 0, 0, 0, 0 }, new[] { EmotionManager.npoints, EmotionManager.hpoints, EmotionManager.apoints, EmotionManager.spoints, EmotionManager.lpoints, EmotionManager.zpoints });
+		Assert.Equal(Emo.None, EmotionManager.domEmotion);
+		Assert.Equal(CalmFilter, level.GetNode<ColorRect>("UserInterface/GameUI/ScreenShader").Material.ResourcePath);
+		Assert.True(sfx.Playing);
+		Until(() => Boot.Tree.RequestedScenePath == level.SceneFilePath);
+	}
+
+	[Fact]
+	public void DominantEmotionIsSavedAndLoadedWithTheSlot()
+	{
+		Start();
+		EmotionManager.increaseEmotion(Emo.Zeal, 50);
+		EmotionManager.increaseEmotion(Emo.Happy, 25);
+		Flags.SaveData();
+		Flags.ResetData();
+		Assert.Equal(Emo.None, EmotionManager.domEmotion); // a new game starts calm
+		Flags.loadData(Flags.saveSlot);
+		Assert.Equal(Emo.Zeal, EmotionManager.domEmotion);
+		Assert.Equal(25, EmotionManager.hpoints);
+	}
+
+	[Fact]
+	public void PickupsDressThePlayerAndTheMirrorShowsIt()
+	{
+		var level = Start();
+		GameManager.currSkin = 3;
+		var cat = Cat(level);
+		var skin = (StandardMaterial3D)cat.GetNode<MeshInstance3D>("RootNode/cu_cat/Skeleton3D/cu_cat_mesh").MaterialOverride;
+		Assert.Equal(GameManager.skinsArray[3], skin.AlbedoTexture.ResourcePath);
+		var hat = new HatPickup();
+		hat.Set("hat", (int)Hat.Hats.Tophat);
+		var glasses = new GlassesPickup();
+		glasses.Set("Type", 5);
+		var sparkle = new ParticlePickup();
+		sparkle.Set("particletype", (int)CosmeticParticles.ParticleType.Hex);
+		sparkle.GetNode<MeshInstance3D>("MeshInstance3D").Mesh = new QuadMesh { Material = new StandardMaterial3D() };
+		var pickups = new Node[] { hat, glasses, sparkle };
+		foreach (var p in pickups) level.AddChild(p);
+		foreach (var p in pickups) p.Call("_on_body_entered", cat);
+		Assert.Equal(new byte[] { 6, 3, 5 }, GameManager.CosmeticIds);
+		Assert.Equal(Hat.hatpaths[6], cat.hat.Mesh.ResourcePath);
+		Assert.Equal(Glasses.GlassesPaths[5], cat.glasses.Mesh.ResourcePath);
+		Assert.True(cat.particle.Emitting);
+		foreach (var p in pickups) p.Call("_on_body_entered", cat); // the same pickup takes it off
+		Assert.Equal(new byte[] { 0, 0, 0 }, GameManager.CosmeticIds);
+		Assert.False(cat.particle.Emitting);
+
+		var cam = new Camera3D();
+		var mirror = new Mirror { Position = new Vector3(0, 0, 3) };
+		mirror.Set("MirrorCam", cam);
+		level.AddChild(cam);
+		level.AddChild(mirror);
+		Boot.Step();
+		var eye = cat.GetCamPos();
+		Assert.Equal(new Vector3(eye.X, eye.Y, 6 - eye.Z), cam.GlobalPosition); // mirrored across z = 3
+		Assert.Equal((Vector2I)((Vector2)mirror.GetWindow().Size / 1.25f), mirror.GetNode<SubViewport>("SubViewport").Size);
+		Assert.Empty(Boot.Tree.Errors);
+	}
+
+	[Fact]
+	public void DressupShowsTheRoomAndStaringRevealsTheEmerod()
+	{
+		var level = Level<Dressup>();
+		level.Call("ShowRoom");
+		Assert.True(Sound(60).Playing);
+		Assert.True(level.GetNode<Node3D>("RoomEnterDoor").Visible);
+		var cat = Touch();
+		level.AddChild(cat);
+		var watch = new DressUpEvent { Position = new Vector3(0, 0, 10) };
+		level.AddChild(watch);
+		level.GetNode<Node3D>("Shards/Emerod").Visible = false;
+		level.GetNode<Node3D>("EmotionEvents/Skin").Visible = false;
+		watch.Call("_on_screen_entered");
+		Boot.Step(60 * 29);
+		Assert.False(level.GetNode<Node3D>("EmotionEvents/Skin").Visible);
+		Boot.Step(60 * 2);
+		Assert.True(level.GetNode<ColorRect>("UserInterface/ColorRect2").Visible);
+		Assert.True(level.GetNode<Node3D>("EmotionEvents/Skin").Visible);
+		Boot.Step(60 * 9);
+		Assert.False(level.GetNode<ColorRect>("UserInterface/ColorRect2").Visible);
+		Assert.True(level.GetNode<Node3D>("Shards/Emerod").Visible);
+		Assert.Empty(Boot.Tree.Errors);
+	}
+
+	[Fact]
+	public void EmerodCountsOnceSetsItsFlagAndIsSaved()
+	{
+		var level = Start();
+		var emerod = new Emerod();
+		emerod.Set("val", (int)Flags.Saves.OutdoorEmerod);
+		level.AddChild(emerod);
+		emerod.Call("_on_body_entered", Touch());
+		Assert.True(Sound(15).Playing);
+		Assert.Equal(1, GameManager.emerodcount);
+		Flags.ResetData();
+		Flags.loadData(Flags.saveSlot);
+		Assert.Equal(1, GameManager.emerodcount); // the pickup saved itself, count included
+		Assert.True(Flags.array[(int)Flags.Saves.OutdoorEmerod]);
+		var again = new Emerod();
+		again.Set("val", (int)Flags.Saves.OutdoorEmerod);
+		level.AddChild(again);
+		Boot.Step();
+		Assert.False(GodotObject.IsInstanceValid(again)); // a collected emerod is gone on the next visit
+	}
+
+	[Fact]
+	public void CoinHealsAndCountsAndTheMerchantSellsForCoins()
+	{
+		var level = Start();
+		var cat = new player();
+		cat.AddToGroup("Player");
+		player.hp = 2;
+		GameManager.col = 0;
+		var coin = new Coin();
+		level.AddChild(coin);
+		coin.Call("_on_body_entered", cat);
+		Assert.Equal(3, player.hp);
+		Assert.Equal(1, GameManager.col);
+		Assert.Equal(1, Flags.GetValue(Flags.TrackedValue.ColsCollected));
+		Assert.True(Sound(77).Playing);
+
+		var shop = new Merchant();
+		var sign = new Node3D { Visible = false };
+		var reward = new Node3D { Visible = false };
+		shop.Set("required", 2);
+		shop.Set("whatever", sign);
+		shop.Set("reward", reward);
+		shop.Set("save", (int)Flags.Saves.DidThing);
+		foreach (var n in new Node[] { sign, reward, shop }) level.AddChild(n);
+		shop.Call("_on_body_entered", cat);
+		Assert.True(sign.Visible);
+		Assert.Contains(new[] { 94, 95, 96 }, id => Sound(id).Playing);
+		shop.Call("_on_body_exited", cat);
+		Assert.False(sign.Visible);
+		Assert.Contains(new[] { 99, 100 }, id => Sound(id).Playing);
+		shop.Call("_on_body_entered", cat);
+		void Interact() { Input.ActionPress("interact"); Boot.Step(); Input.ActionRelease("interact"); Boot.Step(); }
+		Interact();
+		Assert.Equal(1, GameManager.col); // too few coins: nothing sold
+		Assert.False(reward.Visible);
+		GameManager.col = 5;
+		Interact();
+		Assert.Equal(3, GameManager.col);
+		Assert.True(reward.Visible);
+		Assert.Empty(Boot.Tree.Errors);
+	}
+}

@@ -1,0 +1,200 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Linq;
+using System.Threading;
+using Godot;
+using Riptide;
+using Xunit;
+
+// J8 multiplayer presence, sync and chat: the game's client and plain clients against the server stand-in in this process.
+public class NetworkTests : IDisposable
+{
+	readonly RelayStandIn.RelayServer relay = new RelayStandIn.RelayServer(0);
+	readonly List<Client> others = new List<Client>();
+	static readonly Dictionary<int, string> seen = new Dictionary<int, string>(); // what group-1 clients read of players in their channel 3
+	static readonly List<string> heard = new List<string>(); // chat lines group-1 clients got
+	levelinit level;
+
+	[MessageHandler(2, 1)]
+	static void Seen(Message m)
+	{
+		int id = m.GetInt();
+		if (m.GetInt() != 3) return;
+		m.GetInt();
+		int hat = m.GetInt();
+		m.GetInt(); m.GetInt();
+		seen[id] = m.GetString() + " hat " + hat;
+	}
+	[MessageHandler(5, 1)] static void Heard(Message m) => heard.Add(m.GetString());
+
+	// The game started as Init starts it, online, with the player's name and cosmetics.
+	void Game(string name, byte skin, byte hat)
+	{
+		Boot.Start();
+		KaiMultiplayer.address = "127.0.0.1:" + relay.Port;
+		KaiMultiplayer.ids.Clear(); KaiMultiplayer.peerinfo.Clear(); KaiMultiplayer.channels.Clear(); KaiMultiplayer.transforms.Clear();
+		seen.Clear(); heard.Clear();
+		Boot.Scene<Init>();
+		GameManager.username = name;
+		GameManager.currSkin = skin;
+		GameManager.CosmeticIds = new byte[] { hat, 0, 0 };
+		Until(() => KaiMultiplayer.client.IsConnected);
+		GameManager.offline = false; // Begin while connected
+	}
+
+	// A level scene on its channel, with the UserInterface layer its scene holds.
+	levelinit Level(int channel)
+	{
+		level = new levelinit { Name = "Level" };
+		level.Set("multiplayerchannel", channel);
+		var ui = new GameUI { Name = "GameUI" };
+		var bar = new HBoxContainer { Name = "HBoxContainer", Material = new ShaderMaterial() };
+		bar.AddChild(new TextureRect { Name = "HPMeter", Texture = new AtlasTexture() });
+		ui.AddChild(bar);
+		ui.AddChild(new TextureRect { Name = "SentchatTex", Material = new ShaderMaterial() });
+		level.AddChild(new CanvasLayer { Name = "UserInterface" });
+		level.GetNode("UserInterface").AddChild(ui);
+		Boot.Tree.CurrentScene = level;
+		Boot.Tree.Root.AddChild(level);
+		return level;
+	}
+
+	// Another player: a plain client speaking the game's protocol; group 1 runs the handlers above.
+	Client Other(string name, int hat, int channel, byte group, int version = 2)
+	{
+		var c = new Client();
+		c.Connect("127.0.0.1:" + relay.Port, 5, group, Message.Create(MessageSendMode.Unreliable).AddInt(version));
+		others.Add(c);
+		if (version != 2) return c;
+		Until(() => c.IsConnected);
+		c.Send(Message.Create(MessageSendMode.Unreliable, 8).AddString(name));
+		c.Send(Message.Create(MessageSendMode.Reliable, 1).AddInt(1).AddInt(hat).AddInt(0).AddInt(0));
+		c.Send(Message.Create(MessageSendMode.Unreliable, 4).AddInt(channel));
+		return c;
+	}
+
+	void Until(Func<bool> done)
+	{
+		var w = Stopwatch.StartNew();
+		while (!done())
+		{
+			Assert.True(w.ElapsedMilliseconds < 3000, "timed out");
+			relay.Update();
+			foreach (var c in others) c.Update();
+			Boot.Step();
+			Thread.Sleep(1);
+		}
+	}
+
+	NetworkPlayer Cat(int id) => level.GetChildren().OfType<NetworkPlayer>().FirstOrDefault(n => n.id == id && !n.IsQueuedForDeletion());
+	string Log => level.GetNode<RichTextLabel>("UserInterface/GameUI/SentChat").Text;
+
+	public void Dispose()
+	{
+		if (level != null && level.IsInsideTree()) Boot.Tree.Root.RemoveChild(level);
+		foreach (var c in others) c.Disconnect();
+		KaiMultiplayer.client?.Disconnect();
+		relay.Stop();
+		GameManager.offline = true;
+	}
+
+	[Fact]
+	public void TwoPlayersInChannelThreeSeeFollowAndChatWithEachOther()
+	{
+		Game("Mittens", 2, 4);
+		var b = Other("Tabby", 7, 3, 1);
+		var c = Other("Stray", 5, 1, 2);
+		Level(3);
+		Until(() => Cat(b.Id) != null && KaiMultiplayer.channels.ContainsKey(c.Id) && seen.ContainsKey(KaiMultiplayer.client.Id));
+
+		Assert.Contains(b.Id, KaiMultiplayer.ids);
+		Assert.Equal("Tabby", KaiMultiplayer.peerinfo[b.Id].name);
+		Assert.Equal(7, KaiMultiplayer.peerinfo[b.Id].hat);
+		Assert.Equal("Mittens hat 4", seen[KaiMultiplayer.client.Id]);
+		var cat = Cat(b.Id);
+		Assert.Equal((Hat.Hats)7, cat.curremotehat);
+		Assert.Equal("Tabby", cat.GetNode<Label3D>("UsernameLabel").Text);
+		// the player in channel 1 is known by its channel only
+		Assert.Equal(1, KaiMultiplayer.channels[c.Id]);
+		Assert.False(KaiMultiplayer.peerinfo.ContainsKey(c.Id));
+		Assert.Null(Cat(c.Id));
+
+		var pos = new Vector3(5, 1, -2);
+		b.Send(Message.Create(MessageSendMode.Unreliable, 3).AddFloat(5).AddFloat(1).AddFloat(-2).AddFloat(0).AddFloat(1.5f).AddFloat(0).AddFloat(0).AddFloat(0).AddFloat(1));
+		Until(() => cat.GlobalPosition.DistanceTo(pos) < 0.01f);
+		Assert.Equal(new Vector3(0, 0, 1), cat.looking);
+
+		// the chat box's text goes out on "send" and reaches the other player; its line reaches this GameUI
+		var ui = level.GetNode<GameUI>("UserInterface/GameUI");
+		ui._on_chat_focus();
+		ui.GetNode<LineEdit>("ChatInput").Text = "hello";
+		Input.ActionPress("send");
+		Boot.Step();
+		Input.ActionRelease("send");
+		b.Send(Message.Create(MessageSendMode.Unreliable, 10).AddString("mrrp"));
+		Until(() => heard.Contains("Mittens: hello") && Log.Contains("Tabby: mrrp"));
+		Assert.Equal("", ui.GetNode<LineEdit>("ChatInput").Text);
+
+		b.Disconnect();
+		Until(() => !KaiMultiplayer.peerinfo.ContainsKey(b.Id));
+		Boot.Step();
+		Assert.DoesNotContain(b.Id, KaiMultiplayer.ids);
+		Assert.False(GodotObject.IsInstanceValid(cat));
+		Assert.Contains(c.Id, KaiMultiplayer.ids);
+		Assert.Empty(Boot.Tree.Errors);
+	}
+
+	[Fact]
+	public void PlayersAlreadyInTheRoomAppearQuietlyAndALeaverComesBackAsNew()
+	{
+		Game("Mittens", 0, 0);
+		var b = Other("Tabby", 2, 3, 1);
+		var d = Other("Socks", 3, 3, 2);
+		Until(() => KaiMultiplayer.channels.GetValueOrDefault(b.Id) == 3 && KaiMultiplayer.channels.GetValueOrDefault(d.Id) == 3);
+		Level(3);
+		Until(() => Cat(b.Id) != null && Cat(d.Id) != null);
+		var cat = Cat(b.Id);
+		Boot.Step(100); // players found later than 1.5 s are announced
+		Assert.DoesNotContain("joined", Log);
+
+		b.Send(Message.Create(MessageSendMode.Unreliable, 2));
+		Until(() => KaiMultiplayer.channels[b.Id] != 3);
+		Boot.Step();
+		Assert.False(GodotObject.IsInstanceValid(cat));
+		Assert.Contains("Tabby[/b] left this room.", Log);
+		Assert.Equal(2, KaiMultiplayer.peerinfo[b.Id].hat); // left as it was
+
+		b.Send(Message.Create(MessageSendMode.Reliable, 1).AddInt(1).AddInt(9).AddInt(0).AddInt(0));
+		b.Send(Message.Create(MessageSendMode.Unreliable, 4).AddInt(3));
+		Until(() => Cat(b.Id) != null);
+		Assert.Equal((Hat.Hats)9, Cat(b.Id).curremotehat);
+		Assert.Contains("Tabby[/b] joined this room.", Log);
+		Assert.Empty(Boot.Tree.Errors);
+	}
+
+	[Fact]
+	public void AClientOfAnotherProtocolVersionIsRefusedAndTheGameKeepsTheReason()
+	{
+		Boot.Start();
+		KaiMultiplayer.address = "127.0.0.1:" + relay.Port;
+		ConnectionFailedEventArgs failed = null;
+		var old = Other("Old", 0, 3, 2, version: 1);
+		old.ConnectionFailed += (s, e) => failed = e;
+		Until(() => failed != null);
+		Assert.Equal(RejectReason.Rejected, failed.Reason);
+		Assert.Equal(1, failed.Message.GetInt());
+
+		// refused the same way by a server of another version, the game keeps the reason for the menus, goes offline and stops trying
+		relay.Server.CheckConnection = p => Message.Create(MessageSendMode.Reliable).AddInt(1);
+		KaiMultiplayer.rejectreason = 0;
+		Boot.Scene<Init>();
+		GameManager.offline = false;
+		Until(() => KaiMultiplayer.rejectreason == 1);
+		Assert.True(GameManager.offline);
+		var w = Stopwatch.StartNew();
+		Until(() => w.ElapsedMilliseconds > 1500);
+		Assert.True(KaiMultiplayer.client.IsNotConnected);
+		Assert.Empty(relay.Server.ClientIds);
+	}
+}

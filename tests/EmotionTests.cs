@@ -84,7 +84,6 @@ public class EmotionTests
 		Assert.Equal(25, Points(mood.emotion));
 		Assert.Equal(mood.emotion, EmotionManager.domEmotion);
 		Assert.True(level.GetNode<TextureRect>("UserInterface/GameUI/mood").Visible);
-		Console.WriteLine($"DBG {mood.emotion} {EmotionManager.prevEmotion} {Boot.Tree.CurrentScene} {Engine.GetMainLoop() == Boot.Tree} {string.Join(",", Boot.Tree.Errors)}");
 		Assert.NotEqual(CalmFilter, filter.Material.ResourcePath);
 		Assert.Contains(Enumerable.Range(107, 6), id => Sound(id).Playing);
 		Boot.Step();

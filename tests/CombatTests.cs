@@ -37,6 +37,8 @@ public class CombatTests
 		Load.loading = false;
 		GameManager.hascontrol = true;
 		GameManager.debug = false; // as Init leaves it in a release build
+		GameManager.offline = true;
+		GameManager.warppos = 0;
 		player.hp = 6;
 		return Boot.Scene<Node3D>();
 	}
@@ -180,6 +182,34 @@ public class CombatTests
 		Input.ParseInputEvent(new InputEventAction { Action = "meow", Pressed = true });
 		Boot.Step();
 		Input.ParseInputEvent(new InputEventAction { Action = "meow", Pressed = false });
+	}
+
+	[Fact]
+	public void CarMountsDrivesSteersAndDismounts()
+	{
+		var scene = Start();
+		var p = Player(scene);
+		var car = new CarVehicle();
+		scene.AddChild(car);
+		Boot.Step();
+		car.Call("_on_body_entered", p);
+		Assert.True(car.mounted && p.mounted);
+		Input.ActionPress("move_forward");
+		Input.ActionPress("move_left");
+		Boot.Step(30);
+		Assert.Equal(40, car.EngineForce);
+		Assert.True(car.Steering > 0.3f);
+		Input.ActionRelease("move_forward");
+		Input.ActionRelease("move_left");
+		Input.ActionPress("move_back");
+		Boot.Step();
+		Assert.True(car.EngineForce < 0);
+		Input.ActionRelease("move_back");
+		Input.ActionPress("jump");
+		Boot.Step();
+		Input.ActionRelease("jump");
+		Assert.False(car.mounted || p.mounted);
+		Assert.Equal(0, car.EngineForce);
 	}
 
 	[Fact]

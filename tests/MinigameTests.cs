@@ -36,6 +36,8 @@ public class MinigameTests
 		Load.loading = false;
 		GameManager.hascontrol = true;
 		GameManager.debug = false; // as Init leaves it in a release build
+		GameManager.offline = true;
+		GameManager.warppos = 0;
 		var scene = new T { Name = name };
 		Boot.Tree.CurrentScene = scene;
 		return scene;

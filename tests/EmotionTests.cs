@@ -38,7 +38,7 @@ public class EmotionTests
 		hud.GetNode<HBoxContainer>("HBoxContainer").Material = new ShaderMaterial();
 		hud.GetNode<TextureRect>("SentchatTex").Material = new ShaderMaterial();
 		hud.GetNode<TextureRect>("HBoxContainer/HPMeter").Texture = new AtlasTexture();
-		hud.GetNode<TextureRect>("mood");
+		hud.GetNode<TextureRect>("mood").Visible = false;
 		hud.GetNode<AnimationPlayer>("moodanimate");
 		Boot.Tree.CurrentScene = level;
 		Boot.Tree.Root.AddChild(level);

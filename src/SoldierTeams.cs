@@ -27,7 +27,6 @@ public partial class SoldierTeams : Node3D
 	[Export]
 	private byte periodicupdatetime;
 	public bool playerjoinedteam;
-	private SceneTreeTimer next;
 
 	/// <summary>
 	/// Collects every Soldier child into a team list by its redteam flag and hooks its Died signal
@@ -195,13 +194,9 @@ public partial class SoldierTeams : Node3D
 			}
 		}
 
-		// Re-arms itself; a call while the next refresh is pending (deaths, joins) starts no second
-		// chain.
-		if (next == null || next.TimeLeft <= 0)
-		{
-			next = GetTree().CreateTimer(periodicupdatetime);
-			next.Timeout += UpdateTargets;
-		}
+		// Re-arms itself, so each extra call (deaths, joins) starts another timer chain alongside
+		// the existing ones.
+		GetTree().CreateTimer(periodicupdatetime).Timeout += UpdateTargets;
 	}
 
 	//spawn player on team

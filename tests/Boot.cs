@@ -32,6 +32,24 @@ public static class Boot
 		return scene;
 	}
 
+	// The level's UserInterface layer with the GameUI its scene holds (materials, atlas textures, the mood icon).
+	public static GameUI Hud(Node level)
+	{
+		var ui = new GameUI { Name = "GameUI" };
+		var bar = new HBoxContainer { Name = "HBoxContainer", Material = new ShaderMaterial() };
+		ui.AddChild(bar);
+		bar.AddChild(new Control { Name = "Ability" });
+		bar.GetChild(0).AddChild(new TextureRect { Name = "abilityrect", Texture = new AtlasTexture() });
+		bar.AddChild(new TextureRect { Name = "HPMeter", Texture = new AtlasTexture() });
+		ui.AddChild(new TextureRect { Name = "SentchatTex", Material = new ShaderMaterial() });
+		ui.AddChild(new TextureRect { Name = "mood", Visible = false });
+		ui.AddChild(new AnimationPlayer { Name = "moodanimate" });
+		var layer = new CanvasLayer { Name = "UserInterface" };
+		layer.AddChild(ui);
+		level.AddChild(layer);
+		return ui;
+	}
+
 	public static void Step(int frames = 1)
 	{
 		for (int i = 0; i < frames; i++) Tree.Step(1.0 / 60);

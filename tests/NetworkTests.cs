@@ -48,13 +48,7 @@ public class NetworkTests : IDisposable
 	{
 		level = new levelinit { Name = "Level" };
 		level.Set("multiplayerchannel", channel);
-		var ui = new GameUI { Name = "GameUI" };
-		var bar = new HBoxContainer { Name = "HBoxContainer", Material = new ShaderMaterial() };
-		bar.AddChild(new TextureRect { Name = "HPMeter", Texture = new AtlasTexture() });
-		ui.AddChild(bar);
-		ui.AddChild(new TextureRect { Name = "SentchatTex", Material = new ShaderMaterial() });
-		level.AddChild(new CanvasLayer { Name = "UserInterface" });
-		level.GetNode("UserInterface").AddChild(ui);
+		Boot.Hud(level);
 		Boot.Tree.CurrentScene = level;
 		Boot.Tree.Root.AddChild(level);
 		return level;

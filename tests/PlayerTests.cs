@@ -76,7 +76,7 @@ public class PlayerTests
 	{
 		var p = Cat();
 		// The picture death shows goes to the level's GameUI mood rect, which its scene holds.
-		typeof(GameUI).GetField("mooddisp", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, new TextureRect());
+		Boot.Hud(level);
 		var foe = Add(new Node3D());
 		var hurt = Listen(103);
 		var lost = Listen(13);

@@ -10,20 +10,11 @@ public class ServicesTests
 	static AudioManager Audio => Boot.Tree.Root.GetNode<AudioManager>("AudioManager");
 	static AudioStreamPlayer Sound(int id) => Audio.sounds[id];
 
-	// A level with its UserInterface layer and the GameUI the scene would hold (materials and atlas textures).
+	// A level with its UserInterface layer and the GameUI the scene would hold, with the pause menu hidden.
 	static GameUI Hud(string level = "Outside")
 	{
 		var root = new Node3D { Name = level, SceneFilePath = "res://Scenes/Levels/" + level + ".tscn" };
-		var layer = new CanvasLayer { Name = "UserInterface" };
-		var ui = new GameUI { Name = "GameUI" };
-		root.AddChild(layer);
-		layer.AddChild(ui);
-		var bar = new HBoxContainer { Name = "HBoxContainer", Material = new ShaderMaterial() };
-		ui.AddChild(bar);
-		bar.AddChild(new Control { Name = "Ability" });
-		bar.GetChild(0).AddChild(new TextureRect { Name = "abilityrect", Texture = new AtlasTexture() });
-		bar.AddChild(new TextureRect { Name = "HPMeter", Texture = new AtlasTexture() });
-		ui.AddChild(new TextureRect { Name = "SentchatTex", Material = new ShaderMaterial() });
+		var ui = Boot.Hud(root);
 		ui.AddChild(new VBoxContainer { Name = "PauseMenu", Visible = false });
 		ui.AddChild(new Label { Name = "Emerods", Visible = false });
 		Boot.Tree.CurrentScene = root;

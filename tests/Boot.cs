@@ -33,9 +33,11 @@ public static class Boot
 	}
 
 	// The level's UserInterface layer with the GameUI its scene holds (materials, atlas textures, the mood icon).
-	public static GameUI Hud(Node level)
+	public static GameUI Hud(Node level) => Hud<GameUI>(level);
+
+	public static T Hud<T>(Node level) where T : GameUI, new()
 	{
-		var ui = new GameUI { Name = "GameUI" };
+		var ui = new T { Name = "GameUI" };
 		var bar = new HBoxContainer { Name = "HBoxContainer", Material = new ShaderMaterial() };
 		ui.AddChild(bar);
 		bar.AddChild(new Control { Name = "Ability" });

@@ -237,7 +237,7 @@ public class DialogueTests
 			creator.Call("_on_body_entered", cat);
 			return ui.GetChildren().OfType<luci>().Last();
 		}
-		var hints = new Godot.Collections.Dictionary<Flags.Saves, string> { { Flags.Saves.KilledLover, "LucyRandom2" } };
+		var hints = new Godot.Collections.Dictionary<Flags.Saves, string> { { Flags.Saves.VisitedFactory, "LucyRandom2" } };
 		var lucy = Meet(hints);
 		Assert.Equal("LucyIntro", lucy.key);
 		Assert.True(Flags.array[(int)Flags.Saves.MetLuci]);
@@ -245,7 +245,7 @@ public class DialogueTests
 		Assert.Equal("Hi, I'm Lucy! I pop up now and then with a hint.", lucy.GetNode<RichTextLabel>("NinePatchRect/textbox").Text);
 		Until(() => !GodotObject.IsInstanceValid(lucy));
 		Assert.Equal("LucyRandom2", Meet(hints).key);
-		Flags.array[(int)Flags.Saves.KilledLover] = true;
+		Flags.array[(int)Flags.Saves.VisitedFactory] = true; // the hint is for a step not yet done
 		Assert.StartsWith("LucyRandom", Meet(hints).key);
 		Assert.Empty(Boot.Tree.Errors);
 	}

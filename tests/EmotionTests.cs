@@ -27,19 +27,12 @@ public class EmotionTests
 		return Boot.Scene<Node3D>();
 	}
 
-	// A level scene with the HUD parts its scene gives: the UserInterface layer, the mood icon, the tinted materials.
+	// A level scene with the HUD its scene gives.
 	static T Level<T>() where T : levelinit, new()
 	{
 		Start();
 		var level = new T { Name = typeof(T).Name };
-		var ui = new CanvasLayer { Name = "UserInterface" };
-		level.AddChild(ui);
-		var hud = ui.GetNode<GameUI>("GameUI");
-		hud.GetNode<HBoxContainer>("HBoxContainer").Material = new ShaderMaterial();
-		hud.GetNode<TextureRect>("SentchatTex").Material = new ShaderMaterial();
-		hud.GetNode<TextureRect>("HBoxContainer/HPMeter").Texture = new AtlasTexture();
-		hud.GetNode<TextureRect>("mood").Visible = false;
-		hud.GetNode<AnimationPlayer>("moodanimate");
+		Boot.Hud(level);
 		Boot.Tree.CurrentScene = level;
 		Boot.Tree.Root.AddChild(level);
 		return level;
@@ -231,6 +224,13 @@ public class EmotionTests
 		level.AddChild(again);
 		Boot.Step();
 		Assert.False(GodotObject.IsInstanceValid(again)); // a collected emerod is gone on the next visit
+		var key = new SKKey();
+		level.AddChild(key);
+		int got = 0;
+		key.Collected += () => got++;
+		key.Call("_on_body_entered", Touch());
+		key.Call("_on_body_entered", Touch());
+		Assert.Equal(1, got);
 	}
 
 	[Fact]

@@ -45,18 +45,6 @@ public class MinigameTests
 
 	static void Enter(Node scene) => Boot.Tree.Root.AddChild(scene);
 
-	// The HUD with the parts its scene holds, in the level's UserInterface layer.
-	static T Hud<T>(Node level) where T : GameUI, new()
-	{
-		var hud = new T { Name = "GameUI" };
-		hud.AddChild(new TextureRect { Name = "mood" });
-		hud.AddChild(new HBoxContainer { Name = "HBoxContainer", Material = new ShaderMaterial() });
-		hud.AddChild(new TextureRect { Name = "SentchatTex", Material = new ShaderMaterial() });
-		var ui = new CanvasLayer { Name = "UserInterface" };
-		ui.AddChild(hud);
-		level.AddChild(ui);
-		return hud;
-	}
 
 	// The CTF world: the manager with the AI goal, the AI, the flag and the home goal, as its scene holds them.
 	static (CtfManager, CTFAI, CTFGoal, CTFGoal, player) Ctf()
@@ -264,7 +252,7 @@ public class MinigameTests
 			scene.AddChild(me);
 			var enemy = new CSEnemy { Position = new Vector3(0, 0, -40) };
 			scene.AddChild(enemy);
-			var ui = Hud<CsGameUi>(scene);
+			var ui = Boot.Hud<CsGameUi>(scene);
 			Enter(scene);
 			Assert.Empty(Boot.Tree.Errors);
 			var bar = ui.GetNode<TextureProgressBar>("HBoxContainer/CSHp");
@@ -375,7 +363,7 @@ public class MinigameTests
 	{
 		var c = Scene<chess>("chess");
 		var p = Player(c);
-		Hud<GameUI>(c);
+		Boot.Hud(c);
 		var door = new Node3D { Visible = false };
 		c.AddChild(door);
 		c.Set("ledoor", door);

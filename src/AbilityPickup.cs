@@ -9,7 +9,6 @@ public partial class AbilityPickup : Area3D
 	[Export] private Mesh ablmodel;
 	[Export] private string key = string.Empty;
 	[Export] private float model_scale = 1.0f;
-	private bool initready;
 	[Export]
 	private bool refresh { get => true; set => _Ready(); }
 	private PackedScene dialogbox;
@@ -22,7 +21,6 @@ public partial class AbilityPickup : Area3D
 		if (!Engine.IsEditorHint() && Ability.unlocked.Contains(whichability))
 		{
 			QueueFree();
-			initready = true;
 		}
 
 		Mesh = GetNode<MeshInstance3D>("MeshInstance3D");

@@ -167,13 +167,13 @@ public partial class AudioManager : Node
 		EmitSignal(SignalName.AudioAlert, Position);
 	}
 
+	// Sounds named by older level scripts, on the Ids entries closest to them.
+	public enum City { GetLedgeSound = Ids.Paper, SquareOnTheMap = Ids.Key, MonagainerLeon = Ids.Clapping }
+	public enum Sound { Maze = Ids.Success, Burn = Ids.BigExplosion }
 	/// <summary>
 	/// Each value is an index into sounds, so it must match that node's position among the
 	/// children. Setting stress8 to 138 fixes the count from that point on.
 	/// </summary>
-	// Sounds named by older level scripts, on the Ids entries closest to them.
-	public enum City { GetLedgeSound = Ids.Paper, SquareOnTheMap = Ids.Key, MonagainerLeon = Ids.Clapping }
-	public enum Sound { Maze = Ids.Success, Burn = Ids.BigExplosion }
 	public enum Ids : UInt16
 	{
 		PrankReaction,

@@ -375,6 +375,7 @@ public partial class Options : Control
 
 	private void _on_dcg_toggled(bool toggle)
 	{
+		KaiMultiplayer.internalserver = toggle;
 		Flags.array[20] = toggle;
 		// The description follows Flags.array[20], the same flag _Ready uses to set the button.
 		if(Flags.array[20])

@@ -36,7 +36,7 @@ public partial class Warp : Area3D
 			warping = true;
 			GameManager.warppos = warppos;
 			var load = GetNode<Load>("/root/Load");
-			if (!Load.loading) load.LoadScene(path, true);
+			load.LoadScene(path, true);
 		}
 		else
 		{

@@ -23,13 +23,65 @@ public static class Boot
 
 	static string Here([CallerFilePath] string path = null) => path;
 
-	// Makes a new script node the current scene, as a scene change would.
-	public static T Scene<T>() where T : Node, new()
+	// A new game as Init leaves it in a release build: offline, full hp, in control, no load running.
+	public static void NewGame()
 	{
-		var scene = new T();
+		Start();
+		Flags.ResetData();
+		Load.loading = false;
+		GameManager.hascontrol = true;
+		GameManager.debug = false;
+		GameManager.offline = true;
+		GameManager.warppos = 0;
+		player.hp = 6;
+	}
+
+	// Makes a new script node the current scene, as a scene change would.
+	public static T Scene<T>() where T : Node, new() => Enter(new T());
+
+	public static T Enter<T>(T scene) where T : Node
+	{
 		Tree.CurrentScene = scene;
 		Tree.Root.AddChild(scene);
 		return scene;
+	}
+
+	// The player as its scene holds it: the skin texture and mesh, the Ability child as Equip, group Player, on the floor.
+	public static player Player(Node parent)
+	{
+		ResourceLoader.Load<CompressedTexture2D>(GameManager.skinsArray[GameManager.currSkin]);
+		var p = new player();
+		p.GetNode<MeshInstance3D>("RootNode/cu_cat/Skeleton3D/cu_cat_mesh").MaterialOverride = new StandardMaterial3D();
+		p.Equip = new Ability { Name = "Ability" };
+		p.AddChild(p.Equip);
+		p.AddToGroup("Player");
+		p.OnFloor = true;
+		parent.AddChild(p);
+		return p;
+	}
+
+	public static AudioManager Audio => Tree.Root.GetNode<AudioManager>("AudioManager");
+	public static AudioStreamPlayer Sound(int id) => Audio.sounds[id];
+
+	// Counts the ends of plays of sound id (a played sound finishes on the next frame).
+	public static Func<int> Heard(int id)
+	{
+		int n = 0;
+		Sound(id).Finished += () => n++;
+		return () => n;
+	}
+
+	public static void Press(string action, int frames = 1)
+	{
+		Input.ActionPress(action);
+		Step(frames);
+		Input.ActionRelease(action);
+	}
+
+	public static void Until(Func<bool> done, int max = 1200)
+	{
+		for (int i = 0; i < max && !done(); i++) Step();
+		Assert.True(done());
 	}
 
 	// The level's UserInterface layer with the GameUI its scene holds (materials, atlas textures, the mood icon).

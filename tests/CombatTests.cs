@@ -5,41 +5,9 @@ using Xunit;
 // Issue 11: J16 enemies and hazards, J20 vehicles, J29 horror and traps.
 public class CombatTests
 {
-	// The player as its scene would hold it: the skin mesh, the tool node, the Player group.
-	static player Player(Node parent)
-	{
-		// The skin is a texture, as its import says.
-		ResourceLoader.Load<CompressedTexture2D>(GameManager.skinsArray[GameManager.currSkin]);
-		var p = new player();
-		p.GetNode<MeshInstance3D>("RootNode/cu_cat/Skeleton3D/cu_cat_mesh").MaterialOverride = new StandardMaterial3D();
-		p.Equip = new Ability { Name = "Ability" };
-		p.AddChild(p.Equip);
-		p.AddToGroup("Player");
-		p.OnFloor = true;
-		parent.AddChild(p);
-		return p;
-	}
-
-	static AudioManager Audio => (AudioManager)Boot.Tree.Root.GetNode("AudioManager");
-
-	// Counts the ends of plays of sound id.
-	static System.Func<int> Heard(int id)
-	{
-		int n = 0;
-		Audio.sounds[id].Finished += () => n++;
-		return () => n;
-	}
-
 	static Node3D Start()
 	{
-		Boot.Start();
-		Flags.ResetData();
-		Load.loading = false;
-		GameManager.hascontrol = true;
-		GameManager.debug = false; // as Init leaves it in a release build
-		GameManager.offline = true;
-		GameManager.warppos = 0;
-		player.hp = 6;
+		Boot.NewGame();
 		return Boot.Scene<Node3D>();
 	}
 
@@ -47,7 +15,7 @@ public class CombatTests
 	public void EnemyWandersChasesBitesAndDies()
 	{
 		var scene = Start();
-		var p = Player(scene);
+		var p = Boot.Player(scene);
 		var e = new Enemy { Position = new Vector3(10, 0, 0) };
 		var anim = new AnimationPlayer { Name = "AnimationPlayer" };
 		var ray = new RayCast3D();
@@ -111,7 +79,7 @@ public class CombatTests
 	public void TrashSpinnerSpraysMissilesThatKnockThePlayer()
 	{
 		var scene = Start();
-		var p = Player(scene);
+		var p = Boot.Player(scene);
 		var spinner = new TrashSpinner();
 		scene.AddChild(spinner);
 		Boot.Step(7);
@@ -141,7 +109,7 @@ public class CombatTests
 	public void VehicleMountsDrivesFliesAndDismounts()
 	{
 		var scene = Start();
-		var p = Player(scene);
+		var p = Boot.Player(scene);
 		var v = Vehicle<Airship>(scene, false);
 		p.Equip.activeability = Ability.Equip.Sword;
 		Boot.Step();
@@ -162,9 +130,7 @@ public class CombatTests
 		Input.ActionRelease("down");
 		Input.ActionRelease("move_forward");
 
-		Input.ActionPress("jump");
-		Boot.Step();
-		Input.ActionRelease("jump");
+		Boot.Press("jump");
 		Assert.False(v.mounted || p.mounted);
 		Assert.Equal(Ability.Equip.Sword, p.Equip.activeability);
 		Assert.Equal(12.5f, p.Velocity.Y, 1);
@@ -188,7 +154,7 @@ public class CombatTests
 	public void CarMountsDrivesSteersAndDismounts()
 	{
 		var scene = Start();
-		var p = Player(scene);
+		var p = Boot.Player(scene);
 		var car = new CarVehicle();
 		scene.AddChild(car);
 		Boot.Step();
@@ -205,9 +171,7 @@ public class CombatTests
 		Boot.Step();
 		Assert.True(car.EngineForce < 0);
 		Input.ActionRelease("move_back");
-		Input.ActionPress("jump");
-		Boot.Step();
-		Input.ActionRelease("jump");
+		Boot.Press("jump");
 		Assert.False(car.mounted || p.mounted);
 		Assert.Equal(0, car.EngineForce);
 	}
@@ -216,7 +180,7 @@ public class CombatTests
 	public void RocketVehicleAndTankFireMissiles()
 	{
 		var scene = Start();
-		var p = Player(scene);
+		var p = Boot.Player(scene);
 		var rocket = Vehicle<RocketVehicle>(scene, false);
 		Boot.Step();
 		rocket.Call("_on_body_entered", p);
@@ -229,21 +193,15 @@ public class CombatTests
 		var tank = Vehicle<RocketTank>(scene);
 		Boot.Step();
 		tank.Call("_on_body_entered", p);
-		Input.ActionPress("meow");
-		Boot.Step();
-		Input.ActionRelease("meow");
+		Boot.Press("meow");
 		var shots = scene.GetChildren().OfType<MCMissile>().ToList();
 		Assert.Single(shots);
 		Assert.False(shots[0].redteam);
 		// The 3 s cooldown holds the next shot.
-		Input.ActionPress("meow");
-		Boot.Step();
-		Input.ActionRelease("meow");
+		Boot.Press("meow");
 		Assert.Single(scene.GetChildren().OfType<MCMissile>());
 		Boot.Step(181);
-		Input.ActionPress("meow");
-		Boot.Step();
-		Input.ActionRelease("meow");
+		Boot.Press("meow");
 		Assert.Equal(2, scene.GetChildren().OfType<MCMissile>().Count());
 	}
 
@@ -251,13 +209,13 @@ public class CombatTests
 	public void MechDropOffTakesTheMech()
 	{
 		var scene = Start();
-		var p = Player(scene);
+		var p = Boot.Player(scene);
 		var mech = Vehicle<MechVehicle>(scene);
 		mech.AddToGroup("Mech");
 		var site = new MechPickupSite();
 		scene.AddChild(site);
 		var ufo = site.GetNode<Node3D>("Fighterjet");
-		var took = Heard(26);
+		var took = Boot.Heard(26);
 		Boot.Step();
 		mech.Call("_on_body_entered", p);
 		site.Call("_on_body_entered", mech);
@@ -287,7 +245,7 @@ public class CombatTests
 	public void BeastSendsThePlayerToAFakeLevel()
 	{
 		var scene = Start();
-		var p = Player(scene);
+		var p = Boot.Player(scene);
 		var beast = new Beast { Position = new Vector3(0, 0, 30) };
 		scene.AddChild(beast);
 		Boot.Step();
@@ -311,7 +269,7 @@ public class CombatTests
 	public void EscapeEmerodFreesAndLeaves()
 	{
 		var scene = Start();
-		var p = Player(scene);
+		var p = Boot.Player(scene);
 		Flags.array[(int)Flags.Saves.Trapped] = true;
 		var gem = new EscapeEmerod();
 		gem.Set("EscapeTo", "res://Scenes/Home.tscn");
@@ -330,18 +288,17 @@ public class CombatTests
 	{
 		Start();
 		var swamp = new Swamp();
-		var p = Player(swamp);
+		var p = Boot.Player(swamp);
 		var monster = new CuCatMonster();
 		monster.Set("Animatior", new AnimationPlayer());
 		swamp.AddChild(monster);
-		Boot.Tree.CurrentScene = swamp;
-		Boot.Tree.Root.AddChild(swamp);
+		Boot.Enter(swamp);
 		Assert.Equal(Ability.Equip.Flashlight, p.Equip.activeability);
 		int caught = 0;
 		monster.CaughtPlayer += () => caught++;
 		monster.CaughtPlayer += swamp.Jumpscare;
 
-		Audio.AudioAlertHeard(new Vector3(4, 0, 7));
+		Boot.Audio.AudioAlertHeard(new Vector3(4, 0, 7));
 		Assert.Equal(new Vector3(4, 0, 7), monster.GetNode<NavigationAgent3D>("NavigationAgent3D").TargetPosition);
 
 		monster.Call("_on_attack_area_body_entered", p);
@@ -358,14 +315,11 @@ public class CombatTests
 	public void GigglerSlowsCarriesOnceAndLetsGo()
 	{
 		var scene = Start();
-		var p = Player(scene);
-		p.OnFloor = true;
+		var p = Boot.Player(scene);
 		var g = new Giggler { Position = new Vector3(0, 0, 1) };
 		scene.AddChild(g);
 		g.Call("_on_body_entered", p);
-		Input.ActionPress("move_right");
-		Boot.Step(120);
-		Input.ActionRelease("move_right");
+		Boot.Press("move_right", 120);
 		Assert.True(p.Velocity.X < 5.6f, "an entered giggler slows the player");
 		g.Call("_on_body_exited", p);
 		g.Call("_on_body_entered", p);
@@ -387,10 +341,10 @@ public class CombatTests
 	public void StalkerAppearsBehindThePlayer()
 	{
 		var scene = Start();
-		var p = Player(scene);
+		var p = Boot.Player(scene);
 		var stalker = new Creepyfollower();
 		scene.AddChild(stalker);
-		var step = Heard(105);
+		var step = Boot.Heard(105);
 		Boot.Step(2);
 		var copies = stalker.GetChildren().OfType<MeshInstance3D>().Where(m => m.Visible && m.Name != "MeshInstance3D").ToList();
 		Assert.Single(copies);

@@ -11,8 +11,7 @@ public class DialogueTests
 	// A level with the UserInterface layer its scene holds.
 	static Node3D Level()
 	{
-		Boot.Start();
-		Flags.ResetData();
+		Boot.NewGame();
 		GameManager.username = "Ann";
 		var level = Boot.Scene<Node3D>();
 		ui = new CanvasLayer { Name = "UserInterface" };
@@ -20,17 +19,9 @@ public class DialogueTests
 		return level;
 	}
 
-	static void Until(Func<bool> done, int max = 1200)
-	{
-		for (int i = 0; i < max && !done(); i++) Boot.Step();
-		Assert.True(done());
-	}
-
 	static void Meow()
 	{
-		Input.ActionPress("meow");
-		Boot.Step();
-		Input.ActionRelease("meow");
+		Boot.Press("meow");
 		Boot.Step();
 	}
 
@@ -46,7 +37,7 @@ public class DialogueTests
 	static string Line(DialogBox box)
 	{
 		var text = box.GetNode<RichTextLabel>("Text");
-		Until(() => text.Text != "" && text.VisibleCharacters >= text.Text.Length);
+		Boot.Until(() => text.Text != "" && text.VisibleCharacters >= text.Text.Length);
 		Boot.Step(3);
 		return text.Text;
 	}
@@ -55,25 +46,24 @@ public class DialogueTests
 	public void BoxShowsLinesOnMeowRunsCommandsAndCloses()
 	{
 		Level();
-		var audio = Boot.Tree.Root.GetNode<AudioManager>("AudioManager");
-		int success = 0, done = 0;
-		audio.sounds[(int)AudioManager.Ids.Success].Finished += () => success++;
+		var success = Boot.Heard((int)AudioManager.Ids.Success);
+		int done = 0;
 		var box = Box("Intro");
 		box.Done += () => done++;
 		Boot.Step();
 		Assert.False(GameManager.hascontrol);
 		Assert.Equal("Hello, Ann! Welcome outside.", Line(box));
 		Assert.Equal("[b]Guide[/b]", box.GetNode<RichTextLabel>("Name").Text);
-		Assert.Equal(0, success);
+		Assert.Equal(0, success());
 		Meow();
-		Assert.Equal(1, success);
+		Assert.Equal(1, success());
 		Assert.Equal("", box.GetNode<RichTextLabel>("Text").Text); // WAIT%0.5 holds
 		Meow();
 		Assert.Equal("Press meow to talk to others.", Line(box));
 		Assert.False(GameManager.hascontrol);
 		Meow();
 		Assert.Equal(1, done);
-		Until(() => !GodotObject.IsInstanceValid(box));
+		Boot.Until(() => !GodotObject.IsInstanceValid(box));
 		Assert.True(GameManager.hascontrol);
 		Assert.Empty(Boot.Tree.Errors);
 	}
@@ -118,7 +108,7 @@ public class DialogueTests
 			Assert.Equal(likes, Flags.array[(int)Flags.Saves.LikesKittens]);
 			Meow(); // SWAPKEY is the last line: the NPC takes the key and the box closes
 			Assert.Equal("OutdoorBye", npc.dialogKey);
-			Until(() => !GodotObject.IsInstanceValid(box));
+			Boot.Until(() => !GodotObject.IsInstanceValid(box));
 			npc.QueueFree();
 		}
 		Assert.Empty(Boot.Tree.Errors);
@@ -141,14 +131,14 @@ public class DialogueTests
 			Line(box);
 			Meow();
 			Assert.Equal(new[] { signal }, fired);
-			Until(() => !GodotObject.IsInstanceValid(box) && npc.state == DialogNPC.State.Default);
+			Boot.Until(() => !GodotObject.IsInstanceValid(box) && npc.state == DialogNPC.State.Default);
 			Assert.True(GameManager.hascontrol);
 			npc.Call("NpcInteract"); // talks again with a fresh box
 			Assert.Equal(DialogNPC.State.Talking, npc.state);
 			box = ui.GetChildren().OfType<DialogBox>().Single();
 			Line(box);
 			Meow();
-			Until(() => !GodotObject.IsInstanceValid(box) && npc.state == DialogNPC.State.Default);
+			Boot.Until(() => !GodotObject.IsInstanceValid(box) && npc.state == DialogNPC.State.Default);
 			npc.QueueFree();
 		}
 		Assert.Empty(Boot.Tree.Errors);
@@ -168,7 +158,7 @@ public class DialogueTests
 		level.AddChild(follower);
 		var agent = wanderer.GetNode<NavigationAgent3D>("NavigationAgent3D");
 		agent.Connect("velocity_computed", new Callable(wanderer, "_on_vel"));
-		Until(() => agent.TargetPosition != Vector3.Zero, 600);
+		Boot.Until(() => agent.TargetPosition != Vector3.Zero, 600);
 		Assert.True(Math.Abs(agent.TargetPosition.X - 100) <= 20 && Math.Abs(agent.TargetPosition.Z - 100) <= 20);
 		var from = wanderer.Position;
 		for (int i = 0; i < 30; i++) { agent.EmitSignal("velocity_computed", agent.Velocity); Boot.Step(); }
@@ -204,7 +194,7 @@ public class DialogueTests
 		Assert.True(npc.GetNode<AudioStreamPlayer3D>("AudioStreamPlayer3D").Playing);
 		npc.takeDamage(hitter, 1);
 		Assert.Equal(1, deaths);
-		Until(() => !GodotObject.IsInstanceValid(npc), 200); // fades out, then is freed
+		Boot.Until(() => !GodotObject.IsInstanceValid(npc), 200); // fades out, then is freed
 		var copy = spawner.GetChildren().OfType<DialogNPC>().Single();
 		Assert.Equal(2, copy.hp);
 
@@ -215,8 +205,8 @@ public class DialogueTests
 		level.AddChild(ghost);
 		ghost.takeDamage(hitter, 1);
 		Assert.Equal(DialogNPC.State.Dead, ghost.state);
-		Until(() => ghost.GlobalPosition.Y == 9999f, 200);
-		Until(() => ghost.GlobalPosition == new Vector3(3, 0, 4), 400);
+		Boot.Until(() => ghost.GlobalPosition.Y == 9999f, 200);
+		Boot.Until(() => ghost.GlobalPosition == new Vector3(3, 0, 4), 400);
 		Assert.Equal(1, ghost.hp);
 		Assert.Equal(DialogNPC.State.Default, ghost.state);
 		Assert.Empty(Boot.Tree.Errors);
@@ -226,7 +216,6 @@ public class DialogueTests
 	public void LucyGivesIntroOnceThenFlagHintThenRandomHint()
 	{
 		var level = Level();
-		var audio = Boot.Tree.Root.GetNode<AudioManager>("AudioManager");
 		var cat = new player();
 		cat.AddToGroup("Player");
 		luci Meet(Godot.Collections.Dictionary<Flags.Saves, string> responses)
@@ -241,9 +230,9 @@ public class DialogueTests
 		var lucy = Meet(hints);
 		Assert.Equal("LucyIntro", lucy.key);
 		Assert.True(Flags.array[(int)Flags.Saves.MetLuci]);
-		Assert.True(audio.sounds[(int)AudioManager.Ids.MusLuci].Playing);
+		Assert.True(Boot.Sound((int)AudioManager.Ids.MusLuci).Playing);
 		Assert.Equal("Hi, I'm Lucy! I pop up now and then with a hint.", lucy.GetNode<RichTextLabel>("NinePatchRect/textbox").Text);
-		Until(() => !GodotObject.IsInstanceValid(lucy));
+		Boot.Until(() => !GodotObject.IsInstanceValid(lucy));
 		Assert.Equal("LucyRandom2", Meet(hints).key);
 		Flags.array[(int)Flags.Saves.VisitedFactory] = true; // the hint is for a step not yet done
 		Assert.StartsWith("LucyRandom", Meet(hints).key);

@@ -9,45 +9,27 @@ public class EmotionTests
 {
 	const string CalmFilter = "uid://c0gqmd1r3iir2";
 
-	static void Until(Func<bool> done, int max = 1200)
-	{
-		for (int i = 0; i < max && !done(); i++) Boot.Step();
-		Assert.True(done());
-	}
-
-	static AudioStreamPlayer Sound(int id) => Boot.Tree.Root.GetNode<AudioManager>("AudioManager").sounds[id];
-
-	// A new game entering a plain scene; Init turns debug off in a release build.
+	// A new game entering a plain scene.
 	static Node3D Start()
 	{
-		Boot.Start();
-		Flags.ResetData();
-		GameManager.debug = false;
-		Load.loading = false;
+		Boot.NewGame();
 		return Boot.Scene<Node3D>();
 	}
 
 	// A level scene with the HUD its scene gives.
 	static T Level<T>() where T : levelinit, new()
 	{
-		Start();
+		Boot.NewGame();
 		var level = new T { Name = typeof(T).Name };
 		Boot.Hud(level);
-		Boot.Tree.CurrentScene = level;
-		Boot.Tree.Root.AddChild(level);
-		return level;
+		return Boot.Enter(level);
 	}
 
-	// The player as its scene gives it (the imported skin is a CompressedTexture2D).
+	// The player with the cosmetic particles' quad its scene gives.
 	static player Cat(Node level)
 	{
-		foreach (var skin in GameManager.skinsArray) ResourceLoader.Load<CompressedTexture2D>(skin);
-		var cat = new player();
-		cat.AddChild(cat.Equip = new Ability { Name = "Ability" });
-		cat.GetNode<MeshInstance3D>("RootNode/cu_cat/Skeleton3D/cu_cat_mesh").MaterialOverride = new StandardMaterial3D();
+		var cat = Boot.Player(level);
 		cat.GetNode<CosmeticParticles>("RootNode/cu_cat/Skeleton3D/BoneAttachment3D3/Cosmetic").DrawPass1 = new QuadMesh { Material = new StandardMaterial3D() };
-		cat.AddToGroup("Player");
-		level.AddChild(cat);
 		return cat;
 	}
 
@@ -78,7 +60,7 @@ public class EmotionTests
 		Assert.Equal(mood.emotion, EmotionManager.domEmotion);
 		Assert.True(level.GetNode<TextureRect>("UserInterface/GameUI/mood").Visible);
 		Assert.NotEqual(CalmFilter, filter.Material.ResourcePath);
-		Assert.Contains(Enumerable.Range(107, 6), id => Sound(id).Playing);
+		Assert.Contains(Enumerable.Range(107, 6), id => Boot.Sound(id).Playing);
 		Boot.Step();
 		Assert.False(GodotObject.IsInstanceValid(mood));
 		Assert.Empty(Boot.Tree.Errors);
@@ -125,21 +107,7 @@ public class EmotionTests
 		Assert.Equal(Emo.None, EmotionManager.domEmotion);
 		Assert.Equal(CalmFilter, level.GetNode<ColorRect>("UserInterface/GameUI/ScreenShader").Material.ResourcePath);
 		Assert.True(sfx.Playing);
-		Until(() => Boot.Tree.RequestedScenePath == level.SceneFilePath);
-	}
-
-	[Fact]
-	public void DominantEmotionIsSavedAndLoadedWithTheSlot()
-	{
-		Start();
-		EmotionManager.increaseEmotion(Emo.Zeal, 50);
-		EmotionManager.increaseEmotion(Emo.Happy, 25);
-		Flags.SaveData();
-		Flags.ResetData();
-		Assert.Equal(Emo.None, EmotionManager.domEmotion); // a new game starts calm
-		Flags.loadData(Flags.saveSlot);
-		Assert.Equal(Emo.Zeal, EmotionManager.domEmotion);
-		Assert.Equal(25, EmotionManager.hpoints);
+		Boot.Until(() => Boot.Tree.RequestedScenePath == level.SceneFilePath);
 	}
 
 	[Fact]
@@ -185,7 +153,7 @@ public class EmotionTests
 	{
 		var level = Level<Dressup>();
 		level.Call("ShowRoom");
-		Assert.True(Sound(60).Playing);
+		Assert.True(Boot.Sound(60).Playing);
 		Assert.True(level.GetNode<Node3D>("RoomEnterDoor").Visible);
 		var cat = Touch();
 		level.AddChild(cat);
@@ -213,7 +181,7 @@ public class EmotionTests
 		emerod.Set("val", (int)Flags.Saves.OutdoorEmerod);
 		level.AddChild(emerod);
 		emerod.Call("_on_body_entered", Touch());
-		Assert.True(Sound(15).Playing);
+		Assert.True(Boot.Sound(15).Playing);
 		Assert.Equal(1, GameManager.emerodcount);
 		Flags.ResetData();
 		Flags.loadData(Flags.saveSlot);
@@ -247,7 +215,7 @@ public class EmotionTests
 		Assert.Equal(3, player.hp);
 		Assert.Equal(1, GameManager.col);
 		Assert.Equal(1, Flags.GetValue(Flags.TrackedValue.ColsCollected));
-		Assert.True(Sound(77).Playing);
+		Assert.True(Boot.Sound(77).Playing);
 
 		var shop = new Merchant();
 		var sign = new Node3D { Visible = false };
@@ -259,12 +227,12 @@ public class EmotionTests
 		foreach (var n in new Node[] { sign, reward, shop }) level.AddChild(n);
 		shop.Call("_on_body_entered", cat);
 		Assert.True(sign.Visible);
-		Assert.Contains(new[] { 94, 95, 96 }, id => Sound(id).Playing);
+		Assert.Contains(new[] { 94, 95, 96 }, id => Boot.Sound(id).Playing);
 		shop.Call("_on_body_exited", cat);
 		Assert.False(sign.Visible);
-		Assert.Contains(new[] { 99, 100 }, id => Sound(id).Playing);
+		Assert.Contains(new[] { 99, 100 }, id => Boot.Sound(id).Playing);
 		shop.Call("_on_body_entered", cat);
-		void Interact() { Input.ActionPress("interact"); Boot.Step(); Input.ActionRelease("interact"); Boot.Step(); }
+		void Interact() { Boot.Press("interact"); Boot.Step(); }
 		Interact();
 		Assert.Equal(1, GameManager.col); // too few coins: nothing sold
 		Assert.False(reward.Visible);

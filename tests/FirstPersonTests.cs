@@ -44,9 +44,7 @@ public class FirstPersonTests
 		var prop = new Prop { type = type };
 		level.AddChild(prop);
 		p.GetNode<RayCast3D>("%Camera3D/Grabber").Collider = prop;
-		Input.ActionPress("interact");
-		Boot.Step();
-		Input.ActionRelease("interact");
+		Boot.Press("interact");
 		return prop;
 	}
 
@@ -117,18 +115,13 @@ public class FirstPersonTests
 	public void PlayerMovesCrouchesAndLooksUnlessLooking()
 	{
 		var p = Start();
-		int steps = 0;
-		Boot.Tree.Root.GetNode<AudioManager>("AudioManager").sounds[(int)AudioManager.Ids.Footstep].Finished += () => steps++;
-		Input.ActionPress("move_forward");
-		Boot.Step(30);
-		Input.ActionRelease("move_forward");
+		var steps = Boot.Heard((int)AudioManager.Ids.Footstep);
+		Boot.Press("move_forward", 30);
 		Assert.True(p.Position.Z < -0.3f);
 		var x = p.Position.X;
-		Input.ActionPress("move_right");
-		Boot.Step(30);
-		Input.ActionRelease("move_right");
+		Boot.Press("move_right", 30);
 		Assert.True(p.Position.X > x + 0.3f);
-		Assert.True(steps > 0);
+		Assert.True(steps() > 0);
 
 		var capsule = (CapsuleShape3D)p.GetNode<CollisionShape3D>("CollisionShape3D").Shape;
 		Key("camera");
@@ -159,9 +152,7 @@ public class FirstPersonTests
 		Assert.True(p.health <= 0);
 		Assert.False(FirstPersonPlayer.hascontrol);
 		var at = p.Position;
-		Input.ActionPress("move_forward");
-		Boot.Step(10);
-		Input.ActionRelease("move_forward");
+		Boot.Press("move_forward", 10);
 		Assert.Equal(at.X, p.Position.X);
 		Assert.Equal(at.Z, p.Position.Z);
 

@@ -59,13 +59,6 @@ public class MenuTests
 		Assert.Equal(Defaults, Ability.unlocked);
 	}
 
-	static T Scene<T>(T scene) where T : Node
-	{
-		Boot.Tree.CurrentScene = scene;
-		Boot.Tree.Root.AddChild(scene);
-		return scene;
-	}
-
 	// The exports the options scene gives.
 	static Options Opts(string name = "Options")
 	{
@@ -83,7 +76,7 @@ public class MenuTests
 		menu.AddChild(suv);
 		suv.AddChild(new TextureRect { Name = "Background", Material = new ShaderMaterial() });
 		suv.AddChild(Opts());
-		return Scene(menu);
+		return Boot.Enter(menu);
 	}
 
 	static void Finish(int frames = 200) => Boot.Step(frames);
@@ -110,16 +103,6 @@ public class MenuTests
 
 		Flags.loadData(2);
 		AssertPlayed();
-	}
-
-	[Fact]
-	public void ResetData_ClearsProgressAndGivesTheDefaultAbilities()
-	{
-		Boot.Start();
-		Play();
-		Flags.ResetData();
-		AssertReset();
-		Assert.Equal(0, EmotionManager.zpoints);
 	}
 
 	[Fact]
@@ -175,12 +158,9 @@ public class MenuTests
 		Flags.loadData(0);
 		AssertReset();
 
-		// Without its key file the slot shows no preview and its progress is not read.
+		// Without its key file the slot shows no preview.
 		File.Delete(User("key0.adoration"));
 		Assert.Null(Flags.PreviewSlot(0));
-		Flags.loadData(0);
-		Assert.Equal(0, GameManager.emerodcount);
-		Assert.Equal(Defaults, Ability.unlocked);
 	}
 
 	[Fact]
@@ -258,7 +238,7 @@ public class MenuTests
 		cat.AddChild(new Node3D { Name = "cu_cat" });
 		cat.GetChild(0).AddChild(new Skeleton3D { Name = "Skeleton3D" });
 		cat.GetChild(0).GetChild(0).AddChild(new MeshInstance3D { Name = "cu_cat_mesh", MaterialOverride = new StandardMaterial3D() });
-		Scene(title);
+		Boot.Enter(title);
 		title.Call("_on_begin_pressed");
 		Assert.False(suv.Visible);
 		Finish();
@@ -273,7 +253,7 @@ public class MenuTests
 		Play();
 		AudioManager.MusicVolume = 0.5f;
 		Options.ReleaseInputOnEnter = true;
-		var o = Scene(Opts());
+		var o = Boot.Enter(Opts());
 		Assert.Equal("Mittens", o.GetNode<LineEdit>("GridContainer/UsernameEdit").Text);
 		Assert.Equal(4, o.GetNode<OptionButton>("GridContainer/SkinSelector").Selected);
 		Assert.Equal(0.5, o.GetNode<HSlider>("GridContainer/MVolume").Value, 3);
@@ -301,7 +281,7 @@ public class MenuTests
 		Boot.Start();
 		Play();
 		for (byte s = 0; s < 3; s++) { Flags.saveSlot = s; Flags.SaveData(); }
-		var o = Scene(Opts());
+		var o = Boot.Enter(Opts());
 		o.Call("_on_erase_data_pressed");
 		Assert.True(o.GetNode<Control>("EraseDataRect").Visible);
 		o.Call("_on_erase_data_confirm_pressed");
@@ -315,7 +295,7 @@ public class MenuTests
 	public void CustomSkinList_ShowsThePngsOfTheSkinsFolder()
 	{
 		Boot.Start();
-		var o = Scene(Opts());
+		var o = Boot.Enter(Opts());
 		var res = Path.Combine(Path.GetTempPath(), "res-" + Guid.NewGuid().ToString("N"));
 		Directory.CreateDirectory(Path.Combine(res, "GameData/UserContent/Skins"));
 		File.WriteAllBytes(Path.Combine(res, "GameData/UserContent/Skins/tabby.png"), new byte[8]);

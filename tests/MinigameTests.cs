@@ -5,52 +5,18 @@ using Xunit;
 // Issue 12: J22 capture the flag, J23 military camp battle, J24 cyberspace shooter, J27 chess world race.
 public class MinigameTests
 {
-	static player Player(Node parent)
-	{
-		// The skin is a texture, as its import says.
-		ResourceLoader.Load<CompressedTexture2D>(GameManager.skinsArray[GameManager.currSkin]);
-		var p = new player();
-		p.GetNode<MeshInstance3D>("RootNode/cu_cat/Skeleton3D/cu_cat_mesh").MaterialOverride = new StandardMaterial3D();
-		p.Equip = new Ability { Name = "Ability" };
-		p.AddChild(p.Equip);
-		p.AddToGroup("Player");
-		p.OnFloor = true;
-		parent.AddChild(p);
-		return p;
-	}
-
-	static AudioManager Audio => (AudioManager)Boot.Tree.Root.GetNode("AudioManager");
-
-	// Counts the ends of plays of sound id.
-	static System.Func<int> Heard(int id)
-	{
-		int n = 0;
-		Audio.sounds[id].Finished += () => n++;
-		return () => n;
-	}
-
+	// A new game and a scene root of type T, entered with Boot.Enter once its nodes are in.
 	static T Scene<T>(string name) where T : Node, new()
 	{
-		Boot.Start();
-		Flags.ResetData();
-		Load.loading = false;
-		GameManager.hascontrol = true;
-		GameManager.debug = false; // as Init leaves it in a release build
-		GameManager.offline = true;
-		GameManager.warppos = 0;
-		var scene = new T { Name = name };
-		Boot.Tree.CurrentScene = scene;
-		return scene;
+		Boot.NewGame();
+		return new T { Name = name };
 	}
-
-	static void Enter(Node scene) => Boot.Tree.Root.AddChild(scene);
-
 
 	// The CTF world: the manager with the AI goal, the AI, the flag and the home goal, as its scene holds them.
 	static (CtfManager, CTFAI, CTFGoal, CTFGoal, player) Ctf()
 	{
 		var ctf = Scene<Node3D>("ctf");
-		var p = Player(ctf);
+		var p = Boot.Player(ctf);
 		var m = new CtfManager { Name = "CtfManager" };
 		var ai = new CTFAI { Name = "CTFAI" };
 		ai.AddToGroup("CtfAI");
@@ -64,7 +30,7 @@ public class MinigameTests
 		flag.Connect(FlagPickup.SignalName.AiPickedUp, new Callable(m, "_on_ai_picked_up"));
 		ctf.GetNode<Emerod>("Shards/Emerod").Visible = false;
 		ctf.GetNode<RoomEnterDoor>("RoomEnterDoor").Visible = false;
-		Enter(ctf);
+		Boot.Enter(ctf);
 		m.Call("_on_area_3d_body_entered", p);
 		return (m, ai, aigoal, home, p);
 	}
@@ -82,7 +48,7 @@ public class MinigameTests
 	{
 		var (m, ai, aigoal, home, p) = Ctf();
 		var label = m.GetNode<Label3D>("Score/ScoreLabel");
-		var win = Heard(23);
+		var win = Boot.Heard(23);
 		var nav = ai.GetNode<NavigationAgent3D>("NavigationAgent3D");
 
 		Boot.Step();
@@ -139,7 +105,7 @@ public class MinigameTests
 
 		m.aiscore = 4;
 		m.playerscore = 2;
-		var secret = Heard(60);
+		var secret = Boot.Heard(60);
 		Boot.Step(2);
 		Assert.True(m.GetNode<Node3D>("/root/ctf/RoomEnterDoor").Visible);
 		Assert.False(m.started);
@@ -163,7 +129,7 @@ public class MinigameTests
 	public void CampBattleTargetsFightsScoresAndEnds()
 	{
 		var teams = Scene<SoldierTeams>("camp");
-		var p = Player(teams);
+		var p = Boot.Player(teams);
 		Label rlabel = new(), blabel = new();
 		Control royal = new(), rebel = new();
 		foreach (var (k, v) in new (string, Node)[] { ("rscorelabel", rlabel), ("bscorelabel", blabel), ("RoyalWinShow", royal), ("RebelWinShow", rebel),
@@ -177,7 +143,7 @@ public class MinigameTests
 		var red = Soldier(teams, true, new Vector3(0, 0, 0));
 		var blue = Soldier(teams, false, new Vector3(0, 0, 5));
 		var far = Soldier(teams, false, new Vector3(0, 0, 90));
-		Enter(teams);
+		Boot.Enter(teams);
 		Assert.Same(blue, red.target);
 		Assert.Same(red, blue.target);
 
@@ -195,7 +161,7 @@ public class MinigameTests
 		Assert.Equal(new Vector3(0, 0, 5), blue.Position);
 
 		// The second kill reaches requiredscore: the player's side lost.
-		var lose = Heard((int)AudioManager.Ids.Booyousuck);
+		var lose = Boot.Heard((int)AudioManager.Ids.Booyousuck);
 		Boot.Step(6);
 		Assert.True(rebel.Visible);
 		Assert.Equal(1, lose());
@@ -220,7 +186,7 @@ public class MinigameTests
 		scene.AddChild(tent);
 		scene.AddChild(door);
 		scene.AddChild(ship);
-		Enter(scene);
+		Boot.Enter(scene);
 		for (int i = 0; i < 3; i++) ship.Call("_on_area_entered", new MCMissile());
 		Boot.Step(2);
 		Assert.False(door.Visible);
@@ -253,7 +219,7 @@ public class MinigameTests
 			var enemy = new CSEnemy { Position = new Vector3(0, 0, -40) };
 			scene.AddChild(enemy);
 			var ui = Boot.Hud<CsGameUi>(scene);
-			Enter(scene);
+			Boot.Enter(scene);
 			Assert.Empty(Boot.Tree.Errors);
 			var bar = ui.GetNode<TextureProgressBar>("HBoxContainer/CSHp");
 			Assert.Equal(20, bar.Value);
@@ -263,18 +229,14 @@ public class MinigameTests
 			me.PlayerDied += () => dead++;
 
 			// Forward moves along the head's -Z; the enemy comes at the player.
-			Input.ActionPress("move_forward");
-			Boot.Step(30);
-			Input.ActionRelease("move_forward");
+			Boot.Press("move_forward", 30);
 			Assert.True(me.Position.Z < -0.5f);
 			Assert.True(enemy.Velocity.Z > 0);
 
 			// Shots every 0.25 s; each hit costs the enemy 1 hp; the third kills it once.
 			for (int i = 0; i < 4; i++)
 			{
-				Input.ActionPress("meow");
-				Boot.Step();
-				Input.ActionRelease("meow");
+				Boot.Press("meow");
 				var shot = scene.GetChildren().OfType<CsProj>().Last();
 				shot.Call("_on_body_entered", enemy);
 				Boot.Step(15);
@@ -316,7 +278,7 @@ public class MinigameTests
 		var car = new CharacterBody3D();
 		car.AddToGroup("RaceCar");
 		scene.AddChild(car);
-		Enter(scene);
+		Boot.Enter(scene);
 		return (r, ui, key, sign, car);
 	}
 
@@ -331,8 +293,8 @@ public class MinigameTests
 	public void RaceLossZeroKeyAndExactlySeventyFiveWins()
 	{
 		var (r, ui, key, sign, car) = Race(85);
-		var boo = Heard(13);
-		var win = Heard(23);
+		var boo = Boot.Heard(13);
+		var win = Boot.Heard(23);
 		// A first run under 74 is a loss when the 60 s run out.
 		Drive(r, car, 10);
 		Assert.Equal("Race", r.GetNode("%UserInterface").GetChildren().OfType<DialogBox>().Last().key);
@@ -362,7 +324,7 @@ public class MinigameTests
 	public void ChessBalloonsFlowersAndDance()
 	{
 		var c = Scene<chess>("chess");
-		var p = Player(c);
+		var p = Boot.Player(c);
 		Boot.Hud(c);
 		var door = new Node3D { Visible = false };
 		c.AddChild(door);
@@ -371,9 +333,9 @@ public class MinigameTests
 		foreach (var b in balloons) { c.AddChild(b); b.Connect(balloon.SignalName.balloonPopped, new Callable(c, "_on_balloon_popped")); }
 		var dance = new ChessDance { Visible = false };
 		c.AddChild(dance);
-		Enter(c);
-		var pop = Heard(59);
-		var opened = Heard(60);
+		Boot.Enter(c);
+		var pop = Boot.Heard(59);
+		var opened = Boot.Heard(60);
 		foreach (var b in balloons.Take(4)) b.crossbowShot();
 		Assert.False(door.Visible);
 		balloons[4].crossbowShot();

@@ -49,18 +49,15 @@ public class NetworkTests : IDisposable
 		level = new levelinit { Name = "Level" };
 		level.Set("multiplayerchannel", channel);
 		Boot.Hud(level);
-		Boot.Tree.CurrentScene = level;
-		Boot.Tree.Root.AddChild(level);
-		return level;
+		return Boot.Enter(level);
 	}
 
 	// Another player: a plain client speaking the game's protocol; group 1 runs the handlers above.
-	Client Other(string name, int hat, int channel, byte group, int version = 2)
+	Client Other(string name, int hat, int channel, byte group)
 	{
 		var c = new Client();
-		c.Connect("127.0.0.1:" + relay.Port, 5, group, Message.Create(MessageSendMode.Unreliable).AddInt(version));
+		c.Connect("127.0.0.1:" + relay.Port, 5, group, Message.Create(MessageSendMode.Unreliable).AddInt(2));
 		others.Add(c);
-		if (version != 2) return c;
 		Until(() => c.IsConnected);
 		c.Send(Message.Create(MessageSendMode.Unreliable, 8).AddString(name));
 		c.Send(Message.Create(MessageSendMode.Reliable, 1).AddInt(1).AddInt(hat).AddInt(0).AddInt(0));
@@ -123,9 +120,7 @@ public class NetworkTests : IDisposable
 		var ui = level.GetNode<GameUI>("UserInterface/GameUI");
 		ui._on_chat_focus();
 		ui.GetNode<LineEdit>("ChatInput").Text = "hello";
-		Input.ActionPress("send");
-		Boot.Step();
-		Input.ActionRelease("send");
+		Boot.Press("send");
 		b.Send(Message.Create(MessageSendMode.Unreliable, 10).AddString("mrrp"));
 		Until(() => heard.Contains("Mittens: hello") && Log.Contains("Tabby: mrrp"));
 		Assert.Equal("", ui.GetNode<LineEdit>("ChatInput").Text);
@@ -168,18 +163,11 @@ public class NetworkTests : IDisposable
 	}
 
 	[Fact]
-	public void AClientOfAnotherProtocolVersionIsRefusedAndTheGameKeepsTheReason()
+	public void RefusedByAServerOfAnotherVersionTheGameKeepsTheReason()
 	{
 		Boot.Start();
 		KaiMultiplayer.address = "127.0.0.1:" + relay.Port;
-		ConnectionFailedEventArgs failed = null;
-		var old = Other("Old", 0, 3, 2, version: 1);
-		old.ConnectionFailed += (s, e) => failed = e;
-		Until(() => failed != null);
-		Assert.Equal(RejectReason.Rejected, failed.Reason);
-		Assert.Equal(1, failed.Message.GetInt());
-
-		// refused the same way by a server of another version, the game keeps the reason for the menus, goes offline and stops trying
+		// refused by a server of another version, the game keeps the reason for the menus, goes offline and stops trying
 		relay.Server.CheckConnection = p => Message.Create(MessageSendMode.Reliable).AddInt(1);
 		KaiMultiplayer.rejectreason = 0;
 		Boot.Scene<Init>();

@@ -7,40 +7,19 @@ public class PlayerTests
 {
 	static Node3D level;
 
-	// A level holding the cat as its scene would: the Ability child as Equip, the skin material, group Player, on the floor.
+	// A new game in a level holding the cat.
 	static player Cat()
 	{
-		Boot.Start();
-		Flags.ResetData();
-		Load.loading = false;
-		GameManager.hascontrol = true;
-		player.hp = 6;
-		ResourceLoader.Load<CompressedTexture2D>(GameManager.skinsArray[GameManager.currSkin]);
+		Boot.NewGame();
 		level = Boot.Scene<Node3D>();
-		var p = new player();
-		p.AddChild(p.Equip = new Ability { Name = "Ability" });
-		p.GetNode<MeshInstance3D>("RootNode/cu_cat/Skeleton3D/cu_cat_mesh").MaterialOverride = new StandardMaterial3D();
-		p.AddToGroup("Player");
-		p.OnFloor = true;
-		level.AddChild(p);
-		return p;
+		return Boot.Player(level);
 	}
-
-	static void Press(string action, int frames = 1)
-	{
-		Input.ActionPress(action);
-		Boot.Step(frames);
-		Input.ActionRelease(action);
-	}
-
-	static AudioStreamPlayer Sound(int id) => Boot.Tree.Root.GetNode<AudioManager>("AudioManager").sounds[id];
 
 	// Whether sound id has played since the call (a played sound finishes on the next frame).
 	static System.Func<bool> Listen(int id)
 	{
-		bool heard = false;
-		Sound(id).Finished += () => heard = true;
-		return () => heard || Sound(id).Playing;
+		var heard = Boot.Heard(id);
+		return () => heard() > 0 || Boot.Sound(id).Playing;
 	}
 	static RayCast3D Ray(player p) => p.GetNode<RayCast3D>("RootNode/Grabber");
 	static T Add<T>(T node) where T : Node { level.AddChild(node); return node; }
@@ -50,22 +29,22 @@ public class PlayerTests
 	{
 		var p = Cat();
 		var gimbal = p.GetNode<CameraMovement>("%Gimbal");
-		Press("move_forward", 30);
+		Boot.Press("move_forward", 30);
 		Assert.True(p.Position.Z < -0.5f && Mathf.Abs(p.Position.X) < 0.01f);
 		Assert.True(gimbal.Position.Z < -0.1f);
 		Assert.Equal("A_walk", p.GetNode<AnimationPlayer>("RootNode/AnimationPlayer").CurrentAnimation);
 		gimbal.Rotation = new Vector3(0, Mathf.Pi / 2, 0);
 		var x = p.Position.X;
-		Press("move_forward", 30);
+		Boot.Press("move_forward", 30);
 		Assert.True(p.Position.X < x - 0.5f);
 
-		Press("jump");
-		Assert.True(p.Velocity.Y > 5 && Sound(2).Playing);
+		Boot.Press("jump");
+		Assert.True(p.Velocity.Y > 5 && Boot.Sound(2).Playing);
 
 		var grave = Add(new HeadstoneWarpTrigger());
 		Ray(p).Collider = grave;
-		Press("meow");
-		Assert.Contains(Enumerable.Range(168, 6), i => Sound(i).Playing);
+		Boot.Press("meow");
+		Assert.Contains(Enumerable.Range(168, 6), i => Boot.Sound(i).Playing);
 		Boot.Step();
 		Assert.True(Flags.array[(int)Flags.Saves.VisitedKittenGraveyard]);
 		Assert.Empty(Boot.Tree.Errors);
@@ -90,7 +69,7 @@ public class PlayerTests
 		Assert.Equal(0, player.hp);
 		Assert.True(lost());
 		var at = p.Position;
-		Press("move_forward", 60);
+		Boot.Press("move_forward", 60);
 		Assert.Equal(at, p.Position);
 		Boot.Step(200);
 		Assert.Equal(6, player.hp);
@@ -119,12 +98,12 @@ public class PlayerTests
 		var p = Cat();
 		int changed = 0;
 		p.Equip.AbilityChanged += () => changed++;
-		Press("switchup");
+		Boot.Press("switchup");
 		Assert.Equal(Ability.Equip.Heartwand, p.Equip.activeability);
-		Press("switchdown");
-		Press("switchdown");
+		Boot.Press("switchdown");
+		Boot.Press("switchdown");
 		Assert.Equal(Ability.Equip.Rifle, p.Equip.activeability);
-		Press("switchup");
+		Boot.Press("switchup");
 		Assert.Equal(Ability.Equip.Pickup, p.Equip.activeability);
 		Assert.Equal(4, changed);
 	}
@@ -138,22 +117,22 @@ public class PlayerTests
 		var heavy = Add(new Hold { Mass = 9 });
 		heavy.AddToGroup("Pickup");
 		Ray(p).Collider = heavy;
-		Press("interact", 2);
+		Boot.Press("interact", 2);
 		Assert.Equal(Vector3.Zero, heavy.LinearVelocity);
 
 		Ray(p).Collider = box;
-		Press("interact");
+		Boot.Press("interact");
 		box.Position = new Vector3(0, 0, 0);
 		Boot.Step(2);
 		Assert.Equal(new Vector3(0, 0, -20), box.LinearVelocity);
-		Press("meow");
+		Boot.Press("meow");
 		Assert.Equal(new Vector3(0, 0, -8.5f), box.LinearVelocity);
 		box.LinearVelocity = Vector3.Zero;
 		Boot.Step();
 		Assert.Equal(Vector3.Zero, box.LinearVelocity);
 
 		// Dropping with interact and meowing in the same frame leaves nothing to throw.
-		Press("interact");
+		Boot.Press("interact");
 		Input.ActionPress("interact");
 		Input.ActionPress("meow");
 		Boot.Step();
@@ -167,7 +146,7 @@ public class PlayerTests
 		var foe = Add(new CSEnemy());
 		Ray(p).Collider = foe;
 		p.Equip.activeability = Ability.Equip.Sword;
-		Press("interact", 70);
+		Boot.Press("interact", 70);
 		Assert.Equal(2, foe.hp);
 
 		var parts = new GpuParticles3D { Emitting = false };
@@ -175,13 +154,13 @@ public class PlayerTests
 		var pop = Add(new balloon());
 		Ray(p).Collider = pop;
 		p.Equip.activeability = Ability.Equip.Crossbow;
-		Press("interact", 2);
+		Boot.Press("interact", 2);
 		Assert.False(GodotObject.IsInstanceValid(pop));
 		Assert.True(parts.Emitting);
 
 		var crate = Add(new RigidBody3D { Position = new Vector3(0, 0, -3) });
 		p.Equip.activeability = Ability.Equip.RPG;
-		Press("interact");
+		Boot.Press("interact");
 		var bomb = level.GetChildren().OfType<missile>().Single();
 		bomb.OverlappingBodies.Add(crate);
 		bomb.detector.Collider = crate;
@@ -191,7 +170,7 @@ public class PlayerTests
 		Assert.False(GodotObject.IsInstanceValid(bomb));
 
 		p.Equip.activeability = Ability.Equip.Rifle;
-		Press("interact");
+		Boot.Press("interact");
 		var shell = level.GetChildren().OfType<ExplosiveShell>().Single();
 		var blast = shell.GetNode<GpuParticles3D>("Explode");
 		blast.Emitting = false;
@@ -216,7 +195,7 @@ public class PlayerTests
 		Input.ActionPress("interact");
 		Boot.Step();
 		Assert.Equal(new Vector3(0, 0, -15), p.Velocity);
-		Assert.True(Sound(149).Playing && p.Equip.cooldown > 4);
+		Assert.True(Boot.Sound(149).Playing && p.Equip.cooldown > 4);
 		Input.ActionRelease("interact");
 
 		p.Equip.cooldown = 0;
@@ -224,14 +203,14 @@ public class PlayerTests
 		var rock = Add(new Minerock());
 		rock.AddToGroup("Mine");
 		Ray(p).Collider = rock;
-		for (int i = 0; i < 4; i++) Press("interact", 61);
+		for (int i = 0; i < 4; i++) Boot.Press("interact", 61);
 		Assert.False(GodotObject.IsInstanceValid(rock));
 
 		Ray(p).Collider = null;
 		p.Equip.activeability = Ability.Equip.Coaster;
-		Press("interact");
+		Boot.Press("interact");
 		p.Position = new Vector3(5, 0, 0);
-		Press("interact");
+		Boot.Press("interact");
 		var track = level.GetChildren().OfType<CoasterNode>().ToArray();
 		Assert.Equal(2, track.Length);
 		Assert.Equal(track[0].GlobalPosition, track[1].previous);
@@ -245,9 +224,9 @@ public class PlayerTests
 		p.Equip.activeability = Ability.Equip.Flashlight;
 		var light = p.GetNode<SpotLight3D>("RootNode/SpotLight3D");
 		bool was = light.Visible;
-		Press("meow");
+		Boot.Press("meow");
 		Assert.NotEqual(was, light.Visible);
-		Assert.True(Sound(115).Playing && Sound(115).PitchScale > 0);
+		Assert.True(Boot.Sound(115).Playing && Boot.Sound(115).PitchScale > 0);
 		Assert.Empty(Boot.Tree.Errors);
 	}
 

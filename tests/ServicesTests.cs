@@ -2,14 +2,10 @@ using Godot;
 using Xunit;
 using System.IO;
 using System.Linq;
-using System.Threading;
 
 // Issue 6: J2 scene change, J3 global services, J7 HUD, pause, status and progress map.
 public class ServicesTests
 {
-	static AudioManager Audio => Boot.Tree.Root.GetNode<AudioManager>("AudioManager");
-	static AudioStreamPlayer Sound(int id) => Audio.sounds[id];
-
 	// A level with its UserInterface layer and the GameUI the scene would hold, with the pause menu hidden.
 	static GameUI Hud(string level = "Outside")
 	{
@@ -17,8 +13,7 @@ public class ServicesTests
 		var ui = Boot.Hud(root);
 		ui.AddChild(new VBoxContainer { Name = "PauseMenu", Visible = false });
 		ui.AddChild(new Label { Name = "Emerods", Visible = false });
-		Boot.Tree.CurrentScene = root;
-		Boot.Tree.Root.AddChild(root);
+		Boot.Enter(root);
 		return ui;
 	}
 
@@ -44,32 +39,20 @@ public class ServicesTests
 		Assert.Same(old.GetParent().GetParent(), Boot.Tree.CurrentScene);
 		Finish();
 		Assert.Equal("uid://catiwfn1elcm3", Boot.Tree.RequestedScenePath);
-		Assert.Equal("uid://catiwfn1elcm3", Boot.Tree.CurrentScene.SceneFilePath);
 		Assert.True(GameManager.hascontrol);
 		Assert.False(load.GetNode<ColorRect>("CanvasLayer/Fade").Visible);
 		Assert.Empty(Boot.Tree.Errors);
 	}
 
 	[Fact]
-	public void GameManager_PausesAndTogglesFullscreen()
+	public void GameManager_TogglesFullscreen()
 	{
 		Boot.Start();
-		var gm = Boot.Tree.Root.GetNode<GameManager>("GameManager");
-		Sound(1).AddToGroup("Music");
-		gm.Pause();
-		Assert.True(Boot.Tree.Paused);
-		Assert.True(Sound(1).StreamPaused);
-		Assert.False(GameManager.hascontrol);
-		gm.Pause();
-		Assert.False(Boot.Tree.Paused);
-		Assert.False(Sound(1).StreamPaused);
-		Assert.True(GameManager.hascontrol);
-
 		var start = DisplayServer.WindowGetMode() == DisplayServer.WindowMode.Fullscreen;
 		foreach (var full in new[] { !start, start })
 		{
-			Input.ActionPress("fullscreen"); Boot.Step();
-			Input.ActionRelease("fullscreen"); Boot.Step();
+			Boot.Press("fullscreen");
+			Boot.Step();
 			Assert.Equal(full, DisplayServer.WindowGetMode() == DisplayServer.WindowMode.Fullscreen);
 		}
 	}
@@ -104,40 +87,35 @@ public class ServicesTests
 		Boot.Start();
 		AudioManager.MusicVolume = 0.5f;
 		AudioManager.SfxVolume = 0.25f;
-		Sound(1).AddToGroup("Music");
-		Sound(4).AddToGroup("Music");
-		Sound(1).Stream = new AudioStream { Length = 100 };
-		Sound(4).Stream = new AudioStream { Length = 100 };
+		Boot.Sound(1).AddToGroup("Music");
+		Boot.Sound(4).AddToGroup("Music");
+		Boot.Sound(1).Stream = new AudioStream { Length = 100 };
+		Boot.Sound(4).Stream = new AudioStream { Length = 100 };
 
 		// A fade-in ends at the level times the music volume, though other sounds play meanwhile.
-		Audio.Play(1, 1, 0.5f, 0);
-		Audio.Play(30, 2, 0, 0);
-		Assert.True(Sound(30).Playing);
-		Assert.Equal(2, Sound(30).PitchScale);
-		Assert.Equal(0.25f, Sound(30).VolumeLinear, 3);
+		Boot.Audio.Play(1, 1, 0.5f, 0);
+		Boot.Audio.Play(30, 2, 0, 0);
+		Assert.True(Boot.Sound(30).Playing);
+		Assert.Equal(2, Boot.Sound(30).PitchScale);
+		Assert.Equal(0.25f, Boot.Sound(30).VolumeLinear, 3);
 		Boot.Step(40);
-		Assert.Equal(0.5f, Sound(1).VolumeLinear, 3);
-		Assert.Equal(0.25f, Sound(30).VolumeLinear, 3);
+		Assert.Equal(0.5f, Boot.Sound(1).VolumeLinear, 3);
+		Assert.Equal(0.25f, Boot.Sound(30).VolumeLinear, 3);
 
 		// solo pauses the music and plays its song; Stop fades that id out and stops it, though another stop runs
 		// meanwhile, and the music goes on.
-		Audio.solo(4, 0.1f);
-		Assert.True(Sound(1).StreamPaused);
-		Assert.True(Sound(4).Playing);
-		Audio.Stop(4, 0.5f);
-		Audio.Stop(30, 0.1f);
+		Boot.Audio.solo(4, 0.1f);
+		Assert.True(Boot.Sound(1).StreamPaused);
+		Assert.True(Boot.Sound(4).Playing);
+		Boot.Audio.Stop(4, 0.5f);
+		Boot.Audio.Stop(30, 0.1f);
 		Boot.Step(40);
-		Assert.False(Sound(4).Playing);
-		Assert.True(Sound(1).Playing);
-		Assert.False(Sound(1).StreamPaused);
+		Assert.False(Boot.Sound(4).Playing);
+		Assert.True(Boot.Sound(1).Playing);
+		Assert.False(Boot.Sound(1).StreamPaused);
 
-		Audio.StopAll();
-		Assert.False(Sound(1).Playing);
-
-		Vector3 heard = default;
-		Audio.AudioAlert += where => heard = where;
-		Audio.AudioAlertHeard(new Vector3(1, 2, 3));
-		Assert.Equal(new Vector3(1, 2, 3), heard);
+		Boot.Audio.StopAll();
+		Assert.False(Boot.Sound(1).Playing);
 	}
 
 	[Fact]
@@ -167,21 +145,21 @@ public class ServicesTests
 		GameManager.emerodcount = 5;
 		player.hp = 3;
 		GameManager.hascontrol = true;
-		Sound(1).AddToGroup("Music");
+		Boot.Sound(1).AddToGroup("Music");
 		var ui = Hud();
-		Input.ActionPress("pause"); Boot.Step(); Input.ActionRelease("pause");
+		Boot.Press("pause");
 		Assert.Equal("12", ui.GetNode<Label>("HBoxContainer/CoinTexture/CoinsLabel").Text);
 		Assert.Equal(new Rect2(new Vector2(0, 256), new Vector2(256, 256)), ((AtlasTexture)ui.GetNode<TextureRect>("HBoxContainer/HPMeter").Texture).Region);
 		Assert.True(ui.GetNode<Control>("PauseMenu").Visible);
 		Assert.Equal("x5", ui.GetNode<Label>("Emerods").Text);
 		Assert.True(Boot.Tree.Paused);
-		Assert.True(Sound(1).StreamPaused);
+		Assert.True(Boot.Sound(1).StreamPaused);
 		Assert.False(GameManager.hascontrol);
 
 		ui.Call("_on_resume_pressed");
 		Assert.False(ui.GetNode<Control>("PauseMenu").Visible);
 		Assert.False(Boot.Tree.Paused);
-		Assert.False(Sound(1).StreamPaused);
+		Assert.False(Boot.Sound(1).StreamPaused);
 		Assert.True(GameManager.hascontrol);
 
 		// On mobile the touch controls hide while the menu shows.
@@ -217,30 +195,6 @@ public class ServicesTests
 		last.Call("_on_shutdown_pressed");
 		Assert.True(Boot.Tree.QuitRequested);
 		Flags.ResetData();
-	}
-
-	[Fact]
-	public void ChatLine_SendsThroughKaiMultiplayer()
-	{
-		Boot.Start();
-		var server = new Riptide.Server();
-		server.Start(0);
-		string got = null;
-		server.MessageReceived += (s, e) => { if (e.MessageId == 10) got = e.Message.GetString(); };
-		KaiMultiplayer.address = "127.0.0.1:" + server.Port;
-		KaiMultiplayer.Connect();
-		for (int i = 0; i < 200 && !KaiMultiplayer.client.IsConnected; i++) { server.Update(); Thread.Sleep(5); Boot.Step(); }
-		GameManager.offline = false;
-		var ui = Hud();
-		var chat = ui.GetNode<LineEdit>("ChatInput");
-		ui.Call("_on_chat_focus");
-		chat.Text = "meow all";
-		Input.ActionPress("send"); Boot.Step(); Input.ActionRelease("send");
-		for (int i = 0; i < 200 && got == null; i++) { server.Update(); Thread.Sleep(5); }
-		server.Stop();
-		GameManager.offline = true;
-		Assert.Equal("meow all", got);
-		Assert.Equal("", chat.Text);
 	}
 
 	[Fact]

@@ -14,19 +14,14 @@ namespace Godot
 	{
 		public class MethodName
 		{
-			public static readonly StringName Free = "free";
 			public static readonly StringName Call = "call";
 			public static readonly StringName EmitSignal = "emit_signal";
 		}
 		public class PropertyName { }
-		public class SignalName
-		{
-			public static readonly StringName ScriptChanged = "script_changed";
-			public static readonly StringName PropertyListChanged = "property_list_changed";
-		}
+		public class SignalName { }
 
 		[Flags]
-		public enum ConnectFlags : long { Deferred = 1, Persist = 2, OneShot = 4, ReferenceCounted = 8 }
+		public enum ConnectFlags : long { Deferred = 1, OneShot = 4 }
 
 		private static long _lastId;
 		private ulong _id = (ulong)Interlocked.Increment(ref _lastId);
@@ -42,7 +37,6 @@ namespace Godot
 		internal virtual void OnFree() { _freed = true; }
 		public void Dispose() { }
 		public virtual void _Notification(int what) { }
-		public void Notification(int what, bool reversed = false) => _Notification(what);
 		public override string ToString() => $"<{GetType().Name}#{_id}>";
 
 		// A copy with its own identity and connection list (Resource.Duplicate, Node.Duplicate).
@@ -59,7 +53,6 @@ namespace Godot
 		public void SetMeta(StringName name, Variant value) => (_meta ??= new())[name] = value;
 		public Variant GetMeta(StringName name, Variant @default = default) => _meta != null && _meta.TryGetValue(name, out var v) ? v : @default;
 		public bool HasMeta(StringName name) => _meta != null && _meta.ContainsKey(name);
-		public void RemoveMeta(StringName name) => _meta?.Remove(name);
 
 		// ---- signals ----
 		public Error Connect(StringName signal, Callable callable, uint flags = 0)
@@ -97,8 +90,6 @@ namespace Godot
 			}
 			return Error.Ok;
 		}
-
-		public bool HasSignal(StringName signal) => HasGodotClassSignal(new godot_string_name(signal)) || (_connections?.ContainsKey(signal) ?? false);
 
 		public SignalAwaiter ToSignal(GodotObject source, StringName signal) => new SignalAwaiter(source, signal, this);
 
@@ -229,14 +220,12 @@ namespace Godot
 		public new class SignalName : RefCounted.SignalName { public static readonly StringName Changed = "changed"; }
 
 		public string ResourcePath { get; set; } = "";
-		public string ResourceName { get; set; } = "";
 		public Resource Duplicate(bool subresources = false)
 		{
 			var r = (Resource)CloneObject();
 			r.ResourcePath = "";
 			return r;
 		}
-		public void EmitChanged() => EmitSignal(SignalName.Changed);
 	}
 
 	// ---- awaiting signals ----
@@ -286,9 +275,7 @@ namespace Godot
 	[AttributeUsage(AttributeTargets.Field | AttributeTargets.Property)]
 	public sealed class ExportAttribute : Attribute
 	{
-		public PropertyHint Hint { get; }
-		public string HintString { get; }
-		public ExportAttribute(PropertyHint hint = PropertyHint.None, string hintString = "") { Hint = hint; HintString = hintString; }
+		public ExportAttribute(PropertyHint hint = PropertyHint.None, string hintString = "") { }
 	}
 	[AttributeUsage(AttributeTargets.Delegate)] public sealed class SignalAttribute : Attribute { }
 	[AttributeUsage(AttributeTargets.Class)] public sealed class ToolAttribute : Attribute { }
@@ -310,39 +297,15 @@ namespace Godot
 	// ---- enums ----
 	public enum Error : long
 	{
-		Ok = 0, Failed = 1, Unavailable = 2, Unconfigured = 3, Unauthorized = 4, ParameterRangeError = 5, OutOfMemory = 6,
-		FileNotFound = 7, FileBadDrive = 8, FileBadPath = 9, FileNoPermission = 10, FileAlreadyInUse = 11, FileCantOpen = 12,
-		FileCantWrite = 13, FileCantRead = 14, FileUnrecognized = 15, FileCorrupt = 16, FileMissingDependencies = 17, FileEof = 18,
-		CantOpen = 19, CantCreate = 20, QueryFailed = 21, AlreadyInUse = 22, Locked = 23, Timeout = 24, CantConnect = 25,
-		CantResolve = 26, ConnectionError = 27, CantAcquireResource = 28, CantFork = 29, InvalidData = 30, InvalidParameter = 31,
-		AlreadyExists = 32, DoesNotExist = 33, DatabaseCantRead = 34, DatabaseCantWrite = 35, CompilationFailed = 36,
-		MethodNotFound = 37, LinkFailed = 38, ScriptFailed = 39, CyclicLink = 40, InvalidDeclaration = 41, DuplicateSymbol = 42,
-		ParseError = 43, Busy = 44, Skip = 45, Help = 46, Bug = 47, PrinterOnFire = 48
+		Ok = 0, Failed = 1, Unconfigured = 3, FileNotFound = 7, FileBadPath = 9, FileCantOpen = 12, CantOpen = 19, CantConnect = 25,
+		InvalidData = 30, InvalidParameter = 31, AlreadyExists = 32, DoesNotExist = 33, Busy = 44
 	}
 
-	public enum PropertyHint : long
-	{
-		None = 0, Range = 1, Enum = 2, EnumSuggestion = 3, ExpEasing = 4, Link = 5, Flags = 6, Layers2DRender = 7,
-		Layers2DPhysics = 8, Layers2DNavigation = 9, Layers3DRender = 10, Layers3DPhysics = 11, Layers3DNavigation = 12,
-		File = 13, Dir = 14, GlobalFile = 15, GlobalDir = 16, ResourceType = 17, MultilineText = 18, Expression = 19,
-		PlaceholderText = 20, ColorNoAlpha = 21, ObjectId = 22, TypeString = 23, NodePathToEditedNode = 24, ObjectTooBig = 25,
-		NodePathValidTypes = 26, SaveFile = 27, GlobalSaveFile = 28, IntIsObjectid = 29, IntIsPointer = 30, ArrayType = 31,
-		LocaleId = 32, LocalizableString = 33, NodeType = 34, HideQuaternionEdit = 35, Password = 36, LayersAvoidance = 37,
-		DictionaryType = 38, ToolButton = 39, OneshotCallback = 40, Max = 41
-	}
+	public enum PropertyHint : long { None = 0, Range = 1, Layers3DPhysics = 11 }
 
 	[Flags]
-	public enum PropertyUsageFlags : long
-	{
-		None = 0, Storage = 2, Editor = 4, Internal = 8, Checkable = 16, Checked = 32, Group = 64, Category = 128,
-		Subgroup = 256, ClassIsBitfield = 512, NoInstanceState = 1024, RestartIfChanged = 2048, ScriptVariable = 4096,
-		StoreIfNull = 8192, UpdateAllIfModified = 16384, ScriptDefaultValue = 32768, ClassIsEnum = 65536,
-		NilIsVariant = 131072, Array = 262144, AlwaysDuplicate = 524288, NeverDuplicate = 1048576, HighEndGfx = 2097152,
-		NodePathFromSceneRoot = 4194304, ResourceNotPersistent = 8388608, KeyingIncrements = 16777216,
-		DeferredSetResource = 33554432, EditorInstantiateObject = 67108864, EditorBasicSetting = 134217728,
-		ReadOnly = 268435456, Secret = 536870912, Default = 6, NoEditor = 2
-	}
+	public enum PropertyUsageFlags : long { }
 
 	[Flags]
-	public enum MethodFlags : long { Normal = 1, Editor = 2, Const = 4, Virtual = 8, Vararg = 16, Static = 32, ObjectCore = 64, VirtualRequired = 128, Default = 1 }
+	public enum MethodFlags : long { }
 }

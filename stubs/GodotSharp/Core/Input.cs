@@ -5,11 +5,11 @@ using System.Collections.Generic;
 
 namespace Godot
 {
-	public enum MouseButton : long { None = 0, Left = 1, Right = 2, Middle = 3, WheelUp = 4, WheelDown = 5, WheelLeft = 6, WheelRight = 7, Xbutton1 = 8, Xbutton2 = 9 }
+	public enum MouseButton : long { Left = 1 }
 
 	public static partial class Input
 	{
-		public enum MouseModeEnum : long { Visible = 0, Hidden = 1, Captured = 2, Confined = 3, ConfinedHidden = 4 }
+		public enum MouseModeEnum : long { Visible = 0, Captured = 2, ConfinedHidden = 4 }
 
 		public static MouseModeEnum MouseMode { get; set; }
 
@@ -35,7 +35,6 @@ namespace Godot
 		public static bool IsActionJustPressed(StringName action, bool exactMatch = false) { lock (_pressed) return _justPressed.Contains(action); }
 		public static bool IsActionJustReleased(StringName action, bool exactMatch = false) { lock (_pressed) return _justReleased.Contains(action); }
 		public static float GetActionStrength(StringName action, bool exactMatch = false) { lock (_pressed) return _pressed.TryGetValue(action, out var s) ? s : 0; }
-		public static float GetActionRawStrength(StringName action, bool exactMatch = false) => GetActionStrength(action, exactMatch);
 
 		public static float GetAxis(StringName negativeAction, StringName positiveAction) => GetActionStrength(positiveAction) - GetActionStrength(negativeAction);
 
@@ -56,7 +55,7 @@ namespace Godot
 		{
 			if (@event is InputEventAction a)
 			{
-				if (a.Pressed) ActionPress(a.Action, a.Strength); else ActionRelease(a.Action);
+				if (a.Pressed) ActionPress(a.Action); else ActionRelease(a.Action);
 			}
 			var tree = SceneTree.Instance;
 			if (tree == null) return;
@@ -89,67 +88,39 @@ namespace Godot
 		public new class PropertyName : Resource.PropertyName { }
 		public new class SignalName : Resource.SignalName { }
 
-		public int Device { get; set; }
 		public virtual bool IsPressed() => false;
-		public virtual bool IsAction(StringName action, bool exactMatch = false) => false;
-		public bool IsActionPressed(StringName action, bool allowEcho = false, bool exactMatch = false) => IsAction(action) && IsPressed();
-		public bool IsActionReleased(StringName action, bool exactMatch = false) => IsAction(action) && !IsPressed();
 	}
 
 	public partial class InputEventAction : InputEvent
 	{
 		public StringName Action { get; set; } = "";
 		public bool Pressed { get; set; }
-		public float Strength { get; set; } = 1;
 		public override bool IsPressed() => Pressed;
-		public override bool IsAction(StringName action, bool exactMatch = false) => Action == action;
 	}
 
-	public partial class InputEventFromWindow : InputEvent
-	{
-		public long WindowId { get; set; }
-	}
-
-	public partial class InputEventWithModifiers : InputEventFromWindow
-	{
-		public bool ShiftPressed { get; set; }
-		public bool CtrlPressed { get; set; }
-		public bool AltPressed { get; set; }
-	}
-
-	public partial class InputEventMouse : InputEventWithModifiers
-	{
-		public Vector2 Position { get; set; }
-		public Vector2 GlobalPosition { get; set; }
-	}
-
-	public partial class InputEventMouseButton : InputEventMouse
+	public partial class InputEventMouseButton : InputEvent
 	{
 		public MouseButton ButtonIndex { get; set; }
 		public bool Pressed { get; set; }
-		public bool DoubleClick { get; set; }
 		public override bool IsPressed() => Pressed;
 	}
 
-	public partial class InputEventMouseMotion : InputEventMouse
+	public partial class InputEventMouseMotion : InputEvent
 	{
 		public Vector2 Relative { get; set; }
-		public Vector2 Velocity { get; set; }
 	}
 
-	public partial class InputEventScreenTouch : InputEventFromWindow
+	public partial class InputEventScreenTouch : InputEvent
 	{
 		public int Index { get; set; }
-		public Vector2 Position { get; set; }
 		public bool Pressed { get; set; }
 		public override bool IsPressed() => Pressed;
 	}
 
-	public partial class InputEventScreenDrag : InputEventFromWindow
+	public partial class InputEventScreenDrag : InputEvent
 	{
 		public int Index { get; set; }
 		public Vector2 Position { get; set; }
 		public Vector2 Relative { get; set; }
-		public Vector2 Velocity { get; set; }
 	}
 }

@@ -1,19 +1,9 @@
 // Stand-in for Godot's C# API (GodotSharp): the interop and bridge types the source generators' output uses. Own code, written from the game's callers.
 using System;
 using System.Collections.Generic;
-using System.Reflection;
-using System.Runtime.InteropServices;
 
 namespace Godot.NativeInterop
 {
-	public enum godot_bool : byte { False = 0, True = 1 }
-
-	public static class GodotBoolExtensions
-	{
-		public static godot_bool ToGodotBool(this bool @bool) => @bool ? godot_bool.True : godot_bool.False;
-		public static bool ToBool(this godot_bool @bool) => @bool != godot_bool.False;
-	}
-
 	// Plain structs here: a name and a boxed value.
 	public struct godot_string_name
 	{
@@ -47,17 +37,6 @@ namespace Godot.NativeInterop
 		public static godot_variant CreateFromDictionary<TKey, TValue>(Godot.Collections.Dictionary<TKey, TValue> from) => new godot_variant(from);
 		public static godot_variant CreateFromSystemArrayOfGodotObject(GodotObject[] from) => new godot_variant(from);
 	}
-
-	public class GodotDllImportResolver
-	{
-		public GodotDllImportResolver(nint internalHandle) { }
-		public nint OnResolveDllImport(string libraryName, Assembly assembly, DllImportSearchPath? searchPath) => 0;
-	}
-
-	public static class NativeFuncs
-	{
-		public static void Initialize(nint unmanagedCallbacks, int unmanagedCallbacksSize) { }
-	}
 }
 
 namespace Godot.Bridge
@@ -77,43 +56,15 @@ namespace Godot.Bridge
 		public void Dispose() { }
 	}
 
+	// The generated code describes its members with these; nothing reads them here.
 	public readonly struct PropertyInfo
 	{
-		public Variant.Type Type { get; }
-		public StringName Name { get; }
-		public PropertyHint Hint { get; }
-		public string HintString { get; }
-		public PropertyUsageFlags Usage { get; }
-		public StringName ClassName { get; }
-		public bool Exported { get; }
-		public PropertyInfo(Variant.Type type, StringName name, PropertyHint hint, string hintString, PropertyUsageFlags usage, bool exported)
-			: this(type, name, hint, hintString, usage, null, exported) { }
-		public PropertyInfo(Variant.Type type, StringName name, PropertyHint hint, string hintString, PropertyUsageFlags usage, StringName className, bool exported)
-		{
-			Type = type; Name = name; Hint = hint; HintString = hintString; Usage = usage; ClassName = className; Exported = exported;
-		}
+		public PropertyInfo(Variant.Type type, StringName name, PropertyHint hint, string hintString, PropertyUsageFlags usage, bool exported) { }
+		public PropertyInfo(Variant.Type type, StringName name, PropertyHint hint, string hintString, PropertyUsageFlags usage, StringName className, bool exported) { }
 	}
 
 	public readonly struct MethodInfo
 	{
-		public StringName Name { get; }
-		public PropertyInfo ReturnVal { get; }
-		public MethodFlags Flags { get; }
-		public List<PropertyInfo> Arguments { get; }
-		public List<Variant> DefaultArguments { get; }
-		public MethodInfo(StringName name, PropertyInfo returnVal, MethodFlags flags, List<PropertyInfo> arguments, List<Variant> defaultArguments)
-		{
-			Name = name; ReturnVal = returnVal; Flags = flags; Arguments = arguments; DefaultArguments = defaultArguments;
-		}
-	}
-
-	public static class ScriptManagerBridge
-	{
-		public static void LookupScriptsInAssembly(Assembly assembly) { }
-	}
-
-	public struct ManagedCallbacks
-	{
-		public static void Create(nint outManagedCallbacks) { }
+		public MethodInfo(StringName name, PropertyInfo returnVal, MethodFlags flags, List<PropertyInfo> arguments, List<Variant> defaultArguments) { }
 	}
 }

@@ -14,19 +14,13 @@ namespace Godot
 		public static void Print(params object[] what) => Console.WriteLine(Join(what));
 		public static void PrintErr(string what) => Console.Error.WriteLine(what);
 		public static void PrintErr(params object[] what) => Console.Error.WriteLine(Join(what));
-		public static void PushError(string message) => Console.Error.WriteLine("ERROR: " + message);
-		public static void PushError(params object[] what) => PushError(Join(what));
-		public static void PushWarning(string message) => Console.Error.WriteLine("WARNING: " + message);
-		public static void PushWarning(params object[] what) => PushWarning(Join(what));
 		private static string Join(object[] what) => what == null ? "null" : string.Concat(what.Select(o => o == null ? "null" : VariantConv.Str(o)));
 
 		public static T Load<T>(string path) where T : class => ResourceLoader.Load<T>(path);
 		public static Resource Load(string path) => ResourceLoader.Load(path);
 
 		public static void Randomize() { lock (_rng) _rng = new Random(); }
-		public static void Seed(ulong seed) { lock (_rng) _rng = new Random(unchecked((int)seed)); }
 		public static float Randf() { lock (_rng) return (float)_rng.NextDouble(); }
-		public static uint Randi() { lock (_rng) return (uint)_rng.NextInt64(0, 1L << 32); }
 		public static double RandRange(double from, double to) { lock (_rng) return from + _rng.NextDouble() * (to - from); }
 		public static int RandRange(int from, int to) { lock (_rng) return _rng.Next(Math.Min(from, to), Math.Max(from, to) + 1); }
 	}
@@ -42,32 +36,28 @@ namespace Godot
 		// An exported release build on Linux.
 		public static string GetName() => "Linux";
 		public static bool HasFeature(string tagName) => tagName is "release" or "template" or "pc" or "linux" or "x86_64" or "64";
-		public static bool IsDebugBuild() => false;
 		public static bool RequestPermissions() => true;
 		public static void Alert(string text, string title = "Alert!") => Console.WriteLine($"{title}: {text}");
 		public static void DelayMsec(int msec) => Thread.Sleep(msec);
-		public static string GetUserDataDir() => ProjectSettings.UserDir;
 	}
 
 	public static partial class Engine
 	{
 		public static double TimeScale { get; set; } = 1;
 		public static int MaxFps { get; set; }
-		public static int PhysicsTicksPerSecond { get; set; } = 60;
 		public static bool IsEditorHint() => false;
 		public static MainLoop GetMainLoop() => SceneTree.Instance;
 	}
 
 	public static partial class DisplayServer
 	{
-		public enum WindowMode : long { Windowed = 0, Minimized = 1, Maximized = 2, Fullscreen = 3, ExclusiveFullscreen = 4 }
-		public enum VSyncMode : long { Disabled = 0, Enabled = 1, Adaptive = 2, Mailbox = 3 }
+		public enum WindowMode : long { Windowed = 0, Fullscreen = 3 }
+		public enum VSyncMode : long { Disabled = 0, Enabled = 1 }
 
 		private static WindowMode _mode;
 		private static VSyncMode _vsync = VSyncMode.Enabled;
 		public static WindowMode WindowGetMode(int windowId = 0) => _mode;
 		public static void WindowSetMode(WindowMode mode, int windowId = 0) => _mode = mode;
-		public static VSyncMode WindowGetVsyncMode(int windowId = 0) => _vsync;
 		public static void WindowSetVsyncMode(VSyncMode vsyncMode, int windowId = 0) => _vsync = vsyncMode;
 	}
 

@@ -22,20 +22,12 @@ namespace Godot
 		}
 		public new class SignalName : GodotObject.SignalName
 		{
-			public static readonly StringName Ready = "ready";
-			public static readonly StringName TreeEntered = "tree_entered";
-			public static readonly StringName TreeExiting = "tree_exiting";
-			public static readonly StringName TreeExited = "tree_exited";
 		}
 
 		public enum ProcessModeEnum : long { Inherit = 0, Pausable = 1, WhenPaused = 2, Always = 3, Disabled = 4 }
 		public enum InternalMode : long { Disabled = 0, Front = 1, Back = 2 }
-		public enum DuplicateFlags : long { Signals = 1, Groups = 2, Scripts = 4, UseInstantiation = 8 }
+		public enum DuplicateFlags : long { Groups = 2 }
 
-		public const long NotificationEnterTree = 10;
-		public const long NotificationExitTree = 11;
-		public const long NotificationReady = 13;
-		public const long NotificationWMCloseRequest = 1006;
 		public const long NotificationWMGoBackRequest = 1007;
 
 		internal Node _parent;
@@ -103,7 +95,6 @@ namespace Godot
 		{
 			_tree = tree;
 			SceneTree.Guard(_EnterTree);
-			EmitSignal(SignalName.TreeEntered);
 			foreach (var c in _children.ToArray())
 				if (c._parent == this && c._tree == null) c.EnterTree(tree);
 		}
@@ -114,19 +105,15 @@ namespace Godot
 				if (c._parent == this && c._tree != null) c.ReadyTree();
 			if (_readyDone || _tree == null) return;
 			_readyDone = true;
-			OnReadyInternal();
 			SceneTree.Guard(_Ready);
-			EmitSignal(SignalName.Ready);
 		}
 
 		internal void ExitTree()
 		{
-			EmitSignal(SignalName.TreeExiting);
 			for (int i = _children.Count - 1; i >= 0; i--)
 				if (i < _children.Count && _children[i]._tree != null) _children[i].ExitTree();
 			SceneTree.Guard(_ExitTree);
 			_tree = null;
-			EmitSignal(SignalName.TreeExited);
 		}
 
 		public void QueueFree()
@@ -148,12 +135,10 @@ namespace Godot
 			base.OnFree();
 		}
 
-		internal virtual void OnReadyInternal() { }
 		internal virtual void ProcessInternal(double delta, bool physics) { }
 
 		// ---- processing ----
 		public void SetProcess(bool enable) => _processing = enable;
-		public bool IsProcessing() => _processing;
 		internal bool ProcessEnabled => _processing;
 
 		internal bool CanProcessNow(bool paused)
@@ -176,15 +161,8 @@ namespace Godot
 			foreach (var c in _children) c.Collect(into);
 		}
 
-		public void PropagateNotification(int what)
-		{
-			_Notification(what);
-			foreach (var c in _children.ToArray()) c.PropagateNotification(what);
-		}
-
 		// ---- groups ----
 		public void AddToGroup(StringName group, bool persistent = false) { if (!_groups.Contains(group)) _groups.Add(group); }
-		public void RemoveFromGroup(StringName group) => _groups.Remove(group);
 		public bool IsInGroup(StringName group) => _groups.Contains(group);
 		public Array<StringName> GetGroups() => new Array<StringName>(_groups.Select(g => (StringName)g));
 
@@ -204,7 +182,6 @@ namespace Godot
 		public T GetNode<T>(NodePath path) where T : class => (T)(object)Resolve(path, typeof(T));
 		public Node GetNodeOrNull(NodePath path) => Resolve(path, null);
 		public T GetNodeOrNull<T>(NodePath path) where T : class => Resolve(path, null) as T;
-		public bool HasNode(NodePath path) => Resolve(path, null) != null;
 
 		// Walks the path; with a type given, what is missing is made there (plain Nodes on the way, the type at the end).
 		private Node Resolve(string path, Type make)
@@ -319,7 +296,7 @@ namespace Godot
 		public new class PropertyName : Node.PropertyName { }
 		public new class SignalName : Node.SignalName { public static readonly StringName SizeChanged = "size_changed"; }
 
-		public enum DebugDrawEnum : long { Disabled = 0, Unshaded = 1, Lighting = 2, Overdraw = 3, Wireframe = 4 }
+		public enum DebugDrawEnum : long { Disabled = 0, Unshaded = 1 }
 
 		public DebugDrawEnum DebugDraw { get; set; }
 		public bool OwnWorld3D { get; set; }

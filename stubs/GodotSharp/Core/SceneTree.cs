@@ -20,11 +20,9 @@ namespace Godot
 		public new class PropertyName : MainLoop.PropertyName { }
 		public new class SignalName : MainLoop.SignalName
 		{
-			public static readonly StringName ProcessFrame = "process_frame";
 			public static readonly StringName PhysicsFrame = "physics_frame";
 		}
 
-		public event Action ProcessFrame { add => Connect(SignalName.ProcessFrame, new Callable(value)); remove => Disconnect(SignalName.ProcessFrame, new Callable(value)); }
 		public event Action PhysicsFrame { add => Connect(SignalName.PhysicsFrame, new Callable(value)); remove => Disconnect(SignalName.PhysicsFrame, new Callable(value)); }
 
 		// stand-in only: the tree made last (Engine.GetMainLoop() returns it too).
@@ -101,7 +99,7 @@ namespace Godot
 		internal void QueueDelete(Node node) => _toFree.Add(node);
 
 		// stand-in only: one frame. Deferred calls and resumed async code, _Process then _PhysicsProcess of every node
-		// in tree order (respecting Paused and ProcessMode), timers, Timer nodes and tweens, frees, a pending scene change,
+		// in tree order (respecting Paused and ProcessMode), timers and tweens, frees, a pending scene change,
 		// and Input's just-pressed/released edges are cleared at its end.
 		public void Step(double delta)
 		{
@@ -109,7 +107,6 @@ namespace Godot
 			_sync.Run(this);
 			FlushDeferred();
 
-			EmitSignal(SignalName.ProcessFrame);
 			RunNodes(scaled, false);
 			RunTimers(delta, scaled, false);
 			foreach (var t in _tweens.ToArray())
@@ -203,12 +200,6 @@ namespace Godot
 			return Error.Ok;
 		}
 
-		public Error ReloadCurrentScene()
-		{
-			var path = CurrentScene?.SceneFilePath;
-			return string.IsNullOrEmpty(path) ? Error.Unconfigured : ChangeSceneToFile(path);
-		}
-
 		private void ApplySceneChange()
 		{
 			var scene = _pendingScene;
@@ -261,39 +252,6 @@ namespace Godot
 		public new class MethodName : Node.MethodName { }
 		public new class PropertyName : Node.PropertyName { }
 		public new class SignalName : Node.SignalName { public static readonly StringName Timeout = "timeout"; }
-
-		public enum TimerProcessCallback : long { Physics = 0, Idle = 1 }
-
-		public double WaitTime { get; set; } = 1;
-		public bool OneShot { get; set; }
-		public bool Autostart { get; set; }
-		public bool Paused { get; set; }
-		public TimerProcessCallback ProcessCallback { get; set; } = TimerProcessCallback.Idle;
-		public double TimeLeft { get; private set; }
-		private bool _running;
-
-		public event Action Timeout { add => Connect(SignalName.Timeout, new Callable(value)); remove => Disconnect(SignalName.Timeout, new Callable(value)); }
-
-		public void Start(double timeSec = -1)
-		{
-			if (timeSec > 0) WaitTime = timeSec;
-			TimeLeft = WaitTime;
-			_running = true;
-		}
-		public void Stop() { _running = false; TimeLeft = 0; }
-		public bool IsStopped() => !_running;
-
-		internal override void OnReadyInternal() { if (Autostart) Start(); }
-
-		internal override void ProcessInternal(double delta, bool physics)
-		{
-			if (!_running || Paused || physics != (ProcessCallback == TimerProcessCallback.Physics)) return;
-			TimeLeft -= delta;
-			if (TimeLeft > 0) return;
-			if (OneShot) { _running = false; TimeLeft = 0; }
-			else TimeLeft += WaitTime;
-			EmitSignal(SignalName.Timeout);
-		}
 	}
 
 	public partial class Tweener : RefCounted
@@ -313,15 +271,12 @@ namespace Godot
 		private readonly GodotObject _target;
 		private readonly NodePath _property;
 		private readonly Variant _final;
-		private double _delay;
 
 		internal PropertyTweener(GodotObject target, NodePath property, Variant finalVal, double duration)
 		{
 			_target = target; _property = property; _final = finalVal; Duration = duration;
 		}
 		public PropertyTweener SetTrans(Tween.TransitionType trans) => this;
-		public PropertyTweener SetEase(Tween.EaseType ease) => this;
-		public PropertyTweener SetDelay(double delay) { Duration += delay - _delay; _delay = delay; return this; }
 
 		// Plain behaviour: the final value is set when the time is up.
 		internal override void Complete()
@@ -330,75 +285,43 @@ namespace Godot
 		}
 	}
 
-	public partial class CallbackTweener : Tweener
-	{
-		private readonly Callable _callback;
-		internal CallbackTweener(Callable callback) { _callback = callback; }
-		internal override void Complete() { if (_callback.IsValid) _callback.Invoke(System.Array.Empty<Variant>()); }
-	}
-
-	public partial class IntervalTweener : Tweener
-	{
-		internal IntervalTweener(double time) { Duration = time; }
-	}
-
 	public partial class Tween : RefCounted
 	{
 		public new class MethodName : RefCounted.MethodName { }
 		public new class PropertyName : RefCounted.PropertyName { }
 		public new class SignalName : RefCounted.SignalName { public static readonly StringName Finished = "finished"; }
 
-		public enum TransitionType : long { Linear = 0, Sine = 1, Quint = 2, Quart = 3, Quad = 4, Expo = 5, Elastic = 6, Cubic = 7, Circ = 8, Bounce = 9, Back = 10, Spring = 11 }
-		public enum EaseType : long { In = 0, Out = 1, InOut = 2, OutIn = 3 }
+		public enum TransitionType : long { Linear = 0, Sine = 1 }
 
 		public event Action Finished { add => Connect(SignalName.Finished, new Callable(value)); remove => Disconnect(SignalName.Finished, new Callable(value)); }
 
-		// Steps run one after another; the tweeners of one step together.
-		private readonly List<List<Tweener>> _steps = new();
-		private bool _parallelAll, _parallelNext, _killed, _done;
+		// The tweeners run one after another.
+		private readonly List<Tweener> _steps = new();
+		private bool _done;
 		private double _elapsed;
 
-		internal bool Valid => !_killed && !_done;
+		internal bool Valid => !_done;
 
-		private T Append<T>(T t) where T : Tweener
+		public PropertyTweener TweenProperty(GodotObject @object, NodePath property, Variant finalVal, double duration)
 		{
-			if (_steps.Count > 0 && (_parallelAll || _parallelNext)) _steps[^1].Add(t);
-			else _steps.Add(new List<Tweener> { t });
-			_parallelNext = false;
+			var t = new PropertyTweener(@object, property, finalVal, duration);
+			_steps.Add(t);
 			return t;
 		}
-
-		public PropertyTweener TweenProperty(GodotObject @object, NodePath property, Variant finalVal, double duration) =>
-			Append(new PropertyTweener(@object, property, finalVal, duration));
-		public CallbackTweener TweenCallback(Callable callback) => Append(new CallbackTweener(callback));
-		public IntervalTweener TweenInterval(double time) => Append(new IntervalTweener(time));
-		public Tween Parallel() { _parallelNext = true; return this; }
-		public Tween SetParallel(bool parallel = true) { _parallelAll = parallel; return this; }
-		public Tween Chain() { _parallelNext = false; _steps.Add(new List<Tweener>()); return this; }
-		public Tween SetTrans(TransitionType trans) => this;
-		public Tween SetEase(EaseType ease) => this;
-		public void Kill() => _killed = true;
-		public bool IsRunning() => Valid;
-		public bool IsValid() => Valid;
 
 		// Advances by delta; returns false once finished (Finished has then been emitted).
 		internal bool Advance(double delta)
 		{
 			_elapsed += delta;
-			while (_steps.Count > 0 && !_killed)
+			while (_steps.Count > 0)
 			{
-				var step = _steps[0];
-				var length = step.Count == 0 ? 0 : step.Max(t => t.Duration);
-				if (_elapsed < length) return true;
-				_elapsed -= length;
+				var t = _steps[0];
+				if (_elapsed < t.Duration) return true;
+				_elapsed -= t.Duration;
 				_steps.RemoveAt(0);
-				foreach (var t in step)
-				{
-					SceneTree.Guard(t.Complete);
-					t.EmitSignal(Tweener.SignalName.Finished);
-				}
+				SceneTree.Guard(t.Complete);
+				t.EmitSignal(Tweener.SignalName.Finished);
 			}
-			if (_killed) return false;
 			_done = true;
 			EmitSignal(SignalName.Finished);
 			return false;

@@ -46,7 +46,7 @@ public static class Boot
 		return scene;
 	}
 
-	// The player as its scene holds it: the skin texture and mesh, the Ability child as Equip, group Player, on the floor.
+	// The player as its scene holds it: the skin texture and mesh, the Ability child as Equip (group Equip), group Player, on the floor.
 	public static player Player(Node parent)
 	{
 		ResourceLoader.Load<CompressedTexture2D>(GameManager.skinsArray[GameManager.currSkin]);
@@ -54,6 +54,7 @@ public static class Boot
 		p.GetNode<MeshInstance3D>("RootNode/cu_cat/Skeleton3D/cu_cat_mesh").MaterialOverride = new StandardMaterial3D();
 		p.Equip = new Ability { Name = "Ability" };
 		p.AddChild(p.Equip);
+		p.Equip.AddToGroup("Equip");
 		p.AddToGroup("Player");
 		p.OnFloor = true;
 		parent.AddChild(p);

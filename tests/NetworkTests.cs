@@ -27,6 +27,9 @@ public class NetworkTests : IDisposable
 		seen[id] = m.GetString() + " hat " + hat;
 	}
 	[MessageHandler(5, 1)] static void Heard(Message m) => heard.Add(m.GetString());
+	static float walked; static int tool; // how far forward the game's cat is seen, and its tool
+	[MessageHandler(1, 1)] static void Walked(Message m) { m.GetInt(); m.GetFloat(); m.GetFloat(); walked = m.GetFloat(); }
+	[MessageHandler(3, 1)] static void Tool(Message m) { m.GetInt(); tool = m.GetInt(); }
 
 	// The game started as Init starts it, online, with the player's name and cosmetics.
 	void Game(string name, byte skin, byte hat)
@@ -131,6 +134,28 @@ public class NetworkTests : IDisposable
 		Assert.DoesNotContain(b.Id, KaiMultiplayer.ids);
 		Assert.False(GodotObject.IsInstanceValid(cat));
 		Assert.Contains(c.Id, KaiMultiplayer.ids);
+		Assert.Empty(Boot.Tree.Errors);
+	}
+
+	[Fact]
+	public void TheCatSendsWhereItWalksAndTheToolItTakesAndTheHudShowsIt()
+	{
+		Game("Mittens", 0, 0);
+		Flags.ResetData();
+		Other("Tabby", 0, 3, 1);
+		level = new levelinit { Name = "Level" };
+		level.Set("multiplayerchannel", 3);
+		var icon = (AtlasTexture)Boot.Hud(level).GetNode<TextureRect>("HBoxContainer/Ability/abilityrect").Texture;
+		Boot.Player(level);
+		Boot.Enter(level);
+		var region = icon.Region;
+		walked = tool = 0;
+		Input.ActionPress("move_forward");
+		Until(() => walked < -0.5f);
+		Input.ActionRelease("move_forward");
+		Boot.Press("switchup");
+		Until(() => tool == (int)Ability.Equip.Heartwand);
+		Assert.NotEqual(region, icon.Region);
 		Assert.Empty(Boot.Tree.Errors);
 	}
 

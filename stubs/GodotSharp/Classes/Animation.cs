@@ -18,17 +18,15 @@ namespace Godot
 		private string _assigned = "";
 		public float SpeedScale { get; set; } = 1;
 		public string CurrentAnimation => _playing ? _assigned : ""; // stand-in only (read by tests)
-		public bool PlayingBackwards { get; private set; } // stand-in only
 
 		public bool IsPlaying() => _playing;
-		public void Play(StringName name = null, double customBlend = -1, float customSpeed = 1, bool fromEnd = false) => Start(name, customSpeed < 0);
-		public void PlayBackwards(StringName name = null, double customBlend = -1) => Start(name, true);
+		public void Play(StringName name = null, double customBlend = -1, float customSpeed = 1, bool fromEnd = false) => Start(name);
+		public void PlayBackwards(StringName name = null, double customBlend = -1) => Start(name);
 		public void Stop(bool keepState = false) => _playing = false;
 
-		private void Start(StringName name, bool backwards)
+		private void Start(StringName name)
 		{
 			if (name != null && !name.IsEmpty) _assigned = name;
-			PlayingBackwards = backwards;
 			_playing = true;
 		}
 

@@ -54,11 +54,10 @@ namespace Godot
 		public float VolumeDb { get; set; }
 		public float VolumeLinear { get => MathF.Pow(10, VolumeDb / 20); set => VolumeDb = 20 * MathF.Log10(value); }
 		public bool Playing { get; set; }
-		public float PlayedFrom { get; private set; } // stand-in only
 
 		public event Action Finished { add => Connect(SignalName.Finished, new Callable(value)); remove => Disconnect(SignalName.Finished, new Callable(value)); }
 
-		public void Play(float fromPosition = 0) { Playing = true; PlayedFrom = fromPosition; }
+		public void Play(float fromPosition = 0) => Playing = true;
 		public void Stop() => Playing = false;
 
 		internal override void ProcessInternal(double delta, bool physics)

@@ -46,7 +46,6 @@ namespace Godot
 		}
 
 		public Vector2 Position { get; set; }
-		public Vector2 Scale { get => _scale; set => _scale = value; }
 
 		public new class MethodName : CanvasItem.MethodName { }
 		public new class PropertyName : CanvasItem.PropertyName { }

@@ -1,13 +1,6 @@
 // Stand-in for Godot's C# API (GodotSharp): HttpClient and HttpRequest (no host can be had: they report that they can't connect). Own code, written from the game's callers.
 namespace Godot
 {
-	public class TlsOptions : RefCounted
-	{
-		public new class MethodName : RefCounted.MethodName { }
-		public new class PropertyName : RefCounted.PropertyName { }
-		public new class SignalName : RefCounted.SignalName { }
-	}
-
 	public class HttpClient : RefCounted
 	{
 		public enum Status : long { Disconnected = 0, Resolving = 1, Connecting = 3, CantConnect = 4, Requesting = 6, Body = 7 }
@@ -15,7 +8,7 @@ namespace Godot
 
 		private Status _status = Status.Disconnected;
 
-		public Error ConnectToHost(string host, int port = -1, TlsOptions tlsOptions = null)
+		public Error ConnectToHost(string host, int port = -1)
 		{
 			_status = Status.CantConnect;
 			return Error.Ok;

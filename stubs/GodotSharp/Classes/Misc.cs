@@ -17,18 +17,11 @@ namespace Godot
 		public new class SignalName : GodotObject.SignalName { public static readonly StringName FramePostDraw = "frame_post_draw"; }
 	}
 
-	public class RenderingDevice : GodotObject
-	{
-		public new class MethodName : GodotObject.MethodName { }
-		public new class PropertyName : GodotObject.PropertyName { }
-		public new class SignalName : GodotObject.SignalName { }
-	}
-
 	public static class RenderingServer
 	{
 		// Emits "frame_post_draw" when the tree says a frame was drawn.
 		public static RenderingServerInstance Singleton { get; } = new RenderingServerInstance();
-		public static RenderingDevice GetRenderingDevice() => null;
+		public static GodotObject GetRenderingDevice() => null;
 	}
 
 	public class TextServer : RefCounted

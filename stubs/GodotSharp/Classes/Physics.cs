@@ -9,8 +9,6 @@ namespace Godot
 	{
 		private uint _layer = 1;
 
-		public event Action MouseEntered { add => Connect(SignalName.MouseEntered, new Callable(value)); remove => Disconnect(SignalName.MouseEntered, new Callable(value)); }
-
 		public Rid GetRid() => default;
 
 		public void SetCollisionLayerValue(int layerNumber, bool value)
@@ -21,7 +19,7 @@ namespace Godot
 
 		public new class MethodName : Node3D.MethodName { }
 		public new class PropertyName : Node3D.PropertyName { }
-		public new class SignalName : Node3D.SignalName { public static readonly StringName MouseEntered = "mouse_entered"; }
+		public new class SignalName : Node3D.SignalName { }
 	}
 
 	public class Area3D : CollisionObject3D
@@ -69,16 +67,9 @@ namespace Godot
 		public bool ContactMonitor { get; set; }
 		public float Mass { get; set; } = 1;
 		public int MaxContactsReported { get; set; }
-		public List<Node3D> CollidingBodies { get; } = new(); // stand-in only: what GetCollidingBodies reports
 
-		public Array<Node3D> GetCollidingBodies()
-		{
-			var a = new Array<Node3D>();
-			if (ContactMonitor) foreach (Node3D b in CollidingBodies) a.Add(b);
-			return a;
-		}
-
-		public int GetContactCount() => ContactMonitor ? CollidingBodies.Count : 0;
+		public Array<Node3D> GetCollidingBodies() => new Array<Node3D>();
+		public int GetContactCount() => 0;
 		public void ApplyCentralImpulse(Vector3 impulse) => LinearVelocity += impulse / Mass;
 		public void ApplyCentralForce(Vector3 force) => LinearVelocity += force * (float)(PhysicsStep / Mass);
 		public virtual void _IntegrateForces(PhysicsDirectBodyState3D state) { }

@@ -7,7 +7,6 @@ namespace Godot
 	public class Mesh : Resource
 	{
 		public enum PrimitiveType : long { Lines = 1 }
-		[System.Flags] public enum ArrayFormat : long { }
 
 		internal readonly List<(Array Arrays, Material Material)> Surfaces = new();
 
@@ -30,7 +29,7 @@ namespace Godot
 
 	public class ArrayMesh : Mesh
 	{
-		public void AddSurfaceFromArrays(PrimitiveType primitive, Array arrays, Array<Array> blendShapes = null, Dictionary lods = null, ArrayFormat flags = 0) =>
+		public void AddSurfaceFromArrays(PrimitiveType primitive, Array arrays) =>
 			Surfaces.Add((arrays ?? new Array(), null));
 
 		public new class MethodName : Mesh.MethodName { }

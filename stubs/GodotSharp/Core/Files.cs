@@ -77,15 +77,12 @@ namespace Godot
 
 	public partial class FileAccess : RefCounted
 	{
-		public enum ModeFlags : long { Read = 1, Write = 2, ReadWrite = 3, WriteRead = 7 }
+		public enum ModeFlags : long { Read = 1, Write = 2 }
 
-		private static Error _openError;
 		private string _path;
 		private byte[] _data;
 		private int _pos;
-		private bool _eof, _write, _open;
-
-		public static Error GetOpenError() => _openError;
+		private bool _write, _open;
 
 		public static FileAccess Open(string path, ModeFlags flags)
 		{
@@ -93,39 +90,27 @@ namespace Godot
 			try
 			{
 				byte[] data;
-				if (flags == ModeFlags.Write || flags == ModeFlags.WriteRead)
+				if (flags == ModeFlags.Write)
 				{
 					File.WriteAllBytes(full, System.Array.Empty<byte>());
 					data = System.Array.Empty<byte>();
 				}
-				else if (!File.Exists(full)) { _openError = Error.FileNotFound; return null; }
+				else if (!File.Exists(full)) return null;
 				else data = File.ReadAllBytes(full);
-				_openError = Error.Ok;
 				return new FileAccess { _path = full, _data = data, _write = flags != ModeFlags.Read, _open = true };
 			}
-			catch (Exception e) when (e is IOException || e is UnauthorizedAccessException)
-			{
-				_openError = e is DirectoryNotFoundException ? Error.FileBadPath : Error.FileCantOpen;
-				return null;
-			}
+			catch (Exception e) when (e is IOException || e is UnauthorizedAccessException) { return null; }
 		}
 
-		public static bool FileExists(string path) => File.Exists(ProjectSettings.GlobalizePath(path));
-
-		public bool IsOpen() => _open;
 		public void Close() => _open = false;
 		public ulong GetLength() => (ulong)_data.Length;
-		public ulong GetPosition() => (ulong)_pos;
-		public void Seek(ulong position) { _pos = (int)Math.Min(position, (ulong)_data.Length); _eof = false; }
-		// True once a read has gone past the end.
-		public bool EofReached() => _eof;
 
 		public string GetLine()
 		{
 			var start = _pos;
 			while (_pos < _data.Length && _data[_pos] != '\n') _pos++;
 			var line = Encoding.UTF8.GetString(_data, start, _pos - start).Replace("\r", "");
-			if (_pos < _data.Length) _pos++; else _eof = true;
+			if (_pos < _data.Length) _pos++;
 			return line;
 		}
 
@@ -138,7 +123,6 @@ namespace Godot
 		public byte[] GetBuffer(long length)
 		{
 			var n = (int)Math.Max(0, Math.Min(length, _data.Length - _pos));
-			if (n < length) _eof = true;
 			var res = new byte[n];
 			System.Array.Copy(_data, _pos, res, 0, n);
 			_pos += n;
@@ -167,7 +151,6 @@ namespace Godot
 		private string _dir;
 		private string[] _list;
 		private int _next;
-		private string _current;
 
 		public static DirAccess Open(string path)
 		{
@@ -182,12 +165,6 @@ namespace Godot
 			var full = ProjectSettings.GlobalizePath(path);
 			if (Directory.Exists(full)) return Error.AlreadyExists;
 			Directory.CreateDirectory(full); // also makes missing parents (the repo holds no art folders)
-			return Error.Ok;
-		}
-
-		public static Error MakeDirRecursiveAbsolute(string path)
-		{
-			Directory.CreateDirectory(ProjectSettings.GlobalizePath(path));
 			return Error.Ok;
 		}
 
@@ -207,9 +184,6 @@ namespace Godot
 		private string Full(string path) => path.Contains("://") || Path.IsPathRooted(path) ? ProjectSettings.GlobalizePath(path) : Path.Combine(_dir, path);
 
 		public Error Remove(string path) => RemoveAbsolute(Full(path));
-		public bool FileExists(string path) => File.Exists(Full(path));
-		public bool DirExists(string path) => Directory.Exists(Full(path));
-		public string GetCurrentDir(bool includeDrive = true) => _dir;
 
 		public string[] GetFiles() => Directory.GetFiles(_dir).Select(Path.GetFileName).OrderBy(x => x, StringComparer.Ordinal).ToArray();
 		public string[] GetDirectories() => Directory.GetDirectories(_dir).Select(Path.GetFileName).OrderBy(x => x, StringComparer.Ordinal).ToArray();
@@ -222,17 +196,16 @@ namespace Godot
 		}
 		public string GetNext()
 		{
-			if (_list == null || _next >= _list.Length) { _current = null; return ""; }
-			return _current = _list[_next++];
+			if (_list == null || _next >= _list.Length) return "";
+			return _list[_next++];
 		}
-		public bool CurrentIsDir() => _current != null && Directory.Exists(Path.Combine(_dir, _current));
-		public void ListDirEnd() { _list = null; _current = null; }
+		public void ListDirEnd() => _list = null;
 	}
 
 	public static partial class ResourceLoader
 	{
-		public enum CacheMode : long { Ignore = 0, Reuse = 1, Replace = 2, IgnoreDeep = 3, ReplaceDeep = 4 }
-		public enum ThreadLoadStatus : long { InvalidResource = 0, InProgress = 1, Failed = 2, Loaded = 3 }
+		public enum CacheMode : long { Ignore = 0, Reuse = 1, Replace = 2, IgnoreDeep = 3 }
+		public enum ThreadLoadStatus : long { Loaded = 3 }
 
 		private static readonly Dictionary<string, Resource> _cache = new();
 
@@ -270,8 +243,6 @@ namespace Godot
 		}
 
 		private static Type Hinted(string typeHint) => string.IsNullOrEmpty(typeHint) ? null : typeof(Resource).Assembly.GetType("Godot." + typeHint);
-
-		public static bool Exists(string path, string typeHint = "") => !string.IsNullOrEmpty(path);
 
 		public static Error LoadThreadedRequest(string path, string typeHint = "", bool useSubThreads = false, CacheMode cacheMode = CacheMode.Reuse) => Error.Ok;
 

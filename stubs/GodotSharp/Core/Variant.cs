@@ -23,14 +23,6 @@ namespace Godot
 		internal Variant(object obj) { _obj = obj is Variant v ? v._obj : obj is godot_variant g ? g.Obj : obj; }
 
 		public object Obj => _obj;
-		public Type VariantType => _obj switch
-		{
-			null => Type.Nil, bool => Type.Bool, float or double => Type.Float, string => Type.String,
-			Enum or sbyte or byte or short or ushort or int or uint or long or ulong => Type.Int,
-			Vector2 => Type.Vector2, Vector3 => Type.Vector3, Color => Type.Color, StringName => Type.StringName,
-			NodePath => Type.NodePath, GodotObject => Type.Object, Callable => Type.Callable, byte[] => Type.PackedByteArray,
-			string[] => Type.PackedStringArray, IDictionary => Type.Dictionary, IEnumerable => Type.Array, _ => Type.Nil
-		};
 		public void Dispose() { }
 
 		public static Variant From<T>(in T from) => new Variant(from);
@@ -39,16 +31,7 @@ namespace Godot
 		public static Variant CreateFrom<TKey, TValue>(Collections.Dictionary<TKey, TValue> from) => new Variant(from);
 
 		public T As<T>() => (T)VariantConv.To(_obj, typeof(T));
-		public bool AsBool() => As<bool>();
-		public int AsInt32() => As<int>();
-		public long AsInt64() => As<long>();
-		public float AsSingle() => As<float>();
 		public double AsDouble() => As<double>();
-		public string AsString() => As<string>();
-		public StringName AsStringName() => As<StringName>();
-		public GodotObject AsGodotObject() => As<GodotObject>();
-		public Vector2 AsVector2() => As<Vector2>();
-		public Vector3 AsVector3() => As<Vector3>();
 		public Collections.Array<T> AsGodotArray<T>() => As<Collections.Array<T>>();
 		public Collections.Dictionary<TKey, TValue> AsGodotDictionary<TKey, TValue>() => As<Collections.Dictionary<TKey, TValue>>();
 		public T[] AsGodotObjectArray<T>() where T : GodotObject => As<T[]>();
@@ -175,7 +158,6 @@ namespace Godot
 		public NodePath() { _s = ""; }
 		public NodePath(string path) { _s = path ?? ""; }
 		public bool IsEmpty => _s.Length == 0;
-		public bool IsAbsolute() => _s.StartsWith("/");
 		public static implicit operator NodePath(string from) => from == null ? null : new NodePath(from);
 		public static implicit operator string(NodePath from) => from?._s;
 		public bool Equals(NodePath other) => other is not null && other._s == _s;
@@ -194,16 +176,8 @@ namespace Godot
 		public Callable(GodotObject target, StringName method) { _delegate = null; _target = target; _method = method; }
 		internal Callable(Delegate d) { _delegate = d; _target = d?.Target as GodotObject; _method = null; }
 
-		public GodotObject Target => _target;
-		public StringName Method => _method ?? _delegate?.Method.Name;
-		public Delegate Delegate => _delegate;
-
 		public static Callable From(Action action) => new Callable(action);
-		public static Callable From<T0>(Action<T0> action) => new Callable(action);
-		public static Callable From<T0, T1>(Action<T0, T1> action) => new Callable(action);
-		public static Callable From<TResult>(Func<TResult> func) => new Callable(func);
 
-		public Variant Call(params Variant[] args) => new Variant(Invoke(args ?? System.Array.Empty<Variant>()));
 		public void CallDeferred(params Variant[] args)
 		{
 			var self = this;

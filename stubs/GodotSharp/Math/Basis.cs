@@ -159,9 +159,6 @@ namespace Godot
 		public float W;
 
 		public Quaternion(float x, float y, float z, float w) { X = x; Y = y; Z = z; W = w; }
-		public Quaternion(Basis basis) { this = basis.GetRotationQuaternion(); }
-
-		public static Quaternion Identity => new Quaternion(0, 0, 0, 1);
 
 		public static Quaternion FromEuler(Vector3 eulerYXZ) => Basis.FromEuler(eulerYXZ).GetRotationQuaternion();
 		public readonly Vector3 GetEuler(EulerOrder order = EulerOrder.Yxz) => new Basis(this).GetEuler(order);
@@ -189,14 +186,6 @@ namespace Godot
 			else { a = 1 - weight; b = weight; }
 			return new Quaternion(a * X + b * to.X, a * Y + b * to.Y, a * Z + b * to.Z, a * W + b * to.W);
 		}
-
-		public static Quaternion operator *(Quaternion l, Quaternion r) => new Quaternion(
-			l.W * r.X + l.X * r.W + l.Y * r.Z - l.Z * r.Y,
-			l.W * r.Y + l.Y * r.W + l.Z * r.X - l.X * r.Z,
-			l.W * r.Z + l.Z * r.W + l.X * r.Y - l.Y * r.X,
-			l.W * r.W - l.X * r.X - l.Y * r.Y - l.Z * r.Z);
-		public static bool operator ==(Quaternion left, Quaternion right) => left.Equals(right);
-		public static bool operator !=(Quaternion left, Quaternion right) => !left.Equals(right);
 
 		public readonly bool Equals(Quaternion other) => X == other.X && Y == other.Y && Z == other.Z && W == other.W;
 		public override readonly bool Equals(object obj) => obj is Quaternion q && Equals(q);

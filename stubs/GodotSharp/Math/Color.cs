@@ -14,8 +14,6 @@ namespace Godot
 
 		public static Color operator -(Color left, Color right) =>
 			new Color(left.R - right.R, left.G - right.G, left.B - right.B, left.A - right.A);
-		public static bool operator ==(Color left, Color right) => left.Equals(right);
-		public static bool operator !=(Color left, Color right) => !left.Equals(right);
 
 		public readonly bool Equals(Color other) => R == other.R && G == other.G && B == other.B && A == other.A;
 		public override readonly bool Equals(object obj) => obj is Color c && Equals(c);
@@ -27,6 +25,5 @@ namespace Godot
 		public static Color Red => new Color(1, 0, 0);
 		public static Color Blue => new Color(0, 0, 1);
 		public static Color HotPink => new Color(1, 105 / 255f, 180 / 255f);
-		public static Color White => new Color(1, 1, 1);
 	}
 }

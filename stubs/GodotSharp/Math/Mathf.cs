@@ -15,7 +15,6 @@ namespace Godot
 		public static float Cos(float s) => MathF.Cos(s);
 		public static float DegToRad(float deg) => deg * (Pi / 180);
 		public static float Clamp(float value, float min, float max) => value < min ? min : value > max ? max : value;
-		public static float Lerp(float from, float to, float weight) => from + (to - from) * weight;
 
 		public static bool IsZeroApprox(float s) => MathF.Abs(s) < Epsilon;
 

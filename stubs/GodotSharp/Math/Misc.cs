@@ -11,8 +11,6 @@ namespace Godot
 
 		public Rect2(Vector2 position, Vector2 size) { Position = position; Size = size; }
 
-		public static bool operator ==(Rect2 left, Rect2 right) => left.Equals(right);
-		public static bool operator !=(Rect2 left, Rect2 right) => !left.Equals(right);
 		public readonly bool Equals(Rect2 other) => Position == other.Position && Size == other.Size;
 		public override readonly bool Equals(object obj) => obj is Rect2 r && Equals(r);
 		public override readonly int GetHashCode() => HashCode.Combine(Position, Size);
@@ -25,8 +23,6 @@ namespace Godot
 
 		public Rect2I(Vector2I position, int width, int height) { Position = position; Size = new Vector2I(width, height); }
 
-		public static bool operator ==(Rect2I left, Rect2I right) => left.Equals(right);
-		public static bool operator !=(Rect2I left, Rect2I right) => !left.Equals(right);
 		public readonly bool Equals(Rect2I other) => Position == other.Position && Size == other.Size;
 		public override readonly bool Equals(object obj) => obj is Rect2I r && Equals(r);
 		public override readonly int GetHashCode() => HashCode.Combine(Position, Size);
@@ -38,15 +34,12 @@ namespace Godot
 		private static long _last;
 
 		public ulong Id { get; }
-		public bool IsValid => Id != 0;
 
 		private Rid(ulong id) { Id = id; }
 
 		// stand-in only: a new, valid, unique handle.
 		internal static Rid Create() => new Rid((ulong)Interlocked.Increment(ref _last));
 
-		public static bool operator ==(Rid left, Rid right) => left.Id == right.Id;
-		public static bool operator !=(Rid left, Rid right) => left.Id != right.Id;
 		public bool Equals(Rid other) => Id == other.Id;
 		public override bool Equals(object obj) => obj is Rid r && Equals(r);
 		public override int GetHashCode() => Id.GetHashCode();
@@ -54,10 +47,5 @@ namespace Godot
 	}
 
 	// Only named by a `using static` in the game; no members are used.
-	public struct Projection : IEquatable<Projection>
-	{
-		public readonly bool Equals(Projection other) => true;
-		public override readonly bool Equals(object obj) => obj is Projection;
-		public override readonly int GetHashCode() => 0;
-	}
+	public struct Projection { }
 }

@@ -10,8 +10,6 @@ namespace Godot
 
 		public Transform3D(Basis basis, Vector3 origin) { Basis = basis; Origin = origin; }
 
-		public static Transform3D Identity => new Transform3D(Basis.Identity, Vector3.Zero);
-
 		public readonly Transform3D AffineInverse()
 		{
 			Basis inv = Basis.Inverse();
@@ -31,15 +29,9 @@ namespace Godot
 			return new Transform3D(new Basis(x, y, z), Origin);
 		}
 
-		// Rotation and translation applied in the parent frame.
-		public readonly Transform3D Rotated(Vector3 axis, float angle) => new Transform3D(new Basis(axis, angle), Vector3.Zero) * this;
-		public readonly Transform3D Translated(Vector3 offset) => new Transform3D(Basis, Origin + offset);
-
 		public static Transform3D operator *(Transform3D left, Transform3D right) =>
 			new Transform3D(left.Basis * right.Basis, left * right.Origin);
 		public static Vector3 operator *(Transform3D transform, Vector3 vector) => transform.Basis * vector + transform.Origin;
-		public static bool operator ==(Transform3D left, Transform3D right) => left.Equals(right);
-		public static bool operator !=(Transform3D left, Transform3D right) => !left.Equals(right);
 
 		public readonly bool Equals(Transform3D other) => Basis == other.Basis && Origin == other.Origin;
 		public override readonly bool Equals(object obj) => obj is Transform3D t && Equals(t);

@@ -24,7 +24,6 @@ namespace Godot
 
 		public static Vector2 operator +(Vector2 left, Vector2 right) => new Vector2(left.X + right.X, left.Y + right.Y);
 		public static Vector2 operator -(Vector2 left, Vector2 right) => new Vector2(left.X - right.X, left.Y - right.Y);
-		public static Vector2 operator -(Vector2 vec) => new Vector2(-vec.X, -vec.Y);
 		public static Vector2 operator *(Vector2 left, Vector2 right) => new Vector2(left.X * right.X, left.Y * right.Y);
 		public static Vector2 operator *(Vector2 vec, float scale) => new Vector2(vec.X * scale, vec.Y * scale);
 		public static Vector2 operator /(Vector2 vec, float divisor) => new Vector2(vec.X / divisor, vec.Y / divisor);
@@ -69,9 +68,7 @@ namespace Godot
 		public static Vector3 Up => new Vector3(0, 1, 0);
 		public static Vector3 Down => new Vector3(0, -1, 0);
 		public static Vector3 Right => new Vector3(1, 0, 0);
-		public static Vector3 Left => new Vector3(-1, 0, 0);
 		public static Vector3 Forward => new Vector3(0, 0, -1);
-		public static Vector3 Back => new Vector3(0, 0, 1);
 
 		public readonly float Length() => MathF.Sqrt(LengthSquared());
 		public readonly float LengthSquared() => X * X + Y * Y + Z * Z;
@@ -136,8 +133,6 @@ namespace Godot
 		public Vector3I(int x, int y, int z) { X = x; Y = y; Z = z; }
 
 		public static implicit operator Vector3(Vector3I value) => new Vector3(value.X, value.Y, value.Z);
-		public static bool operator ==(Vector3I left, Vector3I right) => left.Equals(right);
-		public static bool operator !=(Vector3I left, Vector3I right) => !left.Equals(right);
 
 		public readonly bool Equals(Vector3I other) => X == other.X && Y == other.Y && Z == other.Z;
 		public override readonly bool Equals(object obj) => obj is Vector3I v && Equals(v);

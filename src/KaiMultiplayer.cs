@@ -45,7 +45,7 @@ public partial class KaiMultiplayer : Node{
 			// first and only value.
 			Riptide.Message msg = Riptide.Message.Create(Riptide.MessageSendMode.Unreliable);
 			msg.AddInt(ProtocolVersion);
-			if(internalserver == false){
+			if(Flags.array[20] == false){
 				// Five connection attempts before ConnectionFailed is raised.
 				if(client.Connect(address, 5, 0, msg)){
 					GD.Print("Attempting connection...");
@@ -120,6 +120,11 @@ public partial class KaiMultiplayer : Node{
 		client.ClientDisconnected -= OnDrop;
 		client.Disconnected -= OnDisconnect;
 		Connect();
+		client.Connected += Rejoined;
+	}
+	// Dropped is raised once the new connection is up, so what its listeners send reaches the server.
+	private static void Rejoined(object sender, EventArgs e){
+		client.Connected -= Rejoined;
 		Dropped(null, EventArgs.Empty);
 	}
 	public override void _Process(double delta){

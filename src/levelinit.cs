@@ -104,7 +104,7 @@ public partial class levelinit : Node3D
 
 	private void Drop(object s, EventArgs e)
 	{
-		// After a drop, the client rejoins this level's channel.
+		// After a drop, the client rejoins this level's channel once it is connected again.
 		KaiMultiplayer.EnterChannel(multiplayerchannel);
     }
 	private void Meow(object s, AbilityEventArgs e)
@@ -158,7 +158,7 @@ public partial class levelinit : Node3D
                     n.username = KaiMultiplayer.peerinfo[id].name;
                     // Peers found in the first 1.5 seconds are the room's existing occupants, so
                     // they are added without a join message.
-                    if (timer > 1.5f) GameUI.log("[color=green][b]" + KaiMultiplayer.peerinfo[id].name + "[/b] joined this room.[/color]");
+                    if (timer > 1.5f || timer < 0) GameUI.log("[color=green][b]" + KaiMultiplayer.peerinfo[id].name + "[/b] joined this room.[/color]");
                     networkplayers[id] = n;
                     AddChild(n);
                 }

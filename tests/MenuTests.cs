@@ -276,6 +276,28 @@ public class MenuTests
 	}
 
 	[Fact]
+	public void Dcg_AfterARestartTheSavedSettingStillPicksTheServerOnThisMachine()
+	{
+		Boot.Start();
+		Flags.saveSlot = 0;
+		Flags.SaveSettings();
+		Play();
+		Boot.Enter(Opts()).Call("_on_dcg_toggled", true);
+		var local = new Riptide.Server();
+		local.Start(25595);
+		try
+		{
+			Boot.Tree = Host.Start(null, "--server=127.0.0.1:9"); // a restart: same user folder, the toggle's static back to its default; another server named
+			KaiMultiplayer.internalserver = false;
+			Boot.Scene<Init>();
+			for (int i = 0; i < 200 && !KaiMultiplayer.client.IsConnected; i++) { local.Update(); System.Threading.Thread.Sleep(5); Boot.Step(); }
+			Assert.True(Flags.array[20]);
+			Assert.Single(local.ClientIds);
+		}
+		finally { KaiMultiplayer.client.Disconnect(); local.Stop(); }
+	}
+
+	[Fact]
 	public void EraseData_RemovesTheThreeSlotsAndResetsProgress()
 	{
 		Boot.Start();

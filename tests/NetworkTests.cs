@@ -10,7 +10,7 @@ using Xunit;
 // J8 multiplayer presence, sync and chat: the game's client and plain clients against the server stand-in in this process.
 public class NetworkTests : IDisposable
 {
-	readonly RelayStandIn.RelayServer relay = new RelayStandIn.RelayServer(0);
+	RelayStandIn.RelayServer relay = new RelayStandIn.RelayServer(0);
 	readonly List<Client> others = new List<Client>();
 	static readonly Dictionary<int, string> seen = new Dictionary<int, string>(); // what group-1 clients read of players in their channel 3
 	static readonly List<string> heard = new List<string>(); // chat lines group-1 clients got
@@ -169,7 +169,7 @@ public class NetworkTests : IDisposable
 		Level(3);
 		Until(() => Cat(b.Id) != null && Cat(d.Id) != null);
 		var cat = Cat(b.Id);
-		Boot.Step(100); // players found later than 1.5 s are announced
+		for (int s = 0; s < 121; s++) { Boot.Step(60); relay.Update(); b.Update(); d.Update(); } // past Lucy's appearance, 30-120 s in
 		Assert.DoesNotContain("joined", Log);
 
 		b.Send(Message.Create(MessageSendMode.Unreliable, 2));
@@ -185,6 +185,21 @@ public class NetworkTests : IDisposable
 		Assert.Equal((Hat.Hats)9, Cat(b.Id).curremotehat);
 		Assert.Contains("Tabby[/b] joined this room.", Log);
 		Assert.Empty(Boot.Tree.Errors);
+	}
+
+	[Fact]
+	public void AfterTheServerRestartsTheGameRejoinsItsRoom()
+	{
+		Game("Mittens", 0, 6);
+		Level(3);
+		var port = (ushort)relay.Port;
+		relay.Stop();
+		Until(() => !KaiMultiplayer.client.IsConnected);
+		relay = new RelayStandIn.RelayServer(port);
+		Until(() => KaiMultiplayer.client.IsConnected);
+		Other("Tabby", 0, 3, 1);
+		Until(() => seen.ContainsKey(KaiMultiplayer.client.Id));
+		Assert.Equal("Mittens hat 6", seen[KaiMultiplayer.client.Id]);
 	}
 
 	[Fact]

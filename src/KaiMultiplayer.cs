@@ -32,6 +32,7 @@ public partial class KaiMultiplayer : Node{
 	public static bool sentSkin = false;
 	public static bool internalserver = false;
 	public static string address = "203.0.113.10:25595";
+	public static string skinserver = "https://skins.example:443";
 	private static Thread mr;
 
 	/// <summary>
@@ -97,7 +98,7 @@ public partial class KaiMultiplayer : Node{
 	/// </summary>
 	public override void _Ready(){
 		client = new Riptide.Client();
-		foreach(string arg in OS.GetCmdlineUserArgs()){if(arg.StartsWith("--server=")){address = arg.Substring(9);}}
+		foreach(string arg in OS.GetCmdlineUserArgs()){if(arg.StartsWith("--server=")){address = arg.Substring(9);}if(arg.StartsWith("--skins=")){skinserver = arg.Substring(8);}}
 		// Always keeps _Process polling the client while the tree is paused, so the connection
 		// keeps its heartbeat and messages still arrive.
 		ProcessMode = ProcessModeEnum.Always;
@@ -321,7 +322,8 @@ public partial class KaiMultiplayer : Node{
 	/// </summary>
 	public static ImageTexture LoadCustomSkin(string key) {
 		var http = new Godot.HttpClient();
-		http.ConnectToHost("https://skins.example", 443);
+		int colon = skinserver.LastIndexOf(':');
+		http.ConnectToHost(skinserver.Substring(0, colon), int.Parse(skinserver.Substring(colon + 1)));
 		while(http.GetStatus() == Godot.HttpClient.Status.Connecting || http.GetStatus() == Godot.HttpClient.Status.Resolving){
 			http.Poll();
 			OS.DelayMsec(100);

@@ -277,6 +277,7 @@ public partial class Options : Control
 					string[] secondstring = parsingstring[2].Split('/');
 					GameManager.customskinpath = secondstring[3];
 					KaiMultiplayer.SendCustomSkin();
+					Flags.SaveData();
 					GD.Print(GameManager.customskinpath);
 				}
 			}
@@ -332,7 +333,7 @@ public partial class Options : Control
 		// The boundary here must match the BodyBoundaryHere markers written into the body.
 		// Content-Length is the full multipart body length, file bytes included.
 		string[] headers = { "Content-Type: multipart/form-data; boundary=\"BodyBoundaryHere\"", "Content-Length: " + byteArray.Length, "KAI: true" };
-		request.RequestRaw("https://skins.example/upload.php", headers, HttpClient.Method.Post, byteArray);
+		request.RequestRaw(KaiMultiplayer.skinserver + "/upload.php", headers, HttpClient.Method.Post, byteArray);
 
 		Control FusB = GetNode<Control>("CustomSkinRect/ScrollContainer/VBoxContainer");
 

@@ -61,6 +61,15 @@ public static class Boot
 		return p;
 	}
 
+	// The options scene with the exports it gives.
+	public static Options Options()
+	{
+		var o = new Options { Name = "Options" };
+		o.Set("DCG", new CheckButton());
+		o.Set("DCGDesc", new Label());
+		return o;
+	}
+
 	public static AudioManager Audio => Tree.Root.GetNode<AudioManager>("AudioManager");
 	public static AudioStreamPlayer Sound(int id) => Audio.sounds[id];
 

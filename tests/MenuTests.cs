@@ -59,15 +59,6 @@ public class MenuTests
 		Assert.Equal(Defaults, Ability.unlocked);
 	}
 
-	// The exports the options scene gives.
-	static Options Opts(string name = "Options")
-	{
-		var o = new Options { Name = name };
-		o.Set("DCG", new CheckButton());
-		o.Set("DCGDesc", new Label());
-		return o;
-	}
-
 	// The menu's scene: the shader background and the embedded options.
 	static NewTitle Menu()
 	{
@@ -75,7 +66,7 @@ public class MenuTests
 		var suv = new CanvasLayer { Name = "Suv" };
 		menu.AddChild(suv);
 		suv.AddChild(new TextureRect { Name = "Background", Material = new ShaderMaterial() });
-		suv.AddChild(Opts());
+		suv.AddChild(Boot.Options());
 		return Boot.Enter(menu);
 	}
 
@@ -253,7 +244,7 @@ public class MenuTests
 		Play();
 		AudioManager.MusicVolume = 0.5f;
 		Options.ReleaseInputOnEnter = true;
-		var o = Boot.Enter(Opts());
+		var o = Boot.Enter(Boot.Options());
 		Assert.Equal("Mittens", o.GetNode<LineEdit>("GridContainer/UsernameEdit").Text);
 		Assert.Equal(4, o.GetNode<OptionButton>("GridContainer/SkinSelector").Selected);
 		Assert.Equal(0.5, o.GetNode<HSlider>("GridContainer/MVolume").Value, 3);
@@ -282,7 +273,7 @@ public class MenuTests
 		Flags.saveSlot = 0;
 		Flags.SaveSettings();
 		Play();
-		Boot.Enter(Opts()).Call("_on_dcg_toggled", true);
+		Boot.Enter(Boot.Options()).Call("_on_dcg_toggled", true);
 		var local = new Riptide.Server();
 		local.Start(25595);
 		try
@@ -303,7 +294,7 @@ public class MenuTests
 		Boot.Start();
 		Play();
 		for (byte s = 0; s < 3; s++) { Flags.saveSlot = s; Flags.SaveData(); }
-		var o = Boot.Enter(Opts());
+		var o = Boot.Enter(Boot.Options());
 		o.Call("_on_erase_data_pressed");
 		Assert.True(o.GetNode<Control>("EraseDataRect").Visible);
 		o.Call("_on_erase_data_confirm_pressed");
@@ -317,7 +308,7 @@ public class MenuTests
 	public void CustomSkinList_ShowsThePngsOfTheSkinsFolder()
 	{
 		Boot.Start();
-		var o = Boot.Enter(Opts());
+		var o = Boot.Enter(Boot.Options());
 		var res = Path.Combine(Path.GetTempPath(), "res-" + Guid.NewGuid().ToString("N"));
 		Directory.CreateDirectory(Path.Combine(res, "GameData/UserContent/Skins"));
 		File.WriteAllBytes(Path.Combine(res, "GameData/UserContent/Skins/tabby.png"), new byte[8]);

@@ -30,6 +30,8 @@ public class NetworkTests : IDisposable
 	static float walked; static int tool; // how far forward the game's cat is seen, and its tool
 	[MessageHandler(1, 1)] static void Walked(Message m) { m.GetInt(); m.GetFloat(); m.GetFloat(); walked = m.GetFloat(); }
 	[MessageHandler(3, 1)] static void Tool(Message m) { m.GetInt(); tool = m.GetInt(); }
+	static string skin; // the custom skin key group-1 clients got
+	[MessageHandler(6, 1)] static void Skin(Message m) { m.GetInt(); skin = m.GetString(); }
 
 	// The game started as Init starts it, online, with the player's name and cosmetics.
 	void Game(string name, byte skin, byte hat)
@@ -200,6 +202,67 @@ public class NetworkTests : IDisposable
 		Other("Tabby", 0, 3, 1);
 		Until(() => seen.ContainsKey(KaiMultiplayer.client.Id));
 		Assert.Equal("Mittens hat 6", seen[KaiMultiplayer.client.Id]);
+	}
+
+	[Fact]
+	public void ASkinPickedInOptionsIsUploadedSavedAndWornByTheCatOfAnotherPlayer()
+	{
+		var host = new RelayStandIn.SkinsHost(0);
+		var scenes = PackedScene.Factory; // the network cat's scene holds its mesh and material
+		PackedScene.Factory = path => path == "uid://g4lehtr35nw7" ? WithSkin(new NetworkPlayer()) : scenes?.Invoke(path);
+		var res = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "res-" + Guid.NewGuid().ToString("N"));
+		var skins = System.IO.Directory.CreateDirectory(System.IO.Path.Combine(res, "GameData/UserContent/Skins")).FullName;
+		byte[] png = { 0x89, 0x50, 0x4E, 0x47, 0x0D, 0x0A, 0x1A, 0x0A, 13, 10, 45, 45, 7 }, big = new byte[1000001];
+		png.CopyTo(big, 0);
+		System.IO.File.WriteAllBytes(skins + "/tabby.png", png);
+		System.IO.File.WriteAllBytes(skins + "/big.png", big);
+		try
+		{
+			Game("Mittens", 0, 0);
+			Flags.saveSlot = 0;
+			GameManager.LoadCustomContent = true;
+			KaiMultiplayer.skinserver = "http://127.0.0.1:" + host.Port;
+			var b = Other("Tabby", 0, 3, 1);
+			Level(3);
+			Until(() => Cat(b.Id) != null);
+			var o = Boot.Options();
+			level.AddChild(o);
+			var was = System.Environment.GetEnvironmentVariable("GODOT_RES_DIR");
+			System.Environment.SetEnvironmentVariable("GODOT_RES_DIR", res);
+			Pick(o, "tabby.png");
+			Until(() => skin != null);
+			Assert.Equal(skin, GameManager.customskinpath);
+			var mine = GameManager.customskin;
+			Pick(o, "big.png");
+			System.Environment.SetEnvironmentVariable("GODOT_RES_DIR", was);
+			Assert.Same(mine, GameManager.customskin); // over 1,000,000 bytes: not the local skin
+
+			// saved, and downloaded again at boot
+			GameManager.customskin = null;
+			Flags.loadData(0);
+			Assert.Equal(png, GameManager.customskin.GetImage().SavePngToBuffer());
+
+			// a player wearing that key: the game downloads it for that player's cat
+			b.Send(Message.Create(MessageSendMode.Reliable, 9).AddString(skin));
+			var mesh = Cat(b.Id).GetNode<MeshInstance3D>("RootNode/cu_cat/Skeleton3D/cu_cat_mesh");
+			Until(() => ((StandardMaterial3D)mesh.MaterialOverride).AlbedoTexture is ImageTexture);
+			Assert.Equal(png, ((StandardMaterial3D)mesh.MaterialOverride).AlbedoTexture.GetImage().SavePngToBuffer());
+		}
+		finally { PackedScene.Factory = scenes; host.Stop(); GameManager.usecustomskin = false; skin = null; }
+	}
+
+	static NetworkPlayer WithSkin(NetworkPlayer n)
+	{
+		n.GetNode<MeshInstance3D>("RootNode/cu_cat/Skeleton3D/cu_cat_mesh").MaterialOverride = new StandardMaterial3D();
+		return n;
+	}
+
+	// Opens the list of the skins folder and presses a file's button.
+	static void Pick(Options o, string file)
+	{
+		o.Call("_on_use_custom_skin_pressed");
+		var list = o.GetNode("CustomSkinRect/ScrollContainer/VBoxContainer").GetChildren().OfType<Godot.Button>();
+		list.First(b => b.Text == file).EmitSignal(BaseButton.SignalName.Pressed);
 	}
 
 	[Fact]

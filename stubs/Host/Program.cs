@@ -9,12 +9,12 @@ using System.Threading;
 
 public static class Host
 {
-	// The client talks to this machine unless the user args name another server.
-	const string LocalServer = "--server=127.0.0.1:25595";
+	// The client talks to the servers on this machine unless the user args name others.
+	static readonly string[] LocalServers = { "--server=127.0.0.1:25595", "--skins=http://127.0.0.1:25596" };
 
 	public static SceneTree Start(string scene, params string[] userArgs)
 	{
-		OS.SetCmdlineUserArgs(userArgs.Any(a => a.StartsWith("--server=")) ? userArgs : userArgs.Append(LocalServer).ToArray());
+		OS.SetCmdlineUserArgs(userArgs.Concat(LocalServers.Where(s => !userArgs.Any(a => a.StartsWith(s[..(s.IndexOf('=') + 1)])))).ToArray());
 		var tree = new SceneTree();
 		var autoloads = File.ReadLines(ProjectSettings.GlobalizePath("res://project.godot"))
 			.SkipWhile(l => l != "[autoload]").Skip(1).TakeWhile(l => !l.StartsWith('[')).Where(l => l.Contains('='));

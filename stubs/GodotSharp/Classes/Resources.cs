@@ -293,6 +293,8 @@ namespace Godot
 			return Error.Ok;
 		}
 
+		public byte[] SavePngToBuffer() => _data;
+
 		public new class MethodName : Resource.MethodName { }
 		public new class PropertyName : Resource.PropertyName { }
 		public new class SignalName : Resource.SignalName { }

@@ -49,10 +49,9 @@ public partial class CSPlayer : CharacterBody3D
 		var movable = -head.Transform.Basis.Z; //forward direction of the head
 		if (input_y != 0)
 		{ //if you are pressing a key vs not pressing any keys
-			// input_y ranges from -2 to 2 and is used as the weight; a negative weight
-			// extrapolates away from the forward target, which drives the body backward. At 60 Hz,
-			// full forward gives about 0.033 per tick.
-			velocity = velocity.Lerp(movable * max_acceleration, input_y * (float)delta);
+			// input_y ranges from -2 to 2: its sign picks the forward or backward target and its size
+			// is the weight. At 60 Hz, full input gives about 0.033 per tick.
+			velocity = velocity.Lerp((input_y > 0 ? movable : -movable) * max_acceleration, Mathf.Abs(input_y) * (float)delta);
 		}
 		else velocity = velocity.Lerp(Vector3.Zero, deceleration * (float)delta); //lerp between velocity going to 0
 		base.Velocity = velocity;

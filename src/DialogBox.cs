@@ -235,6 +235,8 @@ public partial class DialogBox : ColorRect
         {
             RichText.Text = contx; //if the line does not contain a command, just immediately plug it in before the scroll up anim plays
         }
+        // A command line has already moved on to the next line, or closed the box: nothing to type here.
+        if (RichText.Text != contx && !choice_presented) { return; }
 
         // Plain text lines start 250 units below their resting spot, fully hidden, then slide up
         // over 0.5 s. While a choice is shown, the text keeps its place and stays fully revealed.

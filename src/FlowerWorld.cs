@@ -41,6 +41,7 @@ public partial class FlowerWorld : levelinit
 	}
     public override void _PhysicsProcess(double delta)
     {
+        base._PhysicsProcess(delta);
         // spin stuf
         Vector3 currentRotation = env.SkyRotation;
         // SkyRotation is in radians, so adding 2 per second makes the growth stop after roughly

@@ -40,8 +40,7 @@ public partial class MCMissile : missile
 			// Players are hurt whatever the team.
 			if (body is player) 
 			{ 
-				var _CurrentPlayerHealth = (GameManager)GetNode("/root/GameManager");
-				_CurrentPlayerHealth.HurtPlayer();
+				((player)body).takeDamage(this, 1);
 			}
 		}
 		

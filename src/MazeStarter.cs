@@ -25,6 +25,7 @@ public partial class MazeStarter : Area3D {
     }
     private void Start(){
         started = true;
+        partcount = 0;
         foreach(Node3D c in GetChildren()){
             c.Visible = true;
         }
@@ -54,7 +55,6 @@ public partial class MazeStarter : Area3D {
         player.SetVelocity(Vector3.Zero);
     }
     public void CollectPart(){
-        // partcount is never reset, so keys from earlier runs still count toward two.
         partcount++;
         GameManager.PrintDebug("Maze keys: " + partcount.ToString(), GameManager.OutputType.Standard);
         if(partcount == 2){

@@ -76,7 +76,7 @@ public partial class Merchant : Area3D
 
 	public override void _PhysicsProcess(double delta)
 	{
-		if (playainarea && Input.IsActionJustPressed("interact"))
+		if (playainarea && !bought && Input.IsActionJustPressed("interact"))
 		{
 			// Nothing is charged or played unless col covers required.
 			if (GameManager.col >= required)

@@ -21,6 +21,7 @@ public partial class Respawner : Node3D
 			npc.Death += () =>
 			{
 				AddChild(nokids);
+				SetRespawn(nokids);
 				// Duplicates again so the next death has a fresh copy to add.
 				nokids = nokids.Duplicate(15);
 
@@ -33,6 +34,7 @@ public partial class Respawner : Node3D
 			enemy.Died += () =>
 			{
 				AddChild(nomrh);
+				SetRespawn(nomrh);
 				nomrh = nomrh.Duplicate(15);
 
 			};

@@ -19,7 +19,7 @@ public partial class Spawner : Node3D
 				offsetDirection.Z *= speed;
 				colourful = GD.Load<PackedScene>("res://Scenes/objects/confettiball.tscn").Instantiate<RigidBody3D>();
 				AddChild(colourful);
-				colourful.Position = balloonSpawner.GlobalTransform.Origin + offsetDirection;
+				colourful.GlobalPosition = balloonSpawner.GlobalTransform.Origin + offsetDirection;
 			}
 		}
 	}

@@ -79,11 +79,11 @@ public partial class TankEnemy : Soldier
 			if (hp <= 0)
 			{
 				hp = 3;
-				if (redteam)
+				if (parent.playerjoinedteam && redteam)
 				{
 					parent.bscore++;
 				}
-				else
+				else if (parent.playerjoinedteam)
 				{
 					parent.rscore++;
 				}

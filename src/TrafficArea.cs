@@ -12,7 +12,7 @@ public partial class TrafficArea : Area3D
 				// Only rigid bodies in the Traffic group are affected, and only once each time
 				// they enter.
 				rigidbody.LinearVelocity /= 2;
-				rigidbody.RotateY(90);
+				rigidbody.RotateY(Mathf.Pi / 2);
 			}
 
 		}

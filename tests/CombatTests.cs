@@ -203,6 +203,11 @@ public class CombatTests
 		Boot.Step(181);
 		Boot.Press("meow");
 		Assert.Equal(2, scene.GetChildren().OfType<MCMissile>().Count());
+		// A missile hurts the player in its blast.
+		shots[0].OverlappingBodies.Add(p);
+		shots[0].detector.Collider = p;
+		Boot.Step();
+		Assert.Equal(5, player.hp);
 	}
 
 	[Fact]

@@ -52,6 +52,10 @@ public class DialogueTests
 		box.Done += () => done++;
 		Boot.Step();
 		Assert.False(GameManager.hascontrol);
+		var text = box.GetNode<RichTextLabel>("Text");
+		Boot.Until(() => text.Text != "");
+		Boot.Step(10);
+		Assert.Equal(11, text.VisibleCharacters); // after the SETNAME line it is typed once: a character a frame
 		Assert.Equal("Hello, Ann! Welcome outside.", Line(box));
 		Assert.Equal("[b]Guide[/b]", box.GetNode<RichTextLabel>("Name").Text);
 		Assert.Equal(0, success());
@@ -197,6 +201,11 @@ public class DialogueTests
 		Boot.Until(() => !GodotObject.IsInstanceValid(npc), 200); // fades out, then is freed
 		var copy = spawner.GetChildren().OfType<DialogNPC>().Single();
 		Assert.Equal(2, copy.hp);
+		// The copy's death brings back another in turn.
+		copy.takeDamage(hitter, 1);
+		copy.takeDamage(hitter, 1);
+		Boot.Until(() => !GodotObject.IsInstanceValid(copy), 200);
+		Assert.Equal(2, spawner.GetChildren().OfType<DialogNPC>().Single().hp);
 
 		// With a model and respawn set, it fades, waits 5 s parked away and comes back whole.
 		var ghost = new DialogNPC { hp = 1, Position = new Vector3(3, 0, 4) };

@@ -240,6 +240,10 @@ public class EmotionTests
 		Interact();
 		Assert.Equal(3, GameManager.col);
 		Assert.True(reward.Visible);
+		shop.Call("_on_body_exited", cat); // sold once: nothing more, from far away
+		GameManager.col = 6;
+		Interact();
+		Assert.Equal(6, GameManager.col);
 		Assert.Empty(Boot.Tree.Errors);
 	}
 }

@@ -112,9 +112,10 @@ public class MinigameTests
 		Assert.Equal(1, secret());
 	}
 
-	static Soldier Soldier(SoldierTeams teams, bool red, Vector3 at)
+	static Soldier Soldier(SoldierTeams teams, bool red, Vector3 at, Soldier s = null)
 	{
-		var s = new Soldier { Position = at };
+		s ??= new Soldier();
+		s.Position = at;
 		var mesh = new MeshInstance3D();
 		mesh.SetSurfaceOverrideMaterial(0, new ShaderMaterial());
 		s.AddChild(mesh);
@@ -143,9 +144,16 @@ public class MinigameTests
 		var red = Soldier(teams, true, new Vector3(0, 0, 0));
 		var blue = Soldier(teams, false, new Vector3(0, 0, 5));
 		var far = Soldier(teams, false, new Vector3(0, 0, 90));
+		var tank = Soldier(teams, true, new Vector3(0, 0, -90), new TankEnemy());
+		ResourceLoader.Load<PackedScene>("uid://cd501nrx4knya"); // the tank's missile scene, loaded as what it is
 		Boot.Enter(teams);
 		Assert.Same(blue, red.target);
 		Assert.Same(red, blue.target);
+
+		// A tank's death before anyone joined scores nothing.
+		tank.hp = 0;
+		Boot.Step();
+		Assert.Equal(0, teams.bscore);
 
 		teams.Call("JoinTeamBlue");
 		Assert.True(teams.DoesBlueTeamHavePlayer());
@@ -232,6 +240,9 @@ public class MinigameTests
 			Boot.Press("move_forward", 30);
 			Assert.True(me.Position.Z < -0.5f);
 			Assert.True(enemy.Velocity.Z > 0);
+			// Backward moves along +Z, bounded as forward is.
+			Boot.Press("move_back", 180);
+			Assert.True(me.Position.Z > 0 && me.Velocity.Length() <= 30);
 
 			// Shots every 0.25 s; each hit costs the enemy 1 hp; the third kills it once.
 			for (int i = 0; i < 4; i++)

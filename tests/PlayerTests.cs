@@ -291,11 +291,12 @@ public class PlayerTests
 	public void SpawnersSpawnAndFloatAreasLift()
 	{
 		var p = Cat();
-		var spawner = Add(new Spawner());
+		var spawner = Add(new Spawner { Position = new Vector3(10, 0, 0) });
 		var feet = new Area3D();
 		feet.AddToGroup("Player");
 		spawner.Call("_on_area_entered", feet);
 		Assert.Equal(7, spawner.GetChildren().OfType<RigidBody3D>().Count());
+		Assert.All(spawner.GetChildren().OfType<RigidBody3D>(), b => Assert.InRange(b.GlobalPosition.DistanceTo(spawner.GlobalPosition), 0, 3.01f));
 
 		var simple = new SimpleSpawner();
 		simple.Set("Node2Spawn", "res://Scenes/objects/confettiball.tscn");

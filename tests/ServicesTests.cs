@@ -106,7 +106,7 @@ public class ServicesTests
 		// meanwhile, and the music goes on.
 		Boot.Audio.solo(4, 0.1f);
 		Assert.True(Boot.Sound(1).StreamPaused);
-		Assert.True(Boot.Sound(4).Playing);
+		Assert.True(Boot.Sound(4).Playing && !Boot.Sound(4).StreamPaused);
 		Boot.Audio.Stop(4, 0.5f);
 		Boot.Audio.Stop(30, 0.1f);
 		Boot.Step(40);
@@ -146,6 +146,8 @@ public class ServicesTests
 		player.hp = 3;
 		GameManager.hascontrol = true;
 		Boot.Sound(1).AddToGroup("Music");
+		Boot.Sound(1).Stream = new AudioStream { Length = 100 };
+		Boot.Sound(1).Play();
 		var ui = Hud();
 		Boot.Press("pause");
 		Assert.Equal("12", ui.GetNode<Label>("HBoxContainer/CoinTexture/CoinsLabel").Text);

@@ -20,8 +20,9 @@ namespace Godot
 	public class AudioStreamPlayer : Node
 	{
 		private float _position;
+		private bool _paused;
 		public AudioStream Stream { get; set; }
-		public bool StreamPaused { get; set; }
+		public bool StreamPaused { get => _paused && Playing; set => _paused = value && Playing; } // belongs to the playback: with none it reads false and is not kept
 		public float PitchScale { get; set; } = 1;
 		public float VolumeDb { get; set; }
 		public float VolumeLinear { get => MathF.Pow(10, VolumeDb / 20); set => VolumeDb = 20 * MathF.Log10(value); }
@@ -29,7 +30,7 @@ namespace Godot
 
 		public event Action Finished { add => Connect(SignalName.Finished, new Callable(value)); remove => Disconnect(SignalName.Finished, new Callable(value)); }
 
-		public void Play(float fromPosition = 0) { Playing = true; _position = fromPosition; }
+		public void Play(float fromPosition = 0) { Playing = true; _position = fromPosition; _paused = false; }
 		public void Stop() { Playing = false; _position = 0; }
 		public void Seek(float toPosition) => _position = toPosition;
 		public float GetPlaybackPosition() => _position;

@@ -70,6 +70,17 @@ public static class Boot
 		return o;
 	}
 
+	// Makes a res:// folder of its own, with these files in its skins folder, the game's res://; returns the one it replaces.
+	public static string SkinsRes(params (string name, byte[] data)[] files)
+	{
+		var res = Path.Combine(Path.GetTempPath(), "res-" + Guid.NewGuid().ToString("N"));
+		var skins = Directory.CreateDirectory(Path.Combine(res, "GameData/UserContent/Skins")).FullName;
+		foreach (var (name, data) in files) File.WriteAllBytes(Path.Combine(skins, name), data);
+		var was = System.Environment.GetEnvironmentVariable("GODOT_RES_DIR");
+		System.Environment.SetEnvironmentVariable("GODOT_RES_DIR", res);
+		return was;
+	}
+
 	public static AudioManager Audio => Tree.Root.GetNode<AudioManager>("AudioManager");
 	public static AudioStreamPlayer Sound(int id) => Audio.sounds[id];
 

@@ -72,6 +72,12 @@ public class MenuTests
 
 	static void Finish(int frames = 200) => Boot.Step(frames);
 
+	// Steps the game while the server serves, until done or 200 steps.
+	static void Serve(Riptide.Server server, Func<bool> done)
+	{
+		for (int i = 0; i < 200 && !done(); i++) { server.Update(); System.Threading.Thread.Sleep(5); Boot.Step(); }
+	}
+
 	[Fact]
 	public void SaveData_RoundTripsASlotThroughItsKeyFile()
 	{
@@ -208,7 +214,7 @@ public class MenuTests
 			KaiMultiplayer.Connect();
 			Boot.Step();
 			Assert.Contains("Connecting...", status.Text);
-			for (int i = 0; i < 200 && KaiMultiplayer.client.IsConnecting; i++) { server.Update(); System.Threading.Thread.Sleep(5); Boot.Step(); }
+			Serve(server, () => !KaiMultiplayer.client.IsConnecting);
 			Boot.Step();
 			server.Stop();
 			Assert.Contains(refuse ? "Client and server version do not match!" : "Connected.", status.Text);
@@ -281,7 +287,7 @@ public class MenuTests
 			Boot.Tree = Host.Start(null, "--server=127.0.0.1:9"); // a restart: same user folder, the toggle's static back to its default; another server named
 			KaiMultiplayer.internalserver = false;
 			Boot.Scene<Init>();
-			for (int i = 0; i < 200 && !KaiMultiplayer.client.IsConnected; i++) { local.Update(); System.Threading.Thread.Sleep(5); Boot.Step(); }
+			Serve(local, () => KaiMultiplayer.client.IsConnected);
 			Assert.True(Flags.array[20]);
 			Assert.Single(local.ClientIds);
 		}
@@ -309,12 +315,7 @@ public class MenuTests
 	{
 		Boot.Start();
 		var o = Boot.Enter(Boot.Options());
-		var res = Path.Combine(Path.GetTempPath(), "res-" + Guid.NewGuid().ToString("N"));
-		Directory.CreateDirectory(Path.Combine(res, "GameData/UserContent/Skins"));
-		File.WriteAllBytes(Path.Combine(res, "GameData/UserContent/Skins/tabby.png"), new byte[8]);
-		File.WriteAllText(Path.Combine(res, "GameData/UserContent/Skins/notes.txt"), "");
-		var was = System.Environment.GetEnvironmentVariable("GODOT_RES_DIR");
-		System.Environment.SetEnvironmentVariable("GODOT_RES_DIR", res);
+		var was = Boot.SkinsRes(("tabby.png", new byte[8]), ("notes.txt", new byte[0]));
 		try { o.Call("_on_use_custom_skin_pressed"); }
 		finally { System.Environment.SetEnvironmentVariable("GODOT_RES_DIR", was); }
 		var list = o.GetNode("CustomSkinRect/ScrollContainer/VBoxContainer").GetChildren().Select(b => ((Godot.Button)b).Text);

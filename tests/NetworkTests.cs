@@ -210,12 +210,8 @@ public class NetworkTests : IDisposable
 		var host = new RelayStandIn.SkinsHost(0);
 		var scenes = PackedScene.Factory; // the network cat's scene holds its mesh and material
 		PackedScene.Factory = path => path == "uid://g4lehtr35nw7" ? WithSkin(new NetworkPlayer()) : scenes?.Invoke(path);
-		var res = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "res-" + Guid.NewGuid().ToString("N"));
-		var skins = System.IO.Directory.CreateDirectory(System.IO.Path.Combine(res, "GameData/UserContent/Skins")).FullName;
 		byte[] png = { 0x89, 0x50, 0x4E, 0x47, 0x0D, 0x0A, 0x1A, 0x0A, 13, 10, 45, 45, 7 }, big = new byte[1000001];
 		png.CopyTo(big, 0);
-		System.IO.File.WriteAllBytes(skins + "/tabby.png", png);
-		System.IO.File.WriteAllBytes(skins + "/big.png", big);
 		try
 		{
 			Game("Mittens", 0, 0);
@@ -227,8 +223,7 @@ public class NetworkTests : IDisposable
 			Until(() => Cat(b.Id) != null);
 			var o = Boot.Options();
 			level.AddChild(o);
-			var was = System.Environment.GetEnvironmentVariable("GODOT_RES_DIR");
-			System.Environment.SetEnvironmentVariable("GODOT_RES_DIR", res);
+			var was = Boot.SkinsRes(("tabby.png", png), ("big.png", big));
 			Pick(o, "tabby.png");
 			Until(() => skin != null);
 			Assert.Equal(skin, GameManager.customskinpath);

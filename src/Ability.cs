@@ -464,9 +464,7 @@ public partial class Ability : Node3D
                 {
 				itemmodel.Visible = true;
 				itemmodel.Mesh = swordmesh;
-				// Rotation is in radians, so 25 and 90 here are not degrees, unlike the
-				// RotationDegrees used by most other cases.
-				itemmodel.Rotation = new Vector3(25, 0, 0);
+				itemmodel.RotationDegrees = new Vector3(25, 0, 0);
 				itemmodel.Scale = Vector3.One * 0.25F;
 				audio.Play(16);
 
@@ -485,7 +483,7 @@ public partial class Ability : Node3D
             case Equip.Pickaxe:
 				itemmodel.Visible = true;
 				itemmodel.Mesh = pickaxemesh;
-				itemmodel.Rotation = new Vector3(25, 90, 0);
+				itemmodel.RotationDegrees = new Vector3(25, 90, 0);
 				itemmodel.Scale = new Vector3(0.1f, 0.1f, 0.1f);
 				break;
 

@@ -14,9 +14,8 @@ public partial class CoasterNode : Area3D
         GetTree().CreateTimer(120, true, false, false).Timeout += QueueFree;
         marker = GetNode<Marker3D>("Marker3D");
         rope = GetNode<VerletRope4.VerletRope>("VerletRope");
-        // The comparison is per axis on absolute values, so it is true only when all three axes
-        // exceed 20; such a link is dropped and this point becomes a chain start.
-        if (GlobalPosition.Abs() - previous.Abs() > new Vector3(20f, 20f, 20f))
+        // A link longer than 20 units is dropped and this point becomes a chain start.
+        if (GlobalPosition.DistanceTo(previous) > 20f)
         {
             previous = Vector3.Zero;
             return;

@@ -415,7 +415,7 @@ public partial class FirstPersonGUI : Control
     }
     public override void _UnhandledInput(InputEvent @event)
     {
-        if (Input.IsActionJustPressed("inventory"))
+        if (@event.IsActionPressed("inventory"))
         {
             // Guards against input arriving before _Ready has created the icon list.
             if (IconTexture == null)
@@ -449,7 +449,7 @@ public partial class FirstPersonGUI : Control
             }
         }
         // --- ADDITIONS: Pause Menu Toggle using "pause" action ---
-        if (Input.IsActionJustPressed("pause"))
+        if (@event.IsActionPressed("pause"))
         {
             // Toggle the PauseMenu's visibility.
             if (!PauseMenu.Visible && !InvParent.Visible)
@@ -458,7 +458,7 @@ public partial class FirstPersonGUI : Control
                 Input.MouseMode = Input.MouseModeEnum.Visible;
                 PauseMenu.Visible = true;
             }
-            else
+            else if (PauseMenu.Visible)
             {
                 GetTree().Paused = false;
                 Input.MouseMode = Input.MouseModeEnum.Captured;
@@ -467,19 +467,19 @@ public partial class FirstPersonGUI : Control
         }
     }
     /// <summary>
-    /// A zero component falls into the else branch and presses ui_right or ui_up with strength 0.
+    /// A zero component falls into the else branch and presses ui_left or ui_up with strength 0.
     /// </summary>
     private void OnVStickChange(Vector2 vector)
     {
         if (vector.X > 0)
         {
-            Input.ActionRelease("ui_right");
-            Input.ActionPress("ui_left", vector.X);
+            Input.ActionRelease("ui_left");
+            Input.ActionPress("ui_right", vector.X);
         }
         else
         {
-            Input.ActionRelease("ui_left");
-            Input.ActionPress("ui_right", -vector.X);
+            Input.ActionRelease("ui_right");
+            Input.ActionPress("ui_left", -vector.X);
         }
         if (vector.Y > 0)
         {

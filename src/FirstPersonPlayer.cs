@@ -206,11 +206,10 @@ public partial class FirstPersonPlayer : CharacterBody3D {
 			jTime = 0.1f;
 
 			//change state
-			currentState = PhysicStates.FloorMoving;
+			currentState = dir == Vector3.Zero ? PhysicStates.FloorStatic : PhysicStates.FloorMoving;
 		} else {
-			// Being off the floor with horizontal speed under 1 leaves currentState unchanged, so
-			// a slow fall keeps the previous state's handling.
-			if (!IsOnFloor() && isMoving()){
+			// Off the floor the player is in the air whatever its horizontal speed.
+			if (!IsOnFloor()){
 				currentState = PhysicStates.Air;
 				vTime -=(float)delta;
 				if(jTime > 0f){
@@ -309,9 +308,8 @@ public partial class FirstPersonPlayer : CharacterBody3D {
 	TextureRect HurtMask;
 
 	public void takeDamage(Node source, float Damage) {
-		// Damage is ignored once health is below zero, but a hit landing at exactly 0 still runs
-		// and calls Die again.
-		if (health >= 0){
+		// Damage is ignored once health is down to zero, so Die runs once.
+		if (health > 0){
 			//Feedback stuff
 			HurtMask.Modulate = new Color(1, 1, 1);
 			// The hurt mask is set fully opaque, then faded to transparent over 0.25 s.
@@ -385,7 +383,7 @@ public partial class FirstPersonPlayer : CharacterBody3D {
 	}
 
 	public override void _UnhandledInput(InputEvent @event) {
-		if (dead && Input.IsActionJustPressed("click")) {
+		if (dead && @event.IsActionPressed("click")) {
 			GetNode<Load>("/root/Load").LoadScene("res://Scenes/System/GameOver.tscn", true);
 			hascontrol = true;
 		}
@@ -393,7 +391,7 @@ public partial class FirstPersonPlayer : CharacterBody3D {
 		if (!ability.Looking && hascontrol) {
 
 			//~ CROUCH
-			if (Input.IsActionJustPressed("camera")) {
+			if (@event.IsActionPressed("camera")) {
 				 if (!noclip) {
 					// Crouching halves both the camera height and the capsule, and standing
 					// doubles them back, so the two must stay paired or the heights drift.

@@ -123,8 +123,20 @@ public class FirstPersonTests
 		Assert.True(p.Position.X > x + 0.3f);
 		Assert.True(steps() > 0);
 
+		// Standing still it stops; off a ledge it falls freely and can't jump in the air.
+		Boot.Step(60);
+		Assert.Equal(FirstPersonPlayer.PhysicStates.FloorStatic, p.currentState);
+		p.OnFloor = false;
+		Boot.Step(30);
+		Boot.Press("ui_accept");
+		Assert.True(p.Velocity.Y < -4.5f);
+		p.OnFloor = true;
+
+		// A mouse move in the same frame as the crouch key doesn't toggle it again.
 		var capsule = (CapsuleShape3D)p.GetNode<CollisionShape3D>("CollisionShape3D").Shape;
-		Key("camera");
+		Input.ParseInputEvent(new InputEventAction { Action = "camera", Pressed = true });
+		Input.ParseInputEvent(new InputEventMouseMotion());
+		Input.ActionRelease("camera");
 		Assert.Equal(1, p.camera.Position.Y);
 		Assert.Equal(1, capsule.Height);
 		Key("camera");
@@ -163,9 +175,11 @@ public class FirstPersonTests
 	}
 
 	[Fact]
-	public void PauseMenuPausesResumesExitsAndQuits()
+	public void PauseMenuPausesResumesExitsAndQuitsAndTheStickSteersIt()
 	{
 		Start();
+		gui.Call("OnVStickChange", new Vector2(0.8f, 0));
+		Assert.Equal(0.8f, Input.GetAxis("ui_left", "ui_right"));
 		var menu = gui.GetNode<FirstPersonPauseMenu>("PauseMenu");
 		Key("pause");
 		Assert.True(Boot.Tree.Paused && menu.Visible);

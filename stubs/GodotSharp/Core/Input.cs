@@ -89,6 +89,8 @@ namespace Godot
 		public new class SignalName : Resource.SignalName { }
 
 		public virtual bool IsPressed() => false;
+		// Only an InputEventAction names its action here (the stand-in has no key map).
+		public bool IsActionPressed(StringName action, bool allowEcho = false, bool exactMatch = false) => this is InputEventAction a && a.Pressed && a.Action == action;
 	}
 
 	public partial class InputEventAction : InputEvent

@@ -227,8 +227,8 @@ public partial class DialogBox : ColorRect
                 btn.Pressed += () => ChangeKey(route);
                 container.AddChild(btn);
                 // Only the first button added takes focus, so keyboard selection starts at the
-                // top.
-                if (container.GetChildCount() == 1) { btn.GrabFocus(); }
+                // top. The old choices are still children until freed at the end of the frame.
+                if (i == 2) { btn.GrabFocus(); }
             }
         }
         else
@@ -268,9 +268,6 @@ public partial class DialogBox : ColorRect
         key = newkey;
         lineNum = -1;
         choice_presented = false;
-        // choice_presented has to be cleared and lineNum reset to -1 before this call. Otherwise
-        // nextLine returns early, or skips past line 0 of the new key.
-        nextLine(); //Using nextLine to increment the index to start at the requested line.
         GameManager.PrintDebug("Dialog box changing to key " + newkey, GameManager.OutputType.Standard);
         GetNode<ColorRect>("Choices").Visible = false;
         var children = GetNode<VBoxContainer>("Choices/VBoxContainer").GetChildren();
@@ -278,6 +275,10 @@ public partial class DialogBox : ColorRect
         {
             child.QueueFree();
         }
+        // choice_presented has to be cleared and lineNum reset to -1 before this call. Otherwise
+        // nextLine returns early, or skips past line 0 of the new key. It comes after the old
+        // choices are gone, so a new key that starts with a choice keeps its own panel and buttons.
+        nextLine(); //Using nextLine to increment the index to start at the requested line.
     }
 
     private void cleanUp()
@@ -351,7 +352,7 @@ public partial class DialogBox : ColorRect
             return _strings;
         }
 
-        var file = FileAccess.Open(dy, FileAccess.ModeFlags.Read);
+        using var file = FileAccess.Open(dy, FileAccess.ModeFlags.Read);
         var fileStream = file.GetAsText();
         var container = JsonConvert.DeserializeObject<Dictionary<string, string>>(fileStream);
         _strings = container;

@@ -240,10 +240,14 @@ public partial class GameManager : Node
 					StringSplitOptions.RemoveEmptyEntries).Skip(1).ToArray();
 				DebugOut.Text = string.Join(System.Environment.NewLine, BufferOutput);
 			}
-			else
+			else if (type == OutputType.Standard)
 			{
 				DebugOut.Text += string.Join(DebugOut.Text, ["\n" + TextOut]);
 			}
+			else if (type == OutputType.Error)
+				DebugOut.Text += string.Join(DebugOut.Text, ["\n[color=red]" + TextOut + "[/color]"]);
+			else if (type == OutputType.Success)
+				DebugOut.Text += string.Join(DebugOut.Text, ["\n[color=green]" + TextOut + "[/color]"]);
 		}
 	}
 	

@@ -457,7 +457,7 @@ public partial class GameUI : Control
     /// </summary>
     public static async void updateMoodTex(EmotionManager.Emotion emo)
     {
-        if (EmotionManager.prevEmotion != emo && mooddisp != null)
+        if (EmotionManager.prevEmotion != emo && GodotObject.IsInstanceValid(mooddisp))
         {
             moodanim.Play("move");
             switch (emo)
@@ -485,6 +485,8 @@ public partial class GameUI : Control
             // The five-second wait does not block the caller because the method is async void; a
             // second call before it ends can be hidden early by the first call's timer.
             await Task.Delay(5000);
+            // The scene may have changed during the wait, so the freed icon must not be touched.
+            if (!GodotObject.IsInstanceValid(mooddisp)) { return; }
             mooddisp.Visible = false;
         }
     }

@@ -9,8 +9,8 @@ public partial class Load : Control
     private TextureRect loader;
     private ColorRect fade;
     /// <summary>
-    /// Static, so a second Load instance also sees a load in progress. It is cleared only at the
-    /// end of ChangeScene.
+    /// Static, so a second Load instance also sees a load in progress. It is cleared at the end of
+    /// ChangeScene, or at once by a load without a fade.
     /// </summary>
     public static bool loading = false;
     private TextureProgressBar Progress;
@@ -59,6 +59,10 @@ public partial class Load : Control
             {
                 GetTree().ChangeSceneToFile(SceneToLoad);
                 fade.Visible = false;
+                // No threaded load was requested for ChangeScene to wait on, so the load ends here.
+                loading = false;
+                GameManager.hascontrol = true;
+                return;
             }
             ChangeScene();
         }

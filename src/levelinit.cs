@@ -282,7 +282,7 @@ public partial class levelinit : Node3D
 			case EmotionManager.Emotion.Anger:
 				if (amusicid != 0)
 				{
-					a.Play(amusicid, musicspeed, 0.5f, 1);
+					a.Play(amusicid, musicspeed, 0.5f, musicvolume);
 					break;
 				}
 				a.Play(musicid, musicspeed, 0.5f, musicvolume);
@@ -290,7 +290,7 @@ public partial class levelinit : Node3D
 			case EmotionManager.Emotion.Love:
 				if (lmusicid != 0)
 				{
-					a.Play(lmusicid, musicspeed, 0.5f, 1);
+					a.Play(lmusicid, musicspeed, 0.5f, musicvolume);
 					break;
 				}
 				a.Play(musicid, musicspeed, 0.5f, musicvolume);
@@ -299,7 +299,7 @@ public partial class levelinit : Node3D
 			case EmotionManager.Emotion.Zeal:
 				if (zmusicid != 0)
 				{
-					a.Play(zmusicid, musicspeed, 0.5f, 1);
+					a.Play(zmusicid, musicspeed, 0.5f, musicvolume);
 					break;
 				}
 				a.Play(musicid, musicspeed, 0.5f, musicvolume);
@@ -307,7 +307,7 @@ public partial class levelinit : Node3D
 			case EmotionManager.Emotion.Stress:
 				if (smusicid != 0)
 				{
-					a.Play(smusicid, musicspeed, 0.5f, 1);
+					a.Play(smusicid, musicspeed, 0.5f, musicvolume);
 					break;
 				}
 				a.Play(musicid, musicspeed, 0.5f, musicvolume);

@@ -33,7 +33,8 @@ public partial class luci : Control
 	}
 	private string getText()
 	{
-		string jsonText = FileAccess.Open("res://GameData/Dialogue/luci.json", FileAccess.ModeFlags.Read).GetAsText();
+		using var file = FileAccess.Open("res://GameData/Dialogue/luci.json", FileAccess.ModeFlags.Read);
+		string jsonText = file.GetAsText();
 		Dictionary<string, string> dialogueData = JsonConvert.DeserializeObject<Dictionary<string, string>>(jsonText);
 		// A key absent from luci.json throws KeyNotFoundException here.
 		string text = dialogueData[key];

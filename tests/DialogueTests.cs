@@ -1,6 +1,8 @@
 using Godot;
 using System;
+using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using Xunit;
 
 // J14 dialogue boxes and Lucy, J15 NPCs (issue 7).
@@ -115,6 +117,26 @@ public class DialogueTests
 			Boot.Until(() => !GodotObject.IsInstanceValid(box));
 			npc.QueueFree();
 		}
+		Assert.Empty(Boot.Tree.Errors);
+	}
+
+	[Fact]
+	public void AChoiceThatLeadsToAnotherChoiceShowsIt()
+	{
+		Level();
+		var box = Box("Ask");
+		typeof(DialogBox).GetField("_strings", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(box, new Dictionary<string, string>
+			{ { "Ask0", "CHOICE%Go on%Pick" }, { "Pick0", "CHOICE%Red%Ask%Blue%Blue" }, { "Blue0", "Blue it is." } });
+		var choices = box.GetNode<VBoxContainer>("Choices/VBoxContainer");
+		Boot.Until(() => choices.GetChildCount() == 1);
+		((Godot.Button)choices.GetChild(0)).EmitSignal(BaseButton.SignalName.Pressed);
+		Boot.Step(2);
+		var buttons = choices.GetChildren().OfType<Godot.Button>().ToList();
+		Assert.Equal(new[] { "Red", "Blue" }, buttons.Select(b => b.Text));
+		Assert.True(box.GetNode<Control>("Choices").Visible);
+		Assert.True(buttons[0].HasFocus());
+		buttons[1].EmitSignal(BaseButton.SignalName.Pressed);
+		Assert.Equal("Blue it is.", Line(box));
 		Assert.Empty(Boot.Tree.Errors);
 	}
 

@@ -41,6 +41,13 @@ public class ServicesTests
 		Assert.Equal("uid://catiwfn1elcm3", Boot.Tree.RequestedScenePath);
 		Assert.True(GameManager.hascontrol);
 		Assert.False(load.GetNode<ColorRect>("CanvasLayer/Fade").Visible);
+
+		// Without the fade the scene changes at once, and the load ends with control given back.
+		load.LoadScene("uid://et0uuyltq600", false);
+		Boot.Step();
+		Finish();
+		Assert.Equal("uid://et0uuyltq600", Boot.Tree.RequestedScenePath);
+		Assert.True(GameManager.hascontrol);
 		Assert.Empty(Boot.Tree.Errors);
 	}
 

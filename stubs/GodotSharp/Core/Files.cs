@@ -205,7 +205,7 @@ namespace Godot
 	public static partial class ResourceLoader
 	{
 		public enum CacheMode : long { Ignore = 0, Reuse = 1, Replace = 2, IgnoreDeep = 3 }
-		public enum ThreadLoadStatus : long { Loaded = 3 }
+		public enum ThreadLoadStatus : long { InvalidResource = 0, Loaded = 3 }
 
 		private static readonly Dictionary<string, Resource> _cache = new();
 
@@ -244,20 +244,24 @@ namespace Godot
 
 		private static Type Hinted(string typeHint) => string.IsNullOrEmpty(typeHint) ? null : typeof(Resource).Assembly.GetType("Godot." + typeHint);
 
-		public static Error LoadThreadedRequest(string path, string typeHint = "", bool useSubThreads = false, CacheMode cacheMode = CacheMode.Reuse) => Error.Ok;
+		// A path that was never requested reports an invalid resource with no progress, as the engine does.
+		private static readonly HashSet<string> _requested = new();
+		public static Error LoadThreadedRequest(string path, string typeHint = "", bool useSubThreads = false, CacheMode cacheMode = CacheMode.Reuse) { _requested.Add(path); return Error.Ok; }
 
 		public static ThreadLoadStatus LoadThreadedGetStatus(string path, Collections.Array progress = null)
 		{
+			var known = _requested.Contains(path);
 			if (progress != null)
 			{
-				if (progress.Count == 0) progress.Add(1.0);
-				else progress[0] = 1.0;
+				if (progress.Count == 0) progress.Add(known ? 1.0 : 0.0);
+				else progress[0] = known ? 1.0 : 0.0;
 			}
-			return ThreadLoadStatus.Loaded;
+			return known ? ThreadLoadStatus.Loaded : ThreadLoadStatus.InvalidResource;
 		}
 
 		// The game requests only scenes this way (Load.LoadScene), by path or by uid.
-		public static Resource LoadThreadedGet(string path) => path.StartsWith("uid://") ? Load<PackedScene>(path) : Load(path);
+		// Getting it ends the request, as in the engine.
+		public static Resource LoadThreadedGet(string path) { _requested.Remove(path); return path.StartsWith("uid://") ? Load<PackedScene>(path) : Load(path); }
 
 		// The entries of a res:// folder on disk (folders end with '/'); empty where it is missing.
 		public static string[] ListDirectory(string directoryPath)

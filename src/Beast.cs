@@ -35,9 +35,8 @@ public partial class Beast : Area3D
 	bool loled = false;
 	void _on_screen()
 	{
-		// Compares absolute coordinates per axis, not true distance; loled makes the laugh play at
-		// most once.
-		if(GlobalPosition.Abs() - playa.GlobalPosition.Abs() < new Vector3(5,5,5) && loled == false)
+		// Laughs when the player is within 5 units; loled makes the laugh play at most once.
+		if(GlobalPosition.DistanceTo(playa.GlobalPosition) < 5 && loled == false)
         {
 			Audio.Play(113);
 			loled = true;

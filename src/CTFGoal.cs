@@ -65,8 +65,7 @@ public partial class CTFGoal : Area3D
 			updateScore();
 		}
 
-		// A 4 to 2 finish ends the round without a score label refresh, so the label keeps showing
-		// the old score.
+		// A 4 to 2 finish ends the round too.
 		if(m.aiscore == 4 && m.playerscore == 2){
 			if(Flags.array[11] == false){
 				AudioManager a = GetNode<AudioManager>("/root/AudioManager");
@@ -77,6 +76,7 @@ public partial class CTFGoal : Area3D
 				m.started = false;
 				m.playerscore = 0;
 				m.aiscore = 0;
+				updateScore();
 		}
 	}
 

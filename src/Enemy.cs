@@ -239,7 +239,7 @@ public partial class Enemy : CharacterBody3D
 
 	public virtual void Animate()
 	{	
-		if (state != States.Attacking)
+		if (state != States.Attacking && Animatior != null)
 	
 		{if (Velocity != Vector3.Zero && hp > 0)
 			{
@@ -255,12 +255,12 @@ public partial class Enemy : CharacterBody3D
 	
 	public virtual void deathAnim()
 	{
-		Animatior.Play("Dying_000");
+		Animatior?.Play("Dying_000");
 	}
 	
 	public virtual void attackAnim()
 	{
-		Animatior.Play("Jump");
+		Animatior?.Play("Jump");
 	}
 	
 	public virtual void Attack(StringName animName )

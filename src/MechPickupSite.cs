@@ -18,6 +18,9 @@ public partial class MechPickupSite : Area3D
     {
 		if(!done && body.IsInGroup("Mech")){
 			mech=(MechVehicle)body;
+			// Set as the carry-off starts, so a mech entering again during it starts no second one;
+			// nothing clears it.
+			done=true;
 			Audio.Play(25);
 			UFO.Visible=true;
 			Tween tween=GetTree().CreateTween();
@@ -33,7 +36,5 @@ public partial class MechPickupSite : Area3D
 		mech.unMount();
 		mech.QueueFree();
 		beam.Visible=true;
-		// This is set only after the carry-off completes, and nothing clears it.
-		done=true;
 	}
 }

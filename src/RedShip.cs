@@ -32,7 +32,7 @@ public partial class RedShip : MeshInstance3D
 	}
 	private void _on_area_entered(Node area)
 	{
-		if (area is MCMissile)
+		if (area is MCMissile && hp >= 0)
 		{
 			hp--;
 			// Explodes on the fourth missile hit, as hp goes 3, 2, 1, 0, then -1.

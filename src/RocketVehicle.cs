@@ -32,7 +32,7 @@ public partial class RocketVehicle : Vehicle
 	
 		public override void _UnhandledInput(InputEvent @event)
 	{
-		if (mounted && Input.IsActionJustPressed("meow"))
+		if (mounted && @event.IsActionPressed("meow"))
 		{
 			fire();
 		}

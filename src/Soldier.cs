@@ -155,7 +155,7 @@ public partial class Soldier : CharacterBody3D
 			// point goes to the opposite team only once a player has joined.
 			if (hp <= 0)
             {
-				die.Play();
+				die?.Play();
 				velocity = Vector3.Zero;
 				deathAnim();
 				dead = true;
@@ -216,12 +216,12 @@ public partial class Soldier : CharacterBody3D
 
 	public virtual void deathAnim()
     {
-		Animatior.Play("C_Sleep");
+		Animatior?.Play("C_Sleep");
 	}
 
 	public virtual void attackAnim()
     {
-		Animatior.Play("A_punch_R");
+		Animatior?.Play("A_punch_R");
 	}
 
 	public virtual void Attack(StringName animName)
@@ -230,7 +230,7 @@ public partial class Soldier : CharacterBody3D
         {
             if (hostile != null)
             {
-                attack.Play();
+                attack?.Play();
                 hostile.takeDamage(this, 1);
             } else if (playa != null)
             {

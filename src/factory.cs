@@ -34,4 +34,11 @@ public partial class factory : levelinit
 			shard.Visible = true;
 		}
 	}
+	public override void _ExitTree()
+	{
+		base._ExitTree();
+		// A boss still detached when the level goes is freed with it.
+		if (boss.GetParent() == null)
+			boss.QueueFree();
+	}
 }

@@ -44,6 +44,9 @@ public partial class robotenemy : Enemy
 
     public void Attack()
     {
+        // A strike still pending when the robot died stays undone, so it neither hits nor revives.
+        if (state == States.Dead)
+            return;
 
         // The ray is read when the timer fires, not at sighting.
         if (ray.IsColliding())

@@ -55,6 +55,11 @@ public class CombatTests
 		Assert.Equal("Dying_000", anim.CurrentAnimation);
 		Boot.Step(2);
 		Assert.False(GodotObject.IsInstanceValid(e));
+		// One with no animation player runs and takes its death without an error.
+		var still = new Enemy { animated = false };
+		scene.AddChild(still);
+		Boot.Step();
+		still.takeDamage(p, 2);
 		Assert.Empty(Boot.Tree.Errors);
 	}
 
@@ -146,6 +151,7 @@ public class CombatTests
 	static void Meow()
 	{
 		Input.ParseInputEvent(new InputEventAction { Action = "meow", Pressed = true });
+		Input.ParseInputEvent(new InputEventMouseMotion()); // one press, however many events share its frame
 		Boot.Step();
 		Input.ParseInputEvent(new InputEventAction { Action = "meow", Pressed = false });
 	}
@@ -224,6 +230,8 @@ public class CombatTests
 		Boot.Step();
 		mech.Call("_on_body_entered", p);
 		site.Call("_on_body_entered", mech);
+		Boot.Step(60);
+		site.Call("_on_body_entered", mech); // back in during the carry-off: no second one
 		Boot.Step(6 * 60 + 5);
 		Assert.Equal(245f, ufo.Position.Z, 1);
 		Assert.True(site.GetNode<Node3D>("Beam").Visible);

@@ -112,7 +112,7 @@ public class MinigameTests
 		Assert.Equal(1, secret());
 	}
 
-	static Soldier Soldier(SoldierTeams teams, bool red, Vector3 at, Soldier s = null)
+	static Soldier Soldier(SoldierTeams teams, bool red, Vector3 at, Soldier s = null, bool sounds = true)
 	{
 		s ??= new Soldier();
 		s.Position = at;
@@ -121,7 +121,7 @@ public class MinigameTests
 		s.AddChild(mesh);
 		s.Set("mesh", mesh);
 		s.redteam = red;
-		foreach (var n in new[] { "hurt", "attack", "die" }) s.AddChild(new AudioStreamPlayer3D { Name = n });
+		if (sounds) foreach (var n in new[] { "hurt", "attack", "die" }) s.AddChild(new AudioStreamPlayer3D { Name = n });
 		teams.AddChild(s);
 		return s;
 	}
@@ -141,21 +141,28 @@ public class MinigameTests
 		}
 		teams.Set("requiredscore", 2);
 		teams.Set("periodicupdatetime", 1);
-		var red = Soldier(teams, true, new Vector3(0, 0, 0));
-		var blue = Soldier(teams, false, new Vector3(0, 0, 5));
+		// The sounds are optional children; these two have none.
+		var red = Soldier(teams, true, new Vector3(0, 0, 0), sounds: false);
+		var blue = Soldier(teams, false, new Vector3(0, 0, 5), sounds: false);
 		var far = Soldier(teams, false, new Vector3(0, 0, 90));
+		far.animated = false;
 		var tank = Soldier(teams, true, new Vector3(0, 0, -90), new TankEnemy());
 		ResourceLoader.Load<PackedScene>("uid://cd501nrx4knya"); // the tank's missile scene, loaded as what it is
 		Boot.Enter(teams);
 		Assert.Same(blue, red.target);
 		Assert.Same(red, blue.target);
 
-		// A tank's death before anyone joined scores nothing.
+		// A tank's death before anyone joined scores nothing; one with no animation player punches and dies.
 		tank.hp = 0;
+		far.GetNode<RayCast3D>("RootNode/RayCast3D").Collider = red;
+		far.hp = 0;
 		Boot.Step();
 		Assert.Equal(0, teams.bscore);
 
 		teams.Call("JoinTeamBlue");
+		tank.hp = 0;
+		Boot.Step();
+		Assert.Equal("1", blabel.Text);
 		Assert.True(teams.DoesBlueTeamHavePlayer());
 		Assert.Equal(new Vector3(0, -0.585f, 39), p.Position);
 
@@ -198,10 +205,15 @@ public class MinigameTests
 		for (int i = 0; i < 3; i++) ship.Call("_on_area_entered", new MCMissile());
 		Boot.Step(2);
 		Assert.False(door.Visible);
+		var boom = Boot.Heard(91);
 		ship.Call("_on_area_entered", new MCMissile());
 		Boot.Step(2);
 		Assert.True(door.Visible);
 		Assert.False(GodotObject.IsInstanceValid(bed));
+		// It explodes once, whatever hits it later.
+		ship.Call("_on_area_entered", new MCMissile());
+		Boot.Step(2);
+		Assert.Equal(1, boom());
 	}
 
 	const string Bullet = "uid://bq8he8wa0pjqq";

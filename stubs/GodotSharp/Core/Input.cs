@@ -89,6 +89,7 @@ namespace Godot
 		public new class SignalName : Resource.SignalName { }
 
 		public virtual bool IsPressed() => false;
+		public virtual bool IsActionPressed(StringName action, bool allowEcho = false, bool exactMatch = false) => false;
 	}
 
 	public partial class InputEventAction : InputEvent
@@ -96,6 +97,7 @@ namespace Godot
 		public StringName Action { get; set; } = "";
 		public bool Pressed { get; set; }
 		public override bool IsPressed() => Pressed;
+		public override bool IsActionPressed(StringName action, bool allowEcho = false, bool exactMatch = false) => Pressed && Action == action;
 	}
 
 	public partial class InputEventMouseButton : InputEvent

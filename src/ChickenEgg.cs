@@ -90,6 +90,7 @@ public partial class ChickenEgg : Hold
                     GetTree().CurrentScene.AddChild(cluck);
                     Entities.currententities++;
                 }
+                else cluck.QueueFree();
                 QueueFree();
                 return;
             }

@@ -71,9 +71,9 @@ public partial class ChildCounterArea : Area3D
 			
 			// Play an animation
 			kittencounter++;
-			// Entries while three or fewer kittens are inside replay the animation, whose end
-			// triggers the ending above.
-			if (kittencounter <= 3) 
+			// The entry that makes three kittens inside plays the animation, whose end triggers
+			// the ending above.
+			if (kittencounter == 3) 
 			{ 
 				
 				var _animatior = GetNode<AnimationPlayer>("AnimationPlayer");

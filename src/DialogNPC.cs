@@ -105,7 +105,7 @@ public partial class DialogNPC : CharacterBody3D
 	private void init(Rid map)
 	{
 		ready = true;
-		NavAgent.TargetPosition = NavigationServer3D.MapGetClosestPoint(map, this.Position).Normalized();
+		NavAgent.TargetPosition = NavigationServer3D.MapGetClosestPoint(map, this.Position);
 		// Runs once, on the first map change; until then _on_target does nothing.
 		NavigationServer3D.MapChanged -= init;
 	}

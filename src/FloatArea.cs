@@ -9,8 +9,8 @@ public partial class FloatArea : Area3D
     public override void _Ready()
     {
 
-        // Passing true keeps this timer running while the tree is paused.
-        GetTree().CreateTimer(0.25,true).Timeout+=Boost;
+        // Passing false holds this timer, and so the boost, while the tree is paused.
+        GetTree().CreateTimer(0.25,false).Timeout+=Boost;
     }
 
     void Boost(){
@@ -26,7 +26,7 @@ public partial class FloatArea : Area3D
             body.ApplyCentralImpulse(Vector3.Up*(body.Mass*2.55f));
         }
 
-        GetTree().CreateTimer(0.25,true).Timeout+=Boost;
+        GetTree().CreateTimer(0.25,false).Timeout+=Boost;
     }
 
     private void _on_body_entered(Node body){

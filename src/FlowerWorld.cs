@@ -53,6 +53,14 @@ public partial class FlowerWorld : levelinit
         env.SkyRotation = currentRotation;
     }
 
+    public override void _ExitTree()
+    {
+        base._ExitTree();
+        // Nodes still held apart when the level is left go with it.
+        if (!revealed) reveal.QueueFree();
+        if (NPC.GetParent() == null) NPC.QueueFree();
+    }
+
     private void FlowerWorldCreatureKilled()
 	{
 		GetNode<Node>("Entities").AddChild(NPC);

@@ -74,7 +74,8 @@ public partial class GoblinNpc : DialogNPC
         if (IdleAnimate)
         {
             idlea = newvalue;
-            Animation.Play(idlea);
+            // Null while the scene is still assigning exports; _Ready plays it then.
+            Animation?.Play(idlea);
         }
     }
 

@@ -35,7 +35,7 @@ public partial class Mirror : MeshInstance3D
 		}
 		else
 		{
-			MirrorCam.GlobalPosition = new Vector3(-adjray,campos.Y, opray) ;
+			MirrorCam.GlobalPosition = new Vector3(-adjray,campos.Y, campos.Z) ;
 		}
 		float camRotY = playa.getCamRotation().Y;
 		// Mirrors the yaw about π. Yaw 0.5 becomes about 2.64, and twice the mirror's own yaw is

@@ -12,10 +12,12 @@ public partial class RandTexture : MeshInstance3D
 			// Duplicate so only this mesh changes; editing the shared material would retexture
 			// every instance using it.
 			StandardMaterial3D mat = GetSurfaceOverrideMaterial(0).Duplicate() as StandardMaterial3D;
-			mat.AlbedoTexture = textures[GD.RandRange(0, textures.Length - 1)];
+			int pick = GD.RandRange(0, textures.Length - 1);
+			mat.AlbedoTexture = textures[pick];
 			if (normals.Length > 1)
 			{
-				mat.NormalTexture = normals[GD.RandRange(0, normals.Length - 1)];
+				// The normal map at the albedo texture's index is the one that matches it.
+				mat.NormalTexture = normals[pick % normals.Length];
 			}
 			SetSurfaceOverrideMaterial(0, mat);
 		}

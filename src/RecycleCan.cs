@@ -5,13 +5,14 @@ using Godot.Bridge;
 public partial class RecycleCan : MeshInstance3D {
     [Export] private Sprite3D graphic;
     private byte bottles = 0;
+    private System.Collections.Generic.HashSet<Node> counted = new();
     [Signal]
     public delegate void SevenBottlesEventHandler();
     private void _on_body_entered(Node body){
-        if(body is RigidBody3D && body.IsInGroup("Bottle")){
+        if(body is RigidBody3D && body.IsInGroup("Bottle") && counted.Add(body)){
             bottles++;
-            // Fires on the eighth bottle and again on every bottle after it.
-            if(bottles > 7){
+            // Each bottle counts once, and the signal fires once, on the seventh.
+            if(bottles == 7){
                 EmitSignal(SignalName.SevenBottles);
             }
         }

@@ -230,11 +230,11 @@ public partial class Scatter : MultiMeshInstance3D
 					normal = CustomNormal.Normalized();
 				}
 
-				// This averages the horizontal parts of the unit normal, so it stays between 0 and
-				// about 0.71, e.g. a flat floor gives 0.
-				float dotA = (Math.Abs(normal.X) + Math.Abs(normal.Z)) / 2;
+				// The unit normal's vertical part is the cosine of the surface's slope, e.g. 1 on a flat
+				// floor and 0 on a wall, so slopes of AngleDegrees or more give that cosine or less.
+				float dotA = Math.Abs(normal.Y);
 
-				if (UseAngle && dotA >= AngleDegrees)
+				if (UseAngle && dotA <= Mathf.Cos(Mathf.DegToRad(AngleDegrees)))
 				{
 					// Skipped instances are kept as an identity transform at the origin so the
 					// instance count does not change.
@@ -344,6 +344,7 @@ public partial class Scatter : MultiMeshInstance3D
 			Multimesh = new MultiMesh
 			{
 				TransformFormat = MultiMesh.TransformFormatEnum.Transform3D,
+				UseColors = UseColours,
 				InstanceCount = 0
 			};
 		}

@@ -5,7 +5,7 @@ using Godot.Bridge;
 public partial class TowerDeath : MeshInstance3D {
     private bool started = false;
     /// <summary>
-    /// The started guard makes the burn run once despite repeated SevenBottles signals.
+    /// The started guard makes the burn run only once.
     /// </summary>
     private void _on_recycle_seven_bottles(){
         if(!started){

@@ -11,9 +11,11 @@ public partial class WireMesh : MeshInstance3D
     var surface_count = Mesh.GetSurfaceCount();
         var wire_mesh = new ArrayMesh();
         for (int i = 0; i < surface_count; i++) {
-            var material = Mesh.SurfaceGetMaterial(i) as StandardMaterial3D;
-            material.CullMode = BaseMaterial3D.CullModeEnum.Disabled;
-            material.ShadingMode = BaseMaterial3D.ShadingModeEnum.Unshaded;
+            var material = Mesh.SurfaceGetMaterial(i);
+            if (material is BaseMaterial3D baseMaterial) {
+                baseMaterial.CullMode = BaseMaterial3D.CullModeEnum.Disabled;
+                baseMaterial.ShadingMode = BaseMaterial3D.ShadingModeEnum.Unshaded;
+            }
 
             var surface_arrays = Mesh.SurfaceGetArrays(i);
             // The vertex arrays are reread as line pairs, and index i keeps each surface matched

@@ -9,6 +9,7 @@ public partial class race : Area3D
 
 	// semaphore
 	public bool racin;
+	bool starting;
 	[Export] Label ui;
 
 	// racecarey. the key to begin the race.
@@ -44,14 +45,18 @@ public partial class race : Area3D
 			DialogBox text = insturct.Instantiate<DialogBox>();
 			text.key = "Race";
 			// The dialog shows on every entry, but a race is scheduled five seconds later only if
-			// none is running and the flag is unset.
-			if (!racin && !Flags.array[(byte)Flags.CanDialog.chess_intro_launch_race])
+			// none is running or scheduled and the flag is unset.
+			if (!racin && !starting && !Flags.array[(byte)Flags.CanDialog.chess_intro_launch_race])
+			{
+				starting = true;
 				GetTree().CreateTimer(5).Timeout += startRace;
+			}
 			UI.AddChild(text);
 		}
 	}
 	void startRace()
 	{
+		starting = false;
 		racin = true;
 		tiyme = GetTree().CreateTimer(60);
 		tiyme.Timeout += endRace;

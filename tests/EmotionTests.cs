@@ -144,6 +144,9 @@ public class EmotionTests
 		Boot.Step();
 		var eye = cat.GetCamPos();
 		Assert.Equal(new Vector3(eye.X, eye.Y, 6 - eye.Z), cam.GlobalPosition); // mirrored across z = 3
+		mirror.Set("mirrorz", false);
+		Boot.Step();
+		Assert.Equal(new Vector3(-eye.X, eye.Y, eye.Z), cam.GlobalPosition); // across x = 0
 		Assert.Equal((Vector2I)((Vector2)mirror.GetWindow().Size / 1.25f), mirror.GetNode<SubViewport>("SubViewport").Size);
 		Assert.Empty(Boot.Tree.Errors);
 	}

@@ -319,15 +319,17 @@ public class MinigameTests
 		r.Call("_on_finish_line_body_entered", car);
 		Assert.True(key.Visible && sign.Visible);
 		key.Visible = false;
-		// Exactly 75 wins the race flag and the key; a won race is not launched again.
+		// Exactly 75 wins the race flag and the key; a won race is not launched again, and entering twice made one race.
+		r.Call("_on_body_entered", car);
 		Drive(r, car, 75);
 		r.Call("_on_finish_line_body_entered", car);
 		Assert.True(key.Visible && Flags.array[(int)Flags.Saves.WonTheRace]);
 		Boot.Step();
 		Assert.Equal(1, win());
+		key.Visible = false;
 		r.Call("_on_body_entered", car);
 		Boot.Step(61 * 60);
-		Assert.False(r.racin);
+		Assert.False(r.racin || key.Visible);
 		Assert.Equal(1, win());
 	}
 

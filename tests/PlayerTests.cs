@@ -313,6 +313,11 @@ public class PlayerTests
 		Boot.Step(16);
 		Assert.True(box.LinearVelocity.Y > 2.5f);
 		Assert.True(p.Velocity.Y > 0);
+		Boot.Tree.Paused = true; // no lift piles up while paused
+		box.LinearVelocity = Vector3.Zero;
+		Boot.Step(60);
+		Boot.Tree.Paused = false;
+		Assert.Equal(Vector3.Zero, box.LinearVelocity);
 		area.Call("_on_body_exited", box);
 		box.LinearVelocity = Vector3.Zero;
 		Boot.Step(16);

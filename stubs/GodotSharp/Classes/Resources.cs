@@ -114,6 +114,7 @@ namespace Godot
 
 		public Mesh Mesh { get; set; }
 		public TransformFormatEnum TransformFormat { get; set; }
+		public bool UseColors { get; set; }
 		public int VisibleInstanceCount { get; set; } = -1;
 
 		public int InstanceCount

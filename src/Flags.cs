@@ -64,6 +64,7 @@ public class Flags
 		save.StoreLine(AudioManager.SfxVolume.ToString());
 		save.StoreLine(Options.ReleaseInputOnEnter.ToString());
 		save.StoreLine(Options.LowGraphics.ToString());
+		save.Close();
 	}
 
 	public static int GetValue(TrackedValue value)
@@ -81,7 +82,7 @@ public class Flags
 	{
 		try
 		{
-			FileAccess save = FileAccess.Open("user://settings.adoration", FileAccess.ModeFlags.Read);
+			using FileAccess save = FileAccess.Open("user://settings.adoration", FileAccess.ModeFlags.Read);
 			if (save == null) return;
 			// Each field is parsed in turn, so a bad line keeps the values read before it and
 			// leaves the rest at their current values.
@@ -144,7 +145,7 @@ public class Flags
 			
 			if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
 			{
-				Microsoft.Win32.RegistryKey rKey = Microsoft.Win32.Registry.CurrentUser.CreateSubKey("SOFTWARE\\KAI");
+				using Microsoft.Win32.RegistryKey rKey = Microsoft.Win32.Registry.CurrentUser.CreateSubKey("SOFTWARE\\KAI");
 				rKey.SetValue("Kitten" + saveSlot.ToString(), myAes.Key, Microsoft.Win32.RegistryValueKind.Binary);
 				rKey.SetValue("Love" + saveSlot.ToString(), myAes.IV, Microsoft.Win32.RegistryValueKind.Binary);
 			}
@@ -233,7 +234,7 @@ public class Flags
 	
 	public static void LoadAndroid(byte slot)
 	{
-		var save = FileAccess.Open("user://mobile" + slot.ToString() + ".adoration", FileAccess.ModeFlags.Read);
+		using var save = FileAccess.Open("user://mobile" + slot.ToString() + ".adoration", FileAccess.ModeFlags.Read);
 		if (save == null) return;
 		GameManager.username = save.GetLine();
 		GameManager.currSkin = byte.Parse(save.GetLine());
@@ -265,7 +266,7 @@ public class Flags
 		{
 			if (OS.GetName() == "Android") { LoadAndroid(slot); return; }
 
-			var save = FileAccess.Open("user://kitten" + slot.ToString() + ".adoration", FileAccess.ModeFlags.Read);
+			using var save = FileAccess.Open("user://kitten" + slot.ToString() + ".adoration", FileAccess.ModeFlags.Read);
 			if (save == null) return;
 			GameManager.username = save.GetLine();
 			GameManager.customskinpath = save.GetLine();
@@ -298,7 +299,7 @@ public class Flags
 			}
 			else
 			{
-				var load = FileAccess.Open("user://key" + slot.ToString() + ".adoration", FileAccess.ModeFlags.Read);
+				using var load = FileAccess.Open("user://key" + slot.ToString() + ".adoration", FileAccess.ModeFlags.Read);
 				if (load != null)
 				{
 					key = Convert.FromBase64String(load.GetLine());
@@ -353,11 +354,11 @@ public class Flags
 				
 			}
 			// The flags and tracked values are deserialized into locals first and assigned only
-			// after both succeed, so a bad line leaves the old arrays in place until ResetData
-			// runs.
-			bool[] temp = JsonConvert.DeserializeObject<bool[]>(savestring);
+			// after both succeed, so a bad line (an empty one gives null) leaves the old arrays in
+			// place until ResetData runs.
+			bool[] temp = JsonConvert.DeserializeObject<bool[]>(savestring) ?? throw new FormatException();
 			
-			int[] temp4 = JsonConvert.DeserializeObject<int[]>(intstring);
+			int[] temp4 = JsonConvert.DeserializeObject<int[]>(intstring) ?? throw new FormatException();
 			array = temp;
 			ints = temp4;
 			GD.Print(string.Join("", ints));
@@ -445,7 +446,7 @@ public class Flags
 	/// </summary>
 	public static SlotPreview PreviewSlotAndroid(byte slot)
 	{
-		var save = FileAccess.Open("user://mobile" + slot.ToString() + ".adoration", FileAccess.ModeFlags.Read);
+		using var save = FileAccess.Open("user://mobile" + slot.ToString() + ".adoration", FileAccess.ModeFlags.Read);
 		if (save == null) return null;
 		save.GetLine();
 		byte.Parse(save.GetLine());
@@ -478,7 +479,7 @@ public class Flags
 		{
 		if (OS.GetName() == "Android") { return PreviewSlotAndroid(slot); }
 		SlotPreview s = new SlotPreview();
-		var save = FileAccess.Open("user://kitten" + slot.ToString() + ".adoration", FileAccess.ModeFlags.Read);
+		using var save = FileAccess.Open("user://kitten" + slot.ToString() + ".adoration", FileAccess.ModeFlags.Read);
 			if (save == null) return null;
 			// Skips username, skin path and the custom skin flag; the fourth line holds the
 			// encrypted emerod count.
@@ -507,7 +508,7 @@ public class Flags
 			}
 			else
 			{
-				var load = FileAccess.Open("user://key" + slot.ToString() + ".adoration", FileAccess.ModeFlags.Read);
+				using var load = FileAccess.Open("user://key" + slot.ToString() + ".adoration", FileAccess.ModeFlags.Read);
 				if (load != null)
 				{
 					_key = Convert.FromBase64String(load.GetLine());

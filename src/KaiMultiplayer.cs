@@ -1,5 +1,6 @@
 using Godot;
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Threading;
@@ -16,7 +17,8 @@ public partial class KaiMultiplayer : Node{
 	public static Dictionary<int,int> Abilities = new Dictionary<int,int>();
 	public static Dictionary<int,NetworkPeerTransform> transforms = new Dictionary<int,NetworkPeerTransform>();
 	public static Dictionary<int,NetworkPeerInfo> peerinfo = new Dictionary<int,NetworkPeerInfo>();
-	public static Dictionary<int,ImageTexture> customskins = new Dictionary<int,ImageTexture>();
+	// Concurrent, as skin download threads add to it while the main thread reads and removes.
+	public static ConcurrentDictionary<int,ImageTexture> customskins = new ConcurrentDictionary<int,ImageTexture>();
 	public static int currentchannel;
 
 	// Events
@@ -56,8 +58,8 @@ public partial class KaiMultiplayer : Node{
 					GD.Print("Attempting connection...");
 				}
 			}
-			// SendName and SendConInfo remove themselves when they run, so they fire once per
-			// connection even though Connect adds them again.
+			// SendName and SendConInfo remove themselves when they run, and OnFail removes them from
+			// an attempt that fails, so they fire once per connection even though Connect adds them again.
 			client.Connected += SendName;
 			client.Connected += SendConInfo;
 			client.ConnectionFailed += OnFail;
@@ -72,13 +74,15 @@ public partial class KaiMultiplayer : Node{
 		transforms.Remove(Id);
 		channels.Remove(Id);
 		Abilities.Remove(Id);
-		customskins.Remove(Id);
+		customskins.TryRemove(Id, out _);
 		UserUpdate(null, EventArgs.Empty);
 	}
 	/// <summary>
 	/// A server rejection keeps its reason for the menus and stops retrying; timeouts and other failures retry straight away.
 	/// </summary>
 	private static void OnFail(object sender, Riptide.ConnectionFailedEventArgs e){
+		client.Connected -= SendName;
+		client.Connected -= SendConInfo;
 		if(e.Reason == Riptide.RejectReason.Rejected){
 			GameManager.offline = true;
 			OS.Alert("Denied by server.", "Connection failed.");
@@ -335,7 +339,7 @@ public partial class KaiMultiplayer : Node{
 			http.Poll();
 			OS.DelayMsec(100);
 		}
-		if(http.HasResponse() == false){return null;}
+		if(http.HasResponse() == false){http.Close(); return null;}
 		List<byte> body = new List<byte>();
 		// Empty chunks mean data is still on its way, so the loop sleeps instead of stopping; it
 		// ends once the status leaves Body.
@@ -348,6 +352,7 @@ public partial class KaiMultiplayer : Node{
 				body.AddRange(chunk);
 			}
 		}
+		http.Close();
 		byte[] ImageData = body.ToArray();
 		
 		Image image = new Image();

@@ -126,14 +126,14 @@ public partial class NetworkPlayer : CharacterBody3D
         // Compares absolute coordinates rather than the raw displacement, so a move that only
         // flips a coordinate's sign (for example 3 to -3) does not count as movement. Any axis
         // changing by more than 0.01 resets the stillness counter.
-        if ((GlobalPosition.Abs() - OldPosition.Abs()).Abs() > new Vector3(0.01f, 0.01f, 0.01f).Abs())
+        Vector3 moved = (GlobalPosition.Abs() - OldPosition.Abs()).Abs();
+        if (moved.X > 0.01f || moved.Y > 0.01f || moved.Z > 0.01f)
         {
             i = 0;
         }
-        else
+        else if (i < ushort.MaxValue)
         {
-            // Counts frames spent still. It is a ushort, so after 65535 still frames it wraps to 0
-            // and the walk animation plays again for a few frames.
+            // Counts frames spent still, up to the ushort's top, so a long sleep stays asleep.
             i++;
         }
 

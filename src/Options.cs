@@ -291,6 +291,7 @@ public partial class Options : Control
 	}
 	private void CustomSkinSelected(string name)
 	{
+		request?.QueueFree();
 		request = new HttpRequest();
 		AddChild(request);
 		request.RequestCompleted += HttpCallback;
@@ -317,7 +318,7 @@ public partial class Options : Control
 		fileBytesF.AddRange("\r\n--BodyBoundaryHere\r\n".ToUtf8Buffer());
 
 		// --- Content-Disposition
-		fileBytesF.AddRange($"Content-Disposition: form-data; name=\"image\"; filename=\"{"\r\n" + name.ToLower()}\"\r\n".ToUtf8Buffer());
+		fileBytesF.AddRange($"Content-Disposition: form-data; name=\"image\"; filename=\"{name.ToLower()}\"\r\n".ToUtf8Buffer());
 
 		// --- Content-Type
 		fileBytesF.AddRange("Content-Type: image/png\r\n\r\n".ToUtf8Buffer());
@@ -333,12 +334,12 @@ public partial class Options : Control
 		// The boundary here must match the BodyBoundaryHere markers written into the body.
 		// Content-Length is the full multipart body length, file bytes included.
 		string[] headers = { "Content-Type: multipart/form-data; boundary=\"BodyBoundaryHere\"", "Content-Length: " + byteArray.Length, "KAI: true" };
-		request.RequestRaw(KaiMultiplayer.skinserver + "/upload.php", headers, HttpClient.Method.Post, byteArray);
+		if(fileBytes.Length <= 1000000){request.RequestRaw(KaiMultiplayer.skinserver + "/upload.php", headers, HttpClient.Method.Post, byteArray);}
 
 		Control FusB = GetNode<Control>("CustomSkinRect/ScrollContainer/VBoxContainer");
 
-		// Files over 1,000,000 bytes do not become the local skin. The list is cleared and the
-		// grid is shown again.
+		// Files over 1,000,000 bytes are not uploaded and do not become the local skin. The list is
+		// cleared and the grid is shown again.
 		if(fileBytes.Length > 1000000)
 		{
 			foreach(Node n in FusB.GetChildren())

@@ -197,11 +197,45 @@ public class NetworkTests : IDisposable
 		var port = (ushort)relay.Port;
 		relay.Stop();
 		Until(() => !KaiMultiplayer.client.IsConnected);
+		bool failed = false; // down through a round of attempts that fails, then the game tries again
+		KaiMultiplayer.client.ConnectionFailed += (s, e) => failed = true;
+		for (var w = Stopwatch.StartNew(); !failed; Thread.Sleep(5)) { Assert.True(w.ElapsedMilliseconds < 9000); Boot.Step(); }
 		relay = new RelayStandIn.RelayServer(port);
+		var names = new List<ushort>(); // who sent a name
+		relay.Server.MessageReceived += (s, e) => { if (e.MessageId == 8) names.Add(e.FromClientId); };
 		Until(() => KaiMultiplayer.client.IsConnected);
 		Other("Tabby", 0, 3, 1);
 		Until(() => seen.ContainsKey(KaiMultiplayer.client.Id));
 		Assert.Equal("Mittens hat 6", seen[KaiMultiplayer.client.Id]);
+		Assert.Single(names, KaiMultiplayer.client.Id); // once, however many rounds failed
+	}
+
+	[Fact]
+	public void TheCatOfAnotherPlayerWalksWhenItMovesOnlyAlongZ()
+	{
+		var scenes = PackedScene.Factory; // the network cat's scene holds its animation player
+		PackedScene.Factory = path => path == "uid://g4lehtr35nw7" ? Animated(new NetworkPlayer()) : scenes?.Invoke(path);
+		try
+		{
+			Game("Mittens", 0, 0);
+			var b = Other("Tabby", 0, 3, 1);
+			Level(3);
+			Until(() => Cat(b.Id) != null);
+			string played = null;
+			Cat(b.Id).GetNode<AnimationPlayer>("RootNode/AnimationPlayer").AnimationFinished += n => played = n;
+			Boot.Step(10);
+			Assert.Equal("A_idle", played);
+			b.Send(Message.Create(MessageSendMode.Unreliable, 3).AddFloat(0).AddFloat(0).AddFloat(4).AddFloat(0).AddFloat(0).AddFloat(0).AddFloat(0).AddFloat(0).AddFloat(1));
+			Until(() => Cat(b.Id).GlobalPosition.Z > 2);
+			Assert.Equal("A_walk", played);
+		}
+		finally { PackedScene.Factory = scenes; }
+	}
+
+	static NetworkPlayer Animated(NetworkPlayer n)
+	{
+		n.GetNode<AnimationPlayer>("RootNode/AnimationPlayer");
+		return n;
 	}
 
 	[Fact]

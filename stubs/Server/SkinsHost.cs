@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -70,7 +71,8 @@ namespace RelayStandIn
 			else res.StatusCode = 404;
 		}
 
-		/// <summary>The file of a multipart body: after its part's headers, up to the closing boundary; null if there is none.</summary>
+		/// <summary>The file of a multipart body: after its part's headers, up to the closing boundary; null if there is none
+		/// or a line of the part's headers is not a "Name: value" line, as a multipart reader refuses it.</summary>
 		private static byte[] Image(byte[] body, string contentType)
 		{
 			int at = contentType.IndexOf("boundary=", StringComparison.Ordinal);
@@ -78,7 +80,9 @@ namespace RelayStandIn
 			var b = body.AsSpan();
 			int start = b.IndexOf("\r\n\r\n"u8) + 4;
 			int end = b.LastIndexOf(Encoding.ASCII.GetBytes("\r\n--" + contentType[(at + 9)..].Trim('"') + "--"));
-			return start < 4 || end < start ? null : b[start..end].ToArray();
+			if (start < 4 || end < start) return null;
+			var head = Encoding.ASCII.GetString(body, 0, start - 4).Split("\r\n").SkipWhile(l => !l.StartsWith("--")).Skip(1);
+			return head.All(l => l.Contains(':')) ? b[start..end].ToArray() : null;
 		}
 	}
 }

@@ -27,6 +27,8 @@ namespace Godot
 			return Error.Ok;
 		}
 
+		public void Close() { _status = Status.Disconnected; _request = null; _body = null; }
+
 		public Status GetStatus() => _status;
 
 		public Error Poll()

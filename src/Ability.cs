@@ -211,7 +211,7 @@ public partial class Ability : Node3D
 					// plays the sound twice.
 					if (activeability == Equip.Sword)
 					{
-						audio.Play(16);
+						audio.Play((int)AudioManager.Ids.SwordEquip);
 					}
 
 				}
@@ -466,7 +466,7 @@ public partial class Ability : Node3D
 				itemmodel.Mesh = swordmesh;
 				itemmodel.RotationDegrees = new Vector3(25, 0, 0);
 				itemmodel.Scale = Vector3.One * 0.25F;
-				audio.Play(16);
+				audio.Play((int)AudioManager.Ids.SwordEquip);
 
 				break;
 			}
@@ -556,7 +556,7 @@ public partial class Ability : Node3D
 				itemmodel.Mesh = ResourceLoader.Load<ArrayMesh>("uid://dlal32383y2ib");
 				itemmodel.RotationDegrees = new Vector3(85.7f,65.2f,-118.6f);
 				light.Visible = true;
-				audio.Play(115);
+				audio.Play((int)AudioManager.Ids.ButtonPush);
 				itemmodel.Scale = Vector3.One * 0.15f;
 				break;
 
@@ -616,7 +616,7 @@ public partial class Ability : Node3D
 					thistween.Finished += () =>
 					{
 
-						audio.Play(17);
+						audio.Play((int)AudioManager.Ids.SwordSlash);
 						if (GodotObject.IsInstanceValid(laste))
 						{
 							laste.CallDeferred("takeDamage", this, 1);
@@ -652,7 +652,7 @@ public partial class Ability : Node3D
 					coaster.previous = lastcoaster;
 				}
 				currscene.AddChild(coaster);
-				audio.Play(147);
+				audio.Play((int)AudioManager.Ids.Coaster);
 				lastcoaster = coaster.GlobalPosition;
 			}
 		}
@@ -662,7 +662,7 @@ public partial class Ability : Node3D
 		if (cooldown <= 0 && GameManager.hascontrol && Input.IsActionJustPressed("interact"))
 		{
 			playa.Dash();
-			audio.Play(149);
+			audio.Play((int)AudioManager.Ids.Dash);
 			// The dash has a 5-second cooldown.
 			cooldown = 5f;
             if (!GameManager.offline)
@@ -716,7 +716,7 @@ public partial class Ability : Node3D
             Hold hold = sphere.Instantiate<Hold>();
 		hold.Position = itemmodel.GlobalPosition + (-spring_arm.GlobalTransform.Basis.Z * 2f);
 		GetTree().CurrentScene.AddChild(hold);
-		audio.Play(148);
+		audio.Play((int)AudioManager.Ids.ObjectCreate);
 		}
 	}
 
@@ -731,7 +731,7 @@ public partial class Ability : Node3D
             Hold cube = square.Instantiate<Hold>();
 			cube.Position = itemmodel.GlobalPosition + (-spring_arm.GlobalTransform.Basis.Z * 2f);
 			GetTree().CurrentScene.AddChild(cube);
-			audio.Play(148);
+			audio.Play((int)AudioManager.Ids.ObjectCreate);
 		}
 	}
 
@@ -746,7 +746,7 @@ public partial class Ability : Node3D
 
             //shooting the crossbow
             ThreeDDraw.drawLine(itemmodel.GlobalPosition, itemmodel.GlobalPosition + (-spring_arm.GlobalTransform.Basis.Z * 25f), Colors.HotPink, 0.15f);
-			audio.Play(35);
+			audio.Play((int)AudioManager.Ids.PewPew);
 			// The ray is aimed at a point 25 units ahead of the item. That point is converted to
 			// the ray's local space because TargetPosition is local.
 			Grabber.TargetPosition = Grabber.ToLocal(itemmodel.GlobalPosition + (-spring_arm.GlobalTransform.Basis.Z * 25f));
@@ -762,7 +762,7 @@ public partial class Ability : Node3D
 				}
 				crossbowparts.GlobalPosition = new Vector3(col.GlobalPosition.X, col.GlobalPosition.Y + 2f, col.GlobalPosition.Z);
 				crossbowparts.Emitting = true;
-				audio.Play(36);
+				audio.Play((int)AudioManager.Ids.meowBoom);
 				if (col.HasMethod("crossbowShot"))
 				{
 					col.CallDeferred("crossbowShot");
@@ -794,7 +794,7 @@ public partial class Ability : Node3D
 			heart.Position = itemmodel.GlobalPosition + (-spring_arm.GlobalTransform.Basis.Z * 2f);
 			GetTree().CurrentScene.AddChild(heart);
 			cooldown = 1f;
-			audio.Play(148);
+			audio.Play((int)AudioManager.Ids.ObjectCreate);
 		}
 	}
 
@@ -832,7 +832,7 @@ public partial class Ability : Node3D
 			// The missile copies spring_arm's local Basis, not its global one.
 			missile.Basis = spring_arm.Basis;
 			GetTree().CurrentScene.AddChild(missile);
-			audio.Play(90);
+			audio.Play((int)AudioManager.Ids.Launch);
 			cooldown = 1f;
 		}
 	}
@@ -842,7 +842,7 @@ public partial class Ability : Node3D
 		if (GameManager.hascontrol && Input.IsActionJustPressed("meow"))
 		{
 
-			audio.Play(115);
+			audio.Play((int)AudioManager.Ids.ButtonPush);
             if (!GameManager.offline)
             {
                 KaiMultiplayer.SendAbilUsage();

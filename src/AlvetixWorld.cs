@@ -89,10 +89,10 @@ public partial class AlvetixWorld : levelinit
 
         // Flag 71 makes this sound play only the first time across the saved flags, not on every
         // scare.
-        if (!Flags.array[71])
+        if (!Flags.array[(int)Flags.Saves.SKWorldRoom])
         {
             GetNode<AudioManager>("/root/AudioManager").Play((int)Sounds.I_LIED, 1.00f, 0f, 1f);
-            Flags.array[71] = true;
+            Flags.array[(int)Flags.Saves.SKWorldRoom] = true;
         }
         
         // The NPC is freed last, so nothing after this in the method can reach it through the node

@@ -14,8 +14,8 @@ public partial class BankArea : Area3D
             user.Equip.activeability = Ability.Equip.Moneybag;
             user.Equip.RefreshAbility();
             var audio = GetNode<AudioManager>("/root/AudioManager");
-            audio.Play(78, 1f, 0, 1);
-            audio.Play(80, 1f, 0, 1);
+            audio.Play((int)AudioManager.Ids.YouHaveTheBag, 1f, 0, 1);
+            audio.Play((int)AudioManager.Ids.PoliceSiren, 1f, 0, 1);
             
             foreach (var npc in GetTree().GetNodesInGroup("police"))
             {

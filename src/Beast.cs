@@ -38,7 +38,7 @@ public partial class Beast : Area3D
 		// Laughs when the player is within 5 units; loled makes the laugh play at most once.
 		if(GlobalPosition.DistanceTo(playa.GlobalPosition) < 5 && loled == false)
         {
-			Audio.Play(113);
+			Audio.Play((int)AudioManager.Ids.BeastLaugh);
 			loled = true;
         }
 		speed = .1f;
@@ -54,12 +54,12 @@ public partial class Beast : Area3D
 		if (body is player && GD.RandRange(0, 1) == 1)
 		{
 			var Load = GetNode<Load>("/root/Load");
-			Flags.array[53] = true;
+			Flags.array[(int)Flags.Saves.Trapped] = true;
             int i = GD.RandRange(0, GameManager.FakeLvls.Length-1);
 			// Flag and last scene are saved before loading so the fake level is recorded.
 			GameManager.lastscene = GameManager.FakeLvls[i];
 			Flags.SaveData();
-			Audio.Play(126, .5f);
+			Audio.Play((int)AudioManager.Ids.Warp, .5f);
 
 			Load.LoadScene(GameManager.FakeLvls[i], true);
 			QueueFree();

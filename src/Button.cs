@@ -52,7 +52,7 @@ public partial class Button : Area3D
 					var material = (StandardMaterial3D)ButtonMesh.Mesh.SurfaceGetMaterial(0).Duplicate(); material.AlbedoColor = new Color(GD.Randf(),GD.Randf(),GD.Randf(),1);
 					ButtonMesh.SetSurfaceOverrideMaterial(0, material);
 					Animate.Play("CylinderAction");
-					Audio.Play(115);
+					Audio.Play((int)AudioManager.Ids.ButtonPush);
 				}
 				// This is independent of toggle, so a one-shot button still signals on its first
 				// press.

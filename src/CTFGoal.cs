@@ -47,7 +47,7 @@ public partial class CTFGoal : Area3D
 		// Checked every tick, so each end condition resets the scores right away so it fires only
 		// once per round.
 		if(m.playerscore == 5){
-			if(Flags.array[10] == false){
+			if(Flags.array[(int)Flags.Saves.CtfEmerod] == false){
 				Emerod boss = GetNode<Emerod>("/root/ctf/Shards/Emerod");
 				boss.Visible = true;
 			}
@@ -55,7 +55,7 @@ public partial class CTFGoal : Area3D
 			m.playerscore = 0;
 			m.aiscore = 0;
 			updateScore();
-			GetNode<AudioManager>("/root/AudioManager").Play(23, 1f, 0, 1f);
+			GetNode<AudioManager>("/root/AudioManager").Play((int)AudioManager.Ids.Success, 1f, 0, 1f);
 		}
 
 		if(m.aiscore == 5){
@@ -67,9 +67,9 @@ public partial class CTFGoal : Area3D
 
 		// A 4 to 2 finish ends the round too.
 		if(m.aiscore == 4 && m.playerscore == 2){
-			if(Flags.array[11] == false){
+			if(Flags.array[(int)Flags.Saves.CtfRoom] == false){
 				AudioManager a = GetNode<AudioManager>("/root/AudioManager");
-				a.Play(60, 1f, 0, 1f);
+				a.Play((int)AudioManager.Ids.WeirdAmb2, 1f, 0, 1f);
 				var camre = GetNode<RoomEnterDoor>("/root/ctf/RoomEnterDoor");
 				camre.Visible = true;
 			}
@@ -92,14 +92,14 @@ public partial class CTFGoal : Area3D
 				// the flag.
 				player.Equip.activeability = Ability.Equip.Pickup;
 				AudioManager a = GetNode<AudioManager>("/root/AudioManager");
-				a.Play(8, 1f, 0, 1f);
-				a.Play(14, 1f, 0, 1f);
+				a.Play((int)AudioManager.Ids.FlagCaptured, 1f, 0, 1f);
+				a.Play((int)AudioManager.Ids.Clapping, 1f, 0, 1f);
 				m.playacapped();
 			}else{
 				m.aiscore += 1;
 				m.good = false;
 				m.timer = 200;
-				GetNode<AudioManager>("/root/AudioManager").Play(13, 1f, 0, 1f);
+				GetNode<AudioManager>("/root/AudioManager").Play((int)AudioManager.Ids.Booyousuck, 1f, 0, 1f);
 				player.Equip.activeability = Ability.Equip.Pickup;
 				m.playacapped();
 			}
@@ -107,7 +107,7 @@ public partial class CTFGoal : Area3D
 	}
 
 	void aiScore(CTFAI ai){
-		GetNode<AudioManager>("/root/AudioManager").Play(13, 1f, 0, 1f);
+		GetNode<AudioManager>("/root/AudioManager").Play((int)AudioManager.Ids.Booyousuck, 1f, 0, 1f);
 				m.aiscore += 1;
 				m.good = false;
 				m.timer = 200;

@@ -15,7 +15,7 @@ public partial class CaveGemArea : Area3D
 
 	private void revealGem(StringName animName)
 	{
-		GetNode<AudioManager>("/root/AudioManager").Play(126);
+		GetNode<AudioManager>("/root/AudioManager").Play((int)AudioManager.Ids.Warp);
 		reveal.Visible = true;
 	}
 

@@ -6,7 +6,7 @@ public partial class CaveSacredWaterArea : Area3D
 	private CavePitArea CavePit;
 	private void _on_body_entered(Node body){
 		if (body is player) {
-			GetNode<AudioManager>("/root/AudioManager").Play(112,0.75f);
+			GetNode<AudioManager>("/root/AudioManager").Play((int)AudioManager.Ids.Splosh,0.75f);
 			// Nothing here resets the flag, so the pit stays enabled afterwards.
 			CavePit.playereligable = true;
 		}

@@ -45,8 +45,8 @@ public partial class ChildCounterArea : Area3D
 		
 		// Play a sound
 		var _audioManager = (AudioManager)GetNode("/root/AudioManager");
-		_audioManager.Play(133);
-		_audioManager.Play(157);
+		_audioManager.Play((int)AudioManager.Ids.flesh);
+		_audioManager.Play((int)AudioManager.Ids.DemonLaugh);
 		
 		// Show the blood decal and hide the feed decal
 		var _blood_amount = (Godot.Node3D)GetNode<Godot.Decal>("blood");

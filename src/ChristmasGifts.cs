@@ -12,7 +12,7 @@ public partial class ChristmasGifts : Area3D
         if(giftcount >= 5 && Body.IsInGroup("Gift"))
         {
             GetNode<Node3D>("/root/HolidayTown/RoomEnterDoor").Visible = true;
-            GetNode<AudioManager>("/root/AudioManager").Play(84, 1, 0, 1);
+            GetNode<AudioManager>("/root/AudioManager").Play((int)AudioManager.Ids.Laugh, 1, 0, 1);
             GameUI.showImg("uid://baevlb66cyp63", 3000);
         }
     }

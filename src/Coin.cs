@@ -15,19 +15,19 @@ public partial class Coin : Area3D {
         // Vehicles collect without restoring health.
         if (body.IsInGroup("Player")) {
             if (player.hp < 3) player.hp++;
-            audio.Play(77, 1f, 0f, -15f);
+            audio.Play((int)AudioManager.Ids.col, 1f, 0f, -15f);
             gameManager.AddCol();
             QueueFree(); 
         } else if (body is Vehicle v) {
             // An unmounted vehicle passes through without collecting the coin.
             if (v.mounted) {
-                audio.Play(77, 1f, 0f, -15f);
+                audio.Play((int)AudioManager.Ids.col, 1f, 0f, -15f);
                 gameManager.AddCol();
                 QueueFree(); 
             }
         } else if (body is CarVehicle c) {
             if (c.mounted) {
-                audio.Play(77, 1f, 0f, -15f);
+                audio.Play((int)AudioManager.Ids.col, 1f, 0f, -15f);
                 gameManager.AddCol();
                 QueueFree(); 
             }

@@ -25,7 +25,7 @@ public partial class Creepyfollower : Node3D
 			mesh3d.GlobalPosition = playa.GlobalPosition + playa.model.GlobalTransform.Basis.Z * 4;
 			var trf = mesh3d.Transform.LookingAt(new Vector3(playa.GlobalPosition.X, mesh3d.GlobalPosition.Y, playa.GlobalPosition.Z));
 			mesh3d.RotateY(trf.Basis.GetEuler().Y);
-			Audio.Play(105);
+			Audio.Play((int)AudioManager.Ids.Footstep);
 			mesh3d.Visible = true;
 			// Next reappearance waits 5 to 15 seconds, counted down by physics delta.
 			i = GD.RandRange(5, 15);

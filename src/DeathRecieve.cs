@@ -9,14 +9,14 @@ public partial class DeathRecieve : Entities
 	{
 		// With flag 19 set, the victim is freed on load, so its death handler never reveals the
 		// door.
-		if (Flags.array[19])
+		if (Flags.array[(int)Flags.Saves.IndoorRoom])
 		{
 			victim.QueueFree();
 		}
 	}
 	void _on_victim_death()
 	{
-		GetNode<AudioManager>("/root/AudioManager").Play(127, 1f, 0f, 1f);
+		GetNode<AudioManager>("/root/AudioManager").Play((int)AudioManager.Ids.OddScream, 1f, 0f, 1f);
 		door.Visible = true;
 	}
 }

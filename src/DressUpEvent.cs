@@ -12,7 +12,7 @@ public partial class DressUpEvent : VisibleOnScreenNotifier3D
 	{
 		p = GetTree().GetFirstNodeInGroup("Player") as Node3D;
 		// Once flag 49 is set, the notifier removes itself and the event can never fire.
-		if(Flags.array[49]){ QueueFree(); }
+		if(Flags.array[(int)Flags.Saves.DressupEmerod]){ QueueFree(); }
 	}
 	void _on_screen_entered()
 	{
@@ -51,15 +51,15 @@ public partial class DressUpEvent : VisibleOnScreenNotifier3D
 		Node overlay = GetTree().CurrentScene;
 		a.StopAll();
 		overlay.GetNode<ColorRect>("UserInterface/ColorRect2").Visible = true;
-		a.Play(160, 1, 0, 1);
+		a.Play((int)AudioManager.Ids.Static, 1, 0, 1);
 		overlay.GetNode<Node3D>("EmotionEvents/Skin").Visible = true;
 		// These timers keep running even while the tree is paused.
 		await ToSignal(GetTree().CreateTimer(5, true, false, false), SceneTreeTimer.SignalName.Timeout);
 		overlay.GetNode<ColorRect>("UserInterface/ColorRect2").Visible = false;
 		a.StopAll();
-		a.Play(157, 1, 0, 1);
+		a.Play((int)AudioManager.Ids.DemonLaugh, 1, 0, 1);
 		await ToSignal(GetTree().CreateTimer(3, true, false, false), SceneTreeTimer.SignalName.Timeout);
-		a.Play(93, 1, 0, 1);
+		a.Play((int)AudioManager.Ids.dressup, 1, 0, 1);
 		overlay.GetNode<Node3D>("Shards/Emerod").Visible = true;
 	}
 }

@@ -12,7 +12,7 @@ public partial class Dressup : levelinit
 	/// </summary>
 	void ShowRoom()
 	{
-		a.Play(60, 1.25f, 0f, 1);
+		a.Play((int)AudioManager.Ids.WeirdAmb2, 1.25f, 0f, 1);
 		GetNode<Node3D>("RoomEnterDoor").Visible = true;
 	}
 }

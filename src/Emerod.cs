@@ -35,7 +35,7 @@ public partial class Emerod : Area3D
 		{
 			if (body.IsInGroup("Player"))
 			{
-				GetNode<AudioManager>("/root/AudioManager").Play(15);
+				GetNode<AudioManager>("/root/AudioManager").Play((int)AudioManager.Ids.Emerod);
 				if (count)
 				{
 					GameManager.emerodcount += 1;

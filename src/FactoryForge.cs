@@ -9,7 +9,7 @@ public partial class FactoryForge : Area3D
 		if (body.IsInGroup("Gem"))
 		{
 			var overlay = GetNode<AudioManager>("/root/AudioManager");
-			overlay.Play(23, 1f, 0f, 1f);
+			overlay.Play((int)AudioManager.Ids.Success, 1f, 0f, 1f);
 			// This path only resolves when the scene root is named Factory.
 			var g = (Node3D)GetNode("/root/Factory/Shards/Key");
 			g.Visible = true;

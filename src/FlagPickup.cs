@@ -47,7 +47,7 @@ public partial class FlagPickup : Area3D
 		// If both a player and an AI are inside when the wait ends, the player gets the flag.
 		if (playain)
 		{
-			GetNode<AudioManager>("/root/AudioManager").Play(5);
+			GetNode<AudioManager>("/root/AudioManager").Play((int)AudioManager.Ids.FlagRecovered);
 			p.Equip.activeability = Ability.Equip.Flag;
 			p.Equip.RefreshAbility();
 			EmitSignal(SignalName.PlayerPickedUp);
@@ -56,7 +56,7 @@ public partial class FlagPickup : Area3D
 		}
 		else if (aiin)
 		{
-			GetNode<AudioManager>("/root/AudioManager").Play(7);
+			GetNode<AudioManager>("/root/AudioManager").Play((int)AudioManager.Ids.FlagStolen);
 			c.hasflag = true;
 			EmitSignal(SignalName.AiPickedUp);
 			this.QueueFree();

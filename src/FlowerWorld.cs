@@ -13,16 +13,16 @@ public partial class FlowerWorld : levelinit
 	void _on_gift_recieved()
     {
 		gifts += 1;
-		Audio.Play(121, 1);
+		Audio.Play((int)AudioManager.Ids.Whistle, 1);
 		
 		// Only the fifth gift plays the shard sound, because later gifts skip past the equality.
 		if (gifts == reqage)
 		{
-			GetNode<AudioManager>("/root/AudioManager").Play(23, 1.05f);
+			GetNode<AudioManager>("/root/AudioManager").Play((int)AudioManager.Ids.Success, 1.05f);
 			GetNode<Node3D>("Shards/Emerod").Visible = true;
 		} else
 		{
-			GetNode<AudioManager>("/root/AudioManager").Play(107, 0.8f);
+			GetNode<AudioManager>("/root/AudioManager").Play((int)AudioManager.Ids.HappyYay, 0.8f);
 		}
 
 	}
@@ -64,7 +64,7 @@ public partial class FlowerWorld : levelinit
     private void FlowerWorldCreatureKilled()
 	{
 		GetNode<Node>("Entities").AddChild(NPC);
-		a.Play(128, 3);
+		a.Play((int)AudioManager.Ids.Crying, 3);
 	}
 	private void RoomNPCTrigger()
 	{

@@ -70,12 +70,12 @@ public partial class GameManager : Node
 	public override void _Ready()
 	{
 		Audio = GetNode<AudioManager>("/root/AudioManager");
-		Flags.array[20] = false;
+		Flags.array[(int)Flags.Saves.GPT] = false;
 	}
 
 	public void HurtPlayer()
 	{
-		Audio.Play(118);
+		Audio.Play((int)AudioManager.Ids.BlankPlaceholder);
 	}
 
 	public override void _EnterTree()

@@ -37,7 +37,7 @@ public partial class GameUI : Control
     public override void _Ready()
     {
         Audio = GetNode<AudioManager>("/root/AudioManager");
-        if (Flags.array[53]) { GetNode<TextureButton>("PauseMenu/GoHome").Disabled = true; }
+        if (Flags.array[(int)Flags.Saves.Trapped]) { GetNode<TextureButton>("PauseMenu/GoHome").Disabled = true; }
         else { GetNode<TextureButton>("PauseMenu/GoHome").Disabled = false; }
         canvas = (CanvasLayer)GetParent();
         mobileui = GetNode<Control>("Mobile");
@@ -560,7 +560,7 @@ public partial class GameUI : Control
     {
         if (chatInput.Text == "/noai")
         {
-            Flags.array[20] = false;
+            Flags.array[(int)Flags.Saves.GPT] = false;
         }
         else if (chatInput.Text == "/online")
         {
@@ -634,14 +634,14 @@ public partial class GameUI : Control
 
     private void PlayToggleSound()
     {
-        Audio.Play(115);
+        Audio.Play((int)AudioManager.Ids.ButtonPush);
     }
     private void PlayClickSound()
     {
-        Audio.Play(31);
+        Audio.Play((int)AudioManager.Ids.MenuSelect);
     }
     private void PlayHoverSound()
     {
-        Audio.Play(30);
+        Audio.Play((int)AudioManager.Ids.MenuHover);
     }
 }

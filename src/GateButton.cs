@@ -10,7 +10,7 @@ public partial class GateButton : Button
 
         // When flag 52 is set, the toggle runs once on load to put the gate back in its saved
         // state.
-        if (Flags.array[52] == true)
+        if (Flags.array[(int)Flags.Saves.UnlockedCityGate] == true)
         {
             function();
         }
@@ -25,13 +25,13 @@ public partial class GateButton : Button
 						// Both branches shift the gate by 30 units, so toggling twice returns it
 						// to its start height.
 						gate.Position = new Vector3(gate.Position.X, gate.Position.Y - 30, gate.Position.Z);
-						Flags.array[52] = true;
+						Flags.array[(int)Flags.Saves.UnlockedCityGate] = true;
 			}
 			else
 			{
                 gate.Visible = true;
 						gate.Position = new Vector3(gate.Position.X, gate.Position.Y + 30, gate.Position.Z);
-						Flags.array[52] = false;
+						Flags.array[(int)Flags.Saves.UnlockedCityGate] = false;
 			}
 		}
 	}

@@ -12,7 +12,7 @@ public partial class InteriorLobbyB : levelinit
 		base._Ready();
 		// Flag 28 set without flag 29 switches the cats to their congratulation line; flag 29
 		// removes them.
-		if (Flags.array[29] == false && Flags.array[28] == true)
+		if (Flags.array[(int)Flags.Saves.InteriorLobbyBRoom] == false && Flags.array[(int)Flags.Saves.InteriorLobbyBKey] == true)
 		{
 			foreach (Node i in GetNode<Node3D>("Entities").GetChildren())
 			{
@@ -22,7 +22,7 @@ public partial class InteriorLobbyB : levelinit
 				}
 			}
 		}
-		else if (Flags.array[29] == true)
+		else if (Flags.array[(int)Flags.Saves.InteriorLobbyBRoom] == true)
 		{
 			foreach (Node i in GetNode<Node3D>("Entities").GetChildren())
 			{
@@ -46,7 +46,7 @@ public partial class InteriorLobbyB : levelinit
 		// The fourth death plays the sound and reveals the door once.
 		if (killednpcs >= quota)
 		{
-			a.Play(157, 1.5f, 0f, 1f);
+			a.Play((int)AudioManager.Ids.DemonLaugh, 1.5f, 0f, 1f);
 			GetNode<Node3D>("RoomEnterDoor").Visible = true;
 			done = true;
 		}

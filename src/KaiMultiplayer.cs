@@ -48,7 +48,7 @@ public partial class KaiMultiplayer : Node{
 			// first and only value.
 			Riptide.Message msg = Riptide.Message.Create(Riptide.MessageSendMode.Unreliable);
 			msg.AddInt(ProtocolVersion);
-			if(Flags.array[20] == false){
+			if(Flags.array[(int)Flags.Saves.GPT] == false){
 				// Five connection attempts before ConnectionFailed is raised.
 				if(client.Connect(address, 5, 0, msg)){
 					GD.Print("Attempting connection...");

@@ -24,8 +24,8 @@ public partial class KeyPad : Control
             if (child is Godot.Button)
             {
                 Godot.Button button = child as Godot.Button;
-                button.Pressed += () => audioManager.Play(31, 1, 0, 5);
-                button.MouseEntered += () => audioManager.Play(30, 1, 0, 5);
+                button.Pressed += () => audioManager.Play((int)AudioManager.Ids.MenuSelect, 1, 0, 5);
+                button.MouseEntered += () => audioManager.Play((int)AudioManager.Ids.MenuHover, 1, 0, 5);
             }
         }
     }

@@ -7,7 +7,7 @@ public partial class KittenGraveyard : levelinit
     public override void _Ready()
     {
         base._Ready();
-        if (Flags.array[85])
+        if (Flags.array[(int)Flags.Saves.KilledTheKittens])
         {
             var _Kittens = GetTree().GetNodesInGroup("kittens");
             foreach (Node _node in _Kittens)
@@ -23,7 +23,7 @@ public partial class KittenGraveyard : levelinit
         // With >=, every ghost death from the third on replays sound 23 and reshows the key.
         if (banishedghosts >= 3)
         {
-            a.Play(23);
+            a.Play((int)AudioManager.Ids.Success);
             GetNode<Node3D>("Shards/Key").Visible = true;
         }
     }

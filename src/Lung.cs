@@ -31,7 +31,7 @@ public partial class Lung : StaticBody3D
 
 	private void CleanUp()
 	{
-		GetNode<AudioManager>("/root/AudioManager").Play(118);
+		GetNode<AudioManager>("/root/AudioManager").Play((int)AudioManager.Ids.BlankPlaceholder);
 		// The exit door appears only after deflation finishes.
 		GetTree().CurrentScene.GetNode<Node3D>("RoomEnterDoor").Visible = true;
 	}

@@ -21,7 +21,7 @@ public partial class MechPickupSite : Area3D
 			// Set as the carry-off starts, so a mech entering again during it starts no second one;
 			// nothing clears it.
 			done=true;
-			Audio.Play(25);
+			Audio.Play((int)AudioManager.Ids.Spaceship);
 			UFO.Visible=true;
 			Tween tween=GetTree().CreateTween();
 			// Slides the craft 245 units along local Z over 6 seconds at constant speed. Reveal
@@ -32,7 +32,7 @@ public partial class MechPickupSite : Area3D
     }
 
 	void Reveal(){
-		Audio.Play(26);
+		Audio.Play((int)AudioManager.Ids.Robotalk);
 		mech.unMount();
 		mech.QueueFree();
 		beam.Visible=true;

@@ -42,13 +42,13 @@ public partial class Merchant : Area3D
 		switch (GD.RandRange(0, 2))
 		{
 			case 0:
-				audio.Play(94);
+				audio.Play((int)AudioManager.Ids.merchantbeg1);
 				break;
 			case 1:
-				audio.Play(95);
+				audio.Play((int)AudioManager.Ids.merchantbeg2);
 				break;
 			case 2:
-				audio.Play(96);
+				audio.Play((int)AudioManager.Ids.merchantbeg3);
 				break;
 		}
 
@@ -65,11 +65,11 @@ public partial class Merchant : Area3D
 
 		if (GD.RandRange(0, 1) == 0)
 		{
-			audio.Play(99);
+			audio.Play((int)AudioManager.Ids.merchantdontgo1);
 		}
 		else
 		{
-			audio.Play(100);
+			audio.Play((int)AudioManager.Ids.merchantdontgo2);
 		}
 
 	}
@@ -83,11 +83,11 @@ public partial class Merchant : Area3D
 			{
 				if (GD.RandRange(0, 1) == 0)
 				{
-					audio.Play(97);
+					audio.Play((int)AudioManager.Ids.merchantthanks1);
 				}
 				else
 				{
-					audio.Play(98);
+					audio.Play((int)AudioManager.Ids.merchantthanks2);
 				}
 
 				DoAction();

@@ -12,12 +12,12 @@ public partial class Minerock : StaticBody3D
 	{
 		if (hp > 0)
 		{
-			audio.Play(20, 1, 0, 1);
+			audio.Play((int)AudioManager.Ids.Rock, 1, 0, 1);
 			hp--;
 		}
 		else
 		{
-			audio.Play(20, 1, 0, 1);
+			audio.Play((int)AudioManager.Ids.Rock, 1, 0, 1);
 			// Runs on every hit after hp reaches zero, not just once.
 			cleanUp();
 		}

@@ -20,7 +20,7 @@ public partial class MissingPoster : Node3D
 
 		Particles = GetNode<GpuParticles3D>("GPUParticles3D");
 
-		if (!Flags.array[32])
+		if (!Flags.array[(int)Flags.Saves.CityRoom])
 			poster.Visible = false;
 		else
 			Particles.Emitting = false;
@@ -37,7 +37,7 @@ public partial class MissingPoster : Node3D
 			count += 1;
 
 			// The marker appears only on the sixth find, and only while flag 32 is unset.
-			if (count == 6 && !Flags.array[32])
+			if (count == 6 && !Flags.array[(int)Flags.Saves.CityRoom])
 			{
 				Audio.Play((int)AudioManager.City.SquareOnTheMap, 2f, 0f, 5f);
 				GetNode<Node3D>("/root/City/Obj/MeshInstance3D").Visible = true;

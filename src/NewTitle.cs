@@ -57,7 +57,7 @@ bool backwards = false;
 			}
 		}
 
-		AudioManager.Play(01, 1, 0, 1);
+		AudioManager.Play((int)AudioManager.Ids.MusMenu, 1, 0, 1);
 
 		// Each instance gets its own deep copy of the material, so the hue shift set below changes
 		// only this background and not the shared resource.
@@ -81,7 +81,7 @@ bool backwards = false;
 			{
 				GameManager.offline = false;
 			}
-			AudioManager.Play(31, 1, 0, 1);
+			AudioManager.Play((int)AudioManager.Ids.MenuSelect, 1, 0, 1);
 			MainContainer.Visible = false;
 			SaveContainer.Visible = true;
 		}
@@ -160,7 +160,7 @@ bool backwards = false;
 		if (loading == false)
 		{
 			MainOptionsContainer.Visible = false;
-			AudioManager.Play(31, 1, 0, 1);
+			AudioManager.Play((int)AudioManager.Ids.MenuSelect, 1, 0, 1);
 			CameraAnimations.Play("move_to_settings");
 		}
 	}
@@ -169,7 +169,7 @@ bool backwards = false;
 	{
 		if (loading == false)
 		{
-			AudioManager.Play(31, 1, 0, 1);
+			AudioManager.Play((int)AudioManager.Ids.MenuSelect, 1, 0, 1);
 			MainOptionsContainer.Visible = false;
 			CameraAnimations.Play("move_to_tutorial");
 		}
@@ -180,7 +180,7 @@ bool backwards = false;
 		CameraAnimations.PlayBackwards("move_to_tutorial");
 		backwards = true;
 		GetNode<Control>("Suv/TutorialBackButton").Visible = false;
-		AudioManager.Play(31, 1, 0, 1);
+		AudioManager.Play((int)AudioManager.Ids.MenuSelect, 1, 0, 1);
 	}
 
 	private void _on_save_slot_selected(int item)
@@ -193,7 +193,7 @@ bool backwards = false;
 			Flags.loadData((byte)item);
 		}
 
-		AudioManager.Play(162, 1.25f, 0, 1);
+		AudioManager.Play((int)AudioManager.Ids.TodayMewMew, 1.25f, 0, 1);
 		Flags.saveSlot = (byte)item;
 
 		Load load = GetNode<Load>("/root/Load");
@@ -201,7 +201,7 @@ bool backwards = false;
 		canvas.Visible = false;
 		// If flag 53 is unset, the fixed opening scene loads. Otherwise the game resumes at the
 		// last scene.
-		if (Flags.array[53] == false)
+		if (Flags.array[(int)Flags.Saves.Trapped] == false)
 		{
 			load.LoadScene("uid://catiwfn1elcm3", true);
 		}
@@ -219,14 +219,14 @@ bool backwards = false;
 	{
 		SaveContainer.Visible = false;
 		MainContainer.Visible = true;
-		AudioManager.Play(31, 1, 0, 1);
+		AudioManager.Play((int)AudioManager.Ids.MenuSelect, 1, 0, 1);
 	}
 
 	private void _on_mouse_entered()
 	{
 		if (loading == false)
 		{
-			AudioManager.Play(30, 1, 0, 1);
+			AudioManager.Play((int)AudioManager.Ids.MenuHover, 1, 0, 1);
 		}
 	}
 

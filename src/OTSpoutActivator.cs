@@ -13,7 +13,7 @@ public partial class OTSpoutActivator : Node3D
 			var spout = GetNode<Spout>("Spout");
 			spout.active = true;
 			spout.Create();
-			GetNode<AudioManager>("/root/AudioManager").Play(148,0.7f);
+			GetNode<AudioManager>("/root/AudioManager").Play((int)AudioManager.Ids.ObjectCreate,0.7f);
 		}
 	}
 }

@@ -9,16 +9,16 @@ public partial class Outside : levelinit
 		base._Ready();
 		
 		// Story flag 17 removes CuCatNPC5 from this level.
-		if(Flags.array[17]){
+		if(Flags.array[(int)Flags.Saves.OutdoorRoom]){
 			GetNode<Node3D>("Entities/CuCatNPC5").QueueFree();
 		}
 		
 		// Flag 1 is set right away, so the intro dialog is made only once.
-		if(!Flags.array[1]){
+		if(!Flags.array[(int)Flags.Saves.DidThing]){
 			var box = ResourceLoader.Load<PackedScene>("uid://cwqm5o3ihuste").Instantiate<DialogBox>();
 			box.key = "Intro";
 			GetNode<CanvasLayer>("%UserInterface").AddChild(box);
-			Flags.array[1] = true;
+			Flags.array[(int)Flags.Saves.DidThing] = true;
 		}
 
 	}

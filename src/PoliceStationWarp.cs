@@ -7,7 +7,7 @@ public partial class PoliceStationWarp : MeshInstance3D
 		if (body is player p && Visible)
 		{
 			AudioManager thebgm = GetNode<AudioManager>("/root/AudioManager");
-			thebgm.Play(84);
+			thebgm.Play((int)AudioManager.Ids.Laugh);
 			p.GlobalPosition = new Vector3(-151, 339.38f, 2041);
 			p.SetVelocity(Vector3.Zero);
 			p.rotateCamera(p.getCamRotation());

@@ -6,7 +6,7 @@ public partial class PoolCyberspaceLock : Warp
 	public override void tryUnlock()
 	{
 		// Needs flags 78, 43 and 37 and at least seven emerods, since the test is "more than six".
-		if ((Flags.array[78] == true && GameManager.emerodcount > 6) && Flags.array[43] == true && Flags.array[37] == true)
+		if ((Flags.array[(int)Flags.Saves.UnlockedGarden] == true && GameManager.emerodcount > 6) && Flags.array[(int)Flags.Saves.CaveKey] == true && Flags.array[(int)Flags.Saves.TowerKey] == true)
 		{
 			locked = false;
 		}

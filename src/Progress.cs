@@ -598,109 +598,109 @@ public partial class Progress : NinePatchRect
 				{
 					// Each destination is gated on the same flag that swaps in that tile's artwork
 					// in updateTex, so only tiles showing their unlocked artwork lead anywhere.
-					if (!Flags.array[2]) { break; }
+					if (!Flags.array[(int)Flags.Saves.EnteredCastle]) { break; }
 					dest = "uid://bk7iuqc8xpmw1";
 					break;
 				}
 				case "Dressup":
 				{
-					if (!Flags.array[48]) { break; }
+					if (!Flags.array[(int)Flags.Saves.VisitedDressup]) { break; }
 					dest = "uid://dhj4qwj40eyvc";
 					break;
 				}
 				case "Chess":
 				{
-					if (!Flags.array[24]) { break; }
+					if (!Flags.array[(int)Flags.Saves.VisitedChess]) { break; }
 					dest = "uid://c35j64so5fyxb";
 					break;
 				}
 				case "Factory":
 				{
-					if (!Flags.array[6]) { break; }
+					if (!Flags.array[(int)Flags.Saves.VisitedFactory]) { break; }
 					dest = "uid://dbhslar8hcskg";
 					break;
 				}
 				case "Ctf":
 				{
-					if (!Flags.array[9]) { break; }
+					if (!Flags.array[(int)Flags.Saves.VisitedCtf]) { break; }
 					dest = "uid://bo7k4y3eji1hn";
 					break;
 				}
 				case "BrisaNia":
 				{
-					if (!Flags.array[12]) { break; }
+					if (!Flags.array[(int)Flags.Saves.VisitedSL]) { break; }
 					dest = "uid://bw6akduwmt1ot";
 					break;
 				}
 				case "HolidayTown":
 				{
-					if (!Flags.array[3]) { break; }
+					if (!Flags.array[(int)Flags.Saves.VisitedHolidayTown]) { break; }
 					dest = "uid://6sb5oa7c0yei";
 					break;
 				}
 				case "City":
 				{
-					if (!Flags.array[30]) { break; }
+					if (!Flags.array[(int)Flags.Saves.VisitedCity]) { break; }
 					dest = "uid://bx523xxf1q4n3";
 					break;
 				}
 				case "InteriorB":
 				{
-					if (!Flags.array[27]) { break; }
+					if (!Flags.array[(int)Flags.Saves.VisitedInteriorLobbyB]) { break; }
 					dest = "uid://crox1k15wn5fo";
 					break;
 				}
 				case "Tower":
 				{
-					if (!Flags.array[36]) { break; }
+					if (!Flags.array[(int)Flags.Saves.VisitedTower]) { break; }
 					dest = "uid://coyusr4ao1pwk";
 					break;
 				}
 				case "Cloudworld":
 				{
-					if (!Flags.array[33]) { break; }
+					if (!Flags.array[(int)Flags.Saves.VisitedCloudWorld]) { break; }
 					dest = "uid://20myhhsnyh0y";
 					break;
 				}
 				case "MilCamp":
 				{
-					if (!Flags.array[39]) { break; }
+					if (!Flags.array[(int)Flags.Saves.VisitedMilCamp]) { break; }
 					dest = "uid://dbsupijocdd78";
 					break;
 				}
 				case "Cave":
 				{
-					if (!Flags.array[42]) { break; }
+					if (!Flags.array[(int)Flags.Saves.VisitedCave]) { break; }
 					dest = "uid://bberorsu5hh2w";
 					break;
 				}
 				case "Oceantemple":
 				{
-					if (!Flags.array[45]) { break; }
+					if (!Flags.array[(int)Flags.Saves.VisitedOceanTemple]) { break; }
 					dest = "uid://b77fmdvexy4he";
 					break;
 				}
 				case "KittenGraveyard":
 				{
-					if (!Flags.array[57]) { break; }
+					if (!Flags.array[(int)Flags.Saves.VisitedKittenGraveyard]) { break; }
 					dest = "uid://cw7yqgoe16w5o";
 					break;
 				}
 				case "Swamp":
 				{
-					if (!Flags.array[63]) { break; }
+					if (!Flags.array[(int)Flags.Saves.VisitedSwamp]) { break; }
 					dest = "uid://cf2161kl43edt";
 					break;
 				}
 				case "Musuem":
 				{
-					if (!Flags.array[60]) { break; }
+					if (!Flags.array[(int)Flags.Saves.VisitedMusuem]) { break; }
 					dest = "uid://otn2fns2ym1s";
 					break;
 				}
 				case "Flowerworld":
 				{
-					if (!Flags.array[54]) { break; }
+					if (!Flags.array[(int)Flags.Saves.VisitedFlowerworld]) { break; }
 					dest = "uid://c0yjmfy2a35xt";
 					break;
 				}
@@ -708,7 +708,7 @@ public partial class Progress : NinePatchRect
 				{
 					// The break inside the if leaves the switch at the same point as the outer
 					// break, so both paths end the case.
-					if (Flags.array[66]) 
+					if (Flags.array[(int)Flags.Saves.VisitedIsland]) 
 					{ 
 						dest = "uid://ujllomv157tq";
 						break;

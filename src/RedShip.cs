@@ -18,7 +18,7 @@ public partial class RedShip : MeshInstance3D
 	}
 	private void CleanUp(StringName animName)
 	{
-		Audio.Play(91, 1);
+		Audio.Play((int)AudioManager.Ids.BigExplosion, 1);
 		foreach (Node kid in tent.GetChildren(false))
 		{
 			if (kid is mc_hospital_bed)
@@ -27,7 +27,7 @@ public partial class RedShip : MeshInstance3D
 			}
 		}
 		door.Visible = true;
-		Audio.Play(128, 1);
+		Audio.Play((int)AudioManager.Ids.Crying, 1);
 		GetNode<CollisionShape3D>("StaticBody3D/CollisionShape3D").Disabled = true;
 	}
 	private void _on_area_entered(Node area)

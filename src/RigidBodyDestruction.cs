@@ -9,7 +9,7 @@ public partial class RigidBodyDestruction : Area3D
 		if (body is RigidBody3D)
 			body.QueueFree();
 		// Warping happens only after CorrectKeyInput has run and while flag 47 is unset.
-		if(body is player && warpactive && !Flags.array[47])
+		if(body is player && warpactive && !Flags.array[(int)Flags.Saves.OceanTempleRoom])
 		{
 			var p = (player)body;
 			// The landing marker is looked up by name in the current scene on every warp.
@@ -22,7 +22,7 @@ public partial class RigidBodyDestruction : Area3D
 	private void CorrectKeyInput()
 	{
 		GetNode<Node3D>("MeshInstance3D").Visible = true;
-		GetNode<AudioManager>("/root/AudioManager").Play(14,1.5f);
+		GetNode<AudioManager>("/root/AudioManager").Play((int)AudioManager.Ids.Clapping,1.5f);
 		warpactive = true;
 	}
 }

@@ -25,7 +25,7 @@ public partial class RoomEnterDoor : Node3D
             // The flag marks the first visit, so the sound plays only once per flag.
             if (!Flags.array[(ushort)val])
             {
-                GetNode<AudioManager>("/root/AudioManager").Play(85);
+                GetNode<AudioManager>("/root/AudioManager").Play((int)AudioManager.Ids.Laugh2);
                 Flags.array[(ushort)val] = true;
             }
         }

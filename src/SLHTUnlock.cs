@@ -5,18 +5,18 @@ public partial class SLHTUnlock : MeshInstance3D
 	public override void _Ready()
 	{
 		// Restores the warp when the flag was already set before this scene loaded.
-		if (Flags.array[51])
+		if (Flags.array[(int)Flags.Saves.UnlockedHTWarp])
 			GetNode<Node3D>("Warp").Visible = true;
     }
 	private void _on_body_entered(Node body)
 	{
 		// The flag check makes the unlock run once; later entries do nothing.
-		if (body is RigidBody3D b && !Flags.array[51] && body.IsInGroup("Ginga"))
+		if (body is RigidBody3D b && !Flags.array[(int)Flags.Saves.UnlockedHTWarp] && body.IsInGroup("Ginga"))
 		{
 			AudioManager a = GetNode<AudioManager>("/root/AudioManager");
-			a.Play(91);
-            a.Play(92);
-            Flags.array[51] = true;
+			a.Play((int)AudioManager.Ids.BigExplosion);
+            a.Play((int)AudioManager.Ids.hohoho);
+            Flags.array[(int)Flags.Saves.UnlockedHTWarp] = true;
             GetNode<GpuParticles3D>("GPUParticles3D").Emitting = true;
 
 			GetNode<Node3D>("Warp").Visible = true;

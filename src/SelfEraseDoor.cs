@@ -7,7 +7,7 @@ public partial class SelfEraseDoor : RoomEnterDoor
 		base._on_area_entered(body);
 		if(body is player){
 			
-			GetNode<AudioManager>("/root/AudioManager").Play(113, 0.85f); 
+			GetNode<AudioManager>("/root/AudioManager").Play((int)AudioManager.Ids.BeastLaugh, 0.85f); 
 			// Frees the parent, so the whole door goes, not just this node.
 			GetParent().QueueFree();
 			

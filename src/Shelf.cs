@@ -6,7 +6,7 @@ public partial class Shelf : MeshInstance3D
 
 	public override void _Ready(){
 		// Only ever shows the trophy; an unset flag leaves it as placed.
-		if (Flags.array[25] == true)
+		if (Flags.array[(int)Flags.Saves.WonTheRace] == true)
 		{
 			Trophy.Visible = true;
 		}

@@ -43,12 +43,12 @@ public partial class SingleDoor : Node3D
 		if (closed == false)
 		{
 			Blocker.Disabled = true;
-			Audio.Play(119);
+			Audio.Play((int)AudioManager.Ids.DoorOpen);
 		}
 		else
 		{
 			Blocker.Disabled = false;
-			Audio.Play(120);
+			Audio.Play((int)AudioManager.Ids.DoorClose);
 		}
 		Animation.AnimationFinished -= Unblock;
 	}

@@ -21,7 +21,7 @@ public partial class Swamp : levelinit
 		GetNode<Camera3D>("Camera3D").MakeCurrent();
 		GetNode<AnimationPlayer>("cucatmonster/AnimationPlayer").Play("cu_cat_spine|A_idle");
 		// LinearToDb(3) is about +9.5 dB of gain.
-		a.Play(156, .75f, 0, Mathf.LinearToDb(3)
+		a.Play((int)AudioManager.Ids.Scream6, .75f, 0, Mathf.LinearToDb(3)
 			);
 		// The flag is set before the delayed load, so it is already recorded when the new scene
 		// starts.
@@ -37,7 +37,7 @@ public partial class Swamp : levelinit
 		{
 			// Entries and exits pair up, so the count tracks the artifacts that are inside now.
 			ArtifactCount++;
-			a.Play(77, .85f,0,Mathf.LinearToDb(2));
+			a.Play((int)AudioManager.Ids.col, .85f,0,Mathf.LinearToDb(2));
 			GameManager.PrintDebug("Artifact Count: "+ArtifactCount);
         }
     }
@@ -46,7 +46,7 @@ public partial class Swamp : levelinit
         if (body is Prop p && p.IsInGroup("SwampArtifact"))
         {
             ArtifactCount--;
-            a.Play(116, .85f,0, Mathf.LinearToDb(6));
+            a.Play((int)AudioManager.Ids.ButtonNo, .85f,0, Mathf.LinearToDb(6));
             GameManager.PrintDebug("Artifact Count: " + ArtifactCount);
         }
     }

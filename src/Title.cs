@@ -55,7 +55,7 @@ public partial class Title : Godot.Control
 			AudioManager.Play((int)AudioManager.Ids.MenuSelect,1f,0);
 			var load = GetNode<Load>("/root/Load");
 			AudioManager.StopAll();
-			if(Flags.array[53])
+			if(Flags.array[(int)Flags.Saves.Trapped])
 			{
 				load.LoadScene(GameManager.lastscene,true);
 			}

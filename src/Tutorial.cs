@@ -40,7 +40,7 @@ public partial class Tutorial : levelinit
 			return;
 		}
 		Step = (Steps)ste;
-		a.Play(15, 1.7f, 0f, Mathf.LinearToDb(0.25f));
+		a.Play((int)AudioManager.Ids.Emerod, 1.7f, 0f, Mathf.LinearToDb(0.25f));
 		// Steps count from zero, so this prints them counting from one. Movement prints as 1.
 		GameManager.PrintDebug("Current Tutorial Step: " + (Step+1).ToString(), GameManager.OutputType.Standard);
 		switch (Step)
@@ -132,7 +132,7 @@ public partial class Tutorial : levelinit
 
 	public void TargetDestroyed()
 	{
-		a.Play(14, 2f, 0f, 1f);
+		a.Play((int)AudioManager.Ids.Clapping, 2f, 0f, 1f);
 		destroyedtargets++;
 		// Uses >= rather than ==, so that extra target deaths from respawned targets only repeat
 		// step 4, which StepComplete ignores.
@@ -312,15 +312,15 @@ public partial class Tutorial : levelinit
 	{
 		// This switches the music while keeping the current track's progress, then records the new
 		// track so that the next switch copies from it.
-		a.PlayCopyProgress((ushort)whichmusic, 163, 0.9f, 0f, 1f); whichmusic = AudioManager.Ids.TutorialLoud;
+		a.PlayCopyProgress((ushort)whichmusic, (int)AudioManager.Ids.TutorialLoud, 0.9f, 0f, 1f); whichmusic = AudioManager.Ids.TutorialLoud;
 	}
 
 	public void DeIntensifyMusic()
 	{
-		a.PlayCopyProgress((ushort)whichmusic, 164, 0.9f, 0f, 1f); whichmusic = AudioManager.Ids.TutorialQuiet;
+		a.PlayCopyProgress((ushort)whichmusic, (int)AudioManager.Ids.TutorialQuiet, 0.9f, 0f, 1f); whichmusic = AudioManager.Ids.TutorialQuiet;
 	}
 	public void NormalMusic()
 	{
-		a.PlayCopyProgress((ushort)whichmusic, 145, 0.9f, 0f, 1f); whichmusic = AudioManager.Ids.Tutorial;
+		a.PlayCopyProgress((ushort)whichmusic, (int)AudioManager.Ids.Tutorial, 0.9f, 0f, 1f); whichmusic = AudioManager.Ids.Tutorial;
 	}
 }

@@ -40,7 +40,7 @@ public partial class Warp : Area3D
 		}
 		else
 		{
-			Audio.Play(116, 1f, 0f, 1f);
+			Audio.Play((int)AudioManager.Ids.ButtonNo, 1f, 0f, 1f);
 		}
 	}
 

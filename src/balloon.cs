@@ -13,7 +13,7 @@ public partial class balloon : Area3D
 	public void crossbowShot(){
 		// Signal and sound go out first; QueueFree removes the node at frame end.
 		EmitSignal("balloonPopped");
-		audio.Play(59);
+		audio.Play((int)AudioManager.Ids.pop);
 		QueueFree();
 	}
 }

@@ -24,7 +24,7 @@ public partial class brisania : levelinit
 		score += 1;
 		if (score == 5)
 		{
-			GetNode<AudioManager>("/root/AudioManager").Play(18);
+			GetNode<AudioManager>("/root/AudioManager").Play((int)AudioManager.Ids.WeirdAmb);
 			room.Visible=true;
         }
 	}

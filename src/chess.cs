@@ -34,7 +34,7 @@ public partial class chess : levelinit
 		if (popped == 5)
 		{
 			ledoor.Visible = true;
-			AM.Play(60, speed: 1);
+			AM.Play((int)AudioManager.Ids.WeirdAmb2, speed: 1);
 		}
 	}
 
@@ -52,7 +52,7 @@ public partial class chess : levelinit
 	private void WarpReveal()
 	{
 		a.StopAll();
-		a.Play(37, speed: 0.85f, volume: Mathf.LinearToDb(0.5f));
+		a.Play((int)AudioManager.Ids.happy0, speed: 0.85f, volume: Mathf.LinearToDb(0.5f));
 		GameUI.showImg("uid://dcsg8cqpg54br", 5000);
 		playa.Position = new Vector3(334.74f, 38.0f, 0.256f);
 		playa.SetVelocity(Vector3.Zero);
@@ -77,7 +77,7 @@ public partial class chess : levelinit
 			if (!done)
 			{
 				done = true;
-				a.Play(128, speed: 3, volume: Mathf.LinearToDb(2));
+				a.Play((int)AudioManager.Ids.Crying, speed: 3, volume: Mathf.LinearToDb(2));
 				FlowerReveal();
 				Flags.SetFlagTrue(Flags.Saves.UnlockedFlowerworld);
 			}

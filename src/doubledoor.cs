@@ -69,11 +69,11 @@ public partial class doubledoor : Node3D
         // state when the animation finishes.
         if (!closed) {
             blocker.Disabled = true;
-            Audio.Play(119,1,0,1);
+            Audio.Play((int)AudioManager.Ids.DoorOpen,1,0,1);
         }
         else { 
             blocker.Disabled = false;
-            Audio.Play(120, 1, 0, 1);
+            Audio.Play((int)AudioManager.Ids.DoorClose, 1, 0, 1);
         }
 
 

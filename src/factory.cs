@@ -22,7 +22,7 @@ public partial class factory : levelinit
 		}
 		if (0 > enemyCount)
 		{
-			a.Play(23, 1f, 0f, 1f);
+			a.Play((int)AudioManager.Ids.Success, 1f, 0f, 1f);
 		}
 		// Only the death right after the sixth, such as the boss's, unlocks the gem.
 		if (enemyCount == -1)

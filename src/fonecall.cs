@@ -28,7 +28,7 @@ public partial class fonecall : Area3D
 
 	void reveal()
 	{
-		GetNode<AudioManager>("/root/AudioManager").Play(0, 1, 0, 1);
+		GetNode<AudioManager>("/root/AudioManager").Play((int)AudioManager.Ids.PrankReaction, 1, 0, 1);
 		GetNode<Node3D>("/root/sillylevel/Shards/Emerod").Visible = true;
 	}
 }

@@ -258,7 +258,7 @@ public partial class levelinit : Node3D
 		if (timer > howlong)
 		{
 			lucycreator l = GetNodeOrNull<lucycreator>("Shards/lucycreator");
-			if (l != null && !Flags.array[20]) l.Visible = true;
+			if (l != null && !Flags.array[(int)Flags.Saves.GPT]) l.Visible = true;
 			timer = -1;
 		}
 	}

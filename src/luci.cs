@@ -17,7 +17,7 @@ public partial class luci : Control
     public override void _Ready()
 	{
 		AudioManager = GetNode<AudioManager>("/root/AudioManager");
-		AudioManager.solo(4, 0.5f);
+		AudioManager.solo((int)AudioManager.Ids.MusLuci, 0.5f);
 		BOX = GetNode<NinePatchRect>("NinePatchRect");
 		textbox = GetNode<RichTextLabel>("NinePatchRect/textbox");
 		textbox.Text = getText();
@@ -66,7 +66,7 @@ public partial class luci : Control
 	}
 	private void CleanUp()
 	{
-		AudioManager.Stop(4, 3.0f);
+		AudioManager.Stop((int)AudioManager.Ids.MusLuci, 3.0f);
 		QueueFree();
 	}
 

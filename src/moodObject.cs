@@ -76,22 +76,22 @@ public partial class moodObject : RigidBody3D
             switch (emotion)
             {
                 case EmotionManager.Emotion.Happy:
-                    Audio.Play(107, 1.1f, 0.0f, 0.5f);
+                    Audio.Play((int)AudioManager.Ids.HappyYay, 1.1f, 0.0f, 0.5f);
                     break;
                 case EmotionManager.Emotion.Stress:
-                    Audio.Play(108, 1f, 1f, 1f);
+                    Audio.Play((int)AudioManager.Ids.StressAck, 1f, 1f, 1f);
                     break;
                 case EmotionManager.Emotion.Anger:
-                    Audio.Play(109, 1f, 0f, 1f);
+                    Audio.Play((int)AudioManager.Ids.AngerGR, 1f, 0f, 1f);
                     break;
                 case EmotionManager.Emotion.Zeal:
-                    Audio.Play(110, 1f, 1f, 0f);
+                    Audio.Play((int)AudioManager.Ids.ZealAh, 1f, 1f, 0f);
                     break;
                 case EmotionManager.Emotion.Love:
-                    Audio.Play(111, 1f, 0f, 1f);
+                    Audio.Play((int)AudioManager.Ids.ILoveYou, 1f, 0f, 1f);
                     break;
                 case EmotionManager.Emotion.None:
-                    Audio.Play(112, 1f, 0f, 0.5f);
+                    Audio.Play((int)AudioManager.Ids.Splosh, 1f, 0f, 0.5f);
                     break;
             }
             EmotionManager.increaseEmotion(emotion, 25);

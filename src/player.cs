@@ -84,7 +84,7 @@ public partial class player : CharacterBody3D
 		FP = GetNode<Camera3D>("Gimbal/FP");
 		hat = GetNode<Hat>("RootNode/cu_cat/Skeleton3D/BoneAttachment3D/hat");
 		particle = GetNode<CosmeticParticles>("RootNode/cu_cat/Skeleton3D/BoneAttachment3D3/Cosmetic");
-		if(Flags.array[21])
+		if(Flags.array[(int)Flags.Saves.FirstPerson])
 		{
 			firstperson();
 		}
@@ -115,7 +115,7 @@ public partial class player : CharacterBody3D
 		PlayerAnimations();
 		var velocity = Velocity;
 
-		if(!Flags.array[21])
+		if(!Flags.array[(int)Flags.Saves.FirstPerson])
 		{
 			// Third person eases the gimbal toward the body at delta*6.5 per tick (about 0.108 at
 			// 60 Hz); first person snaps it to eye height 1 unit up instead.
@@ -134,7 +134,7 @@ public partial class player : CharacterBody3D
 			if(Input.IsActionJustPressed("jump") &&  jtime > 0 && !noclipin)
 			{
 				velocity.Y = JUMP_FORCE;
-				audio.Play(2, 1f, 0, 0.1f);
+				audio.Play((int)AudioManager.Ids.SfxJump, 1f, 0, 0.1f);
 			}
 			if(noclipin)
 			{
@@ -152,22 +152,22 @@ public partial class player : CharacterBody3D
 				switch(GD.RandRange(0,5))
 				{
 					case 0:
-						audio.Play(168);
+						audio.Play((int)AudioManager.Ids.Meow1);
 						break;
 					case 1:
-						audio.Play(169);
+						audio.Play((int)AudioManager.Ids.Meow2);
 						break;
 					case 2:
-						audio.Play(170);
+						audio.Play((int)AudioManager.Ids.Meow3);
 						break;
 					case 3:
-						audio.Play(171);
+						audio.Play((int)AudioManager.Ids.Meow4);
 						break;
 					case 4:
-						audio.Play(172);
+						audio.Play((int)AudioManager.Ids.Meow5);
 						break;
 					case 5:
-						audio.Play(173);
+						audio.Play((int)AudioManager.Ids.Meow6);
 						break;
 				}
 				KaiMultiplayer.SendMeow();
@@ -257,7 +257,7 @@ public partial class player : CharacterBody3D
 				// 25 on each positive axis, applied next tick.
 				if(GD.RandRange(0,999) == 0 && !mounted)
 				{
-				    audio.Play(82);
+				    audio.Play((int)AudioManager.Ids.CatScrem);
 					knock = new Vector3(GD.RandRange(0,25),GD.RandRange(0,25),GD.RandRange(0,25));
 				}
 				if(rb.Position.Y > Position.Y)
@@ -319,7 +319,7 @@ public partial class player : CharacterBody3D
 	public void takeDamage(Node source, int amount)
 	{
 		if(currState == State.Dead) return;
-		audio.Play(103);
+		audio.Play((int)AudioManager.Ids.OwMeow);
 		// hp is static, so damage and the reset in DED are shared by every player instance.
 		hp -= amount;
 		if(hp <= 0)
@@ -327,7 +327,7 @@ public partial class player : CharacterBody3D
 			currState = State.Dead;
 			// Second argument is in milliseconds, 10 * 1000 = 10 s.
 			GameUI.showImg("uid://cuf70mavw40mu", 10 * 1000);
-			audio.Play(13);
+			audio.Play((int)AudioManager.Ids.Booyousuck);
 			Animation.Play("C_Sleep");
 			// Scene reload happens 2 s after death so the sound and sleep animation can play
 			// first.
@@ -387,7 +387,7 @@ public partial class player : CharacterBody3D
 	}
 	public Vector3 GetCamPos()
 	{
-		if(Flags.array[21])
+		if(Flags.array[(int)Flags.Saves.FirstPerson])
 		{
 			return FP.GlobalPosition;
 		}
@@ -395,7 +395,7 @@ public partial class player : CharacterBody3D
 	}
 	public Vector3 getCamRotation()
 	{
-		if(Flags.array[21])
+		if(Flags.array[(int)Flags.Saves.FirstPerson])
 		{
 			return spring_arm.GlobalRotation;
 		}
@@ -406,13 +406,13 @@ public partial class player : CharacterBody3D
 		spring_arm.camera = FP;
 		FP.Current = true;
 		Equip.ChangeGrabber(true);
-		// Flags.array[21] holds the camera mode; it is read in _Ready, _PhysicsProcess and the
+		// Flags.array[(int)Flags.Saves.FirstPerson] holds the camera mode; it is read in _Ready, _PhysicsProcess and the
 		// camera getters, so it must stay in step with FP.Current.
-		Flags.array[21] = true;
+		Flags.array[(int)Flags.Saves.FirstPerson] = true;
 	}
 	private void thirdperson()
 	{
-		Flags.array[21] = false;
+		Flags.array[(int)Flags.Saves.FirstPerson] = false;
 		spring_arm.camera = camera;
 		FP.Current = false;
 		Equip.ChangeGrabber(false);

@@ -84,14 +84,14 @@ public partial class race : Area3D
 
 		if (score < 74 && losses == 0)
 		{
-			Audio.Play(13);
+			Audio.Play((int)AudioManager.Ids.Booyousuck);
 			GameManager.PrintDebug("endscore:" + score.ToString(), GameManager.OutputType.Standard);
 			losses++;
 
 		}
 		else if (losses >= 1 && score == 0)
 		{
-			Audio.Play(13);
+			Audio.Play((int)AudioManager.Ids.Booyousuck);
 			leIndicator.Visible = true;
 			leIndicator.Texture = ResourceLoader.Load<Texture2D>("uid://x5eg5x5alhhw");
 			GetTree().CreateTimer(4).Timeout += hideTexture;
@@ -102,7 +102,7 @@ public partial class race : Area3D
 		}
 		else if (score == 75)
 		{
-			Audio.Play(23);
+			Audio.Play((int)AudioManager.Ids.Success);
 			leIndicator.Visible = true;
 			leIndicator.Texture = ResourceLoader.Load<Texture2D>("uid://cxe4def7x8y8h");
 			GetTree().CreateTimer(4).Timeout += hideTexture;

@@ -21,7 +21,7 @@ public partial class CSPlayer : CharacterBody3D
 	public override void _Ready()
 	{	//set up stuff
 		if (KaiMultiplayer.client.IsConnected)
-		{ KaiMultiplayer.SendAbility(252); }
+		{ KaiMultiplayer.SendAbility((byte)Ability.Equip.CSShoot); }
 		bulletscene = GD.Load<PackedScene>("uid://bq8he8wa0pjqq");
 
 		model = GetNode<Node3D>("collide");
@@ -87,7 +87,7 @@ public partial class CSPlayer : CharacterBody3D
 		if ((hp - amount > 0) && iframes <= 0f)
 		{ //if they have any hp left, and do {x} damage, and are free of active i-frames, grant i-frames
 			iframes = 0.25f;
-			hp -= (sbyte)(amount); //THEN hp goes down, inform damaged
+			hp -= amount; //THEN hp goes down, inform damaged
 			EmitSignal(SignalName.DamageTaken);
 		}
 		else if (iframes <= 0f && hp > 0) //if they're out of i-frames and no hp left, emit death
@@ -110,7 +110,7 @@ public partial class CSPlayer : CharacterBody3D
 			cooldown = 0.25f;
 			if (KaiMultiplayer.client.IsConnected)
 			{
-				KaiMultiplayer.SendAbility(252);
+				KaiMultiplayer.SendAbility((byte)Ability.Equip.CSShoot);
 				KaiMultiplayer.SendAbilUsage();
 			}
 		}

@@ -1,5 +1,4 @@
 using Godot;
-using System.Runtime.CompilerServices;
 
 public partial class CuCatMonster : Enemy
 {

@@ -1,5 +1,4 @@
 using Godot;
-using static Godot.DisplayServer;
 
 public partial class GoblinEnemy : Enemy
 {

@@ -1,7 +1,5 @@
 using Godot;
 using Godot.Collections;
-using static Godot.Projection;
-using System.Runtime.CompilerServices;
 
 public partial class Soldier : CharacterBody3D
 {

@@ -40,7 +40,7 @@ public partial class missile : Area3D
                 // impulse.
                 r.ApplyCentralImpulse(-(Position - r.Position) * 10);
             }
-            if(body as player is player p){
+            if(body is player p){
                 p.knock = -((Position - p.Position)*10);
             }
 

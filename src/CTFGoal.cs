@@ -70,8 +70,8 @@ public partial class CTFGoal : Area3D
 			if(Flags.array[(int)Flags.Saves.CtfRoom] == false){
 				AudioManager a = GetNode<AudioManager>("/root/AudioManager");
 				a.Play((int)AudioManager.Ids.WeirdAmb2, 1f, 0, 1f);
-				var camre = GetNode<RoomEnterDoor>("/root/ctf/RoomEnterDoor");
-				camre.Visible = true;
+				var door = GetNode<RoomEnterDoor>("/root/ctf/RoomEnterDoor");
+				door.Visible = true;
 			}
 				m.started = false;
 				m.playerscore = 0;

@@ -28,8 +28,8 @@ public partial class CtfManager : Node3D
 		flaginitpos = flag.Position;
 		player = (player)GetTree().GetFirstNodeInGroup("Player");
 	}
-	public void newFlag(FlagPickup fag){
-		flag = fag;
+	public void newFlag(FlagPickup pickup){
+		flag = pickup;
 		flag.PlayerPickedUp+=_on_player_picked_up;
 		flag.AiPickedUp += _on_ai_picked_up;
 	}

@@ -8,11 +8,11 @@ public partial class FactoryForge : Area3D
 		// A gem reveals the key; any other rigid body is destroyed.
 		if (body.IsInGroup("Gem"))
 		{
-			var overlay = GetNode<AudioManager>("/root/AudioManager");
-			overlay.Play((int)AudioManager.Ids.Success, 1f, 0f, 1f);
+			var audio = GetNode<AudioManager>("/root/AudioManager");
+			audio.Play((int)AudioManager.Ids.Success, 1f, 0f, 1f);
 			// This path only resolves when the scene root is named Factory.
-			var g = (Node3D)GetNode("/root/Factory/Shards/Key");
-			g.Visible = true;
+			var key = (Node3D)GetNode("/root/Factory/Shards/Key");
+			key.Visible = true;
 			body.QueueFree();
 		}
 		else if (body is RigidBody3D)

@@ -152,26 +152,26 @@ public partial class SoldierTeams : Node3D
 	{
 
 
-		// Picks the nearest living enemy by squared distance; y holds the best so far, and t
-		// changes only when a strictly closer one appears. With an empty enemy list the target
-		// becomes null.
+		// Picks the nearest living enemy by squared distance; nearestDistance holds the best so far,
+		// and nearest changes only when a strictly closer one appears. With an empty enemy list the
+		// target becomes null.
 		foreach (Node3D red in RedTeam)
 		{
 			if (red is Soldier a)
 			{
 				float distance = 9999999f;
-				float y = 9999999f;
-				Node3D t = null;
+				float nearestDistance = 9999999f;
+				Node3D nearest = null;
 				foreach (Node3D b in BlueTeam)
 				{
-					distance = y;
-					y = Math.Min(red.Position.DistanceSquaredTo(b.Position), distance);
-					if (distance > y)
+					distance = nearestDistance;
+					nearestDistance = Math.Min(red.Position.DistanceSquaredTo(b.Position), distance);
+					if (distance > nearestDistance)
 					{
-						t = b;
+						nearest = b;
 					}
 				}
-				a.target = t;
+				a.target = nearest;
 			}
 		}
 		foreach (Node3D blue in BlueTeam)
@@ -179,18 +179,18 @@ public partial class SoldierTeams : Node3D
 			if (blue is Soldier a)
 			{
 				float distance = 9999999f;
-				float y = 9999999f;
-				Node3D t = null;
+				float nearestDistance = 9999999f;
+				Node3D nearest = null;
 				foreach (Node3D red in RedTeam)
 				{
-					distance = y;
-					y = Math.Min(blue.Position.DistanceSquaredTo(red.Position), distance);
-					if (distance > y)
+					distance = nearestDistance;
+					nearestDistance = Math.Min(blue.Position.DistanceSquaredTo(red.Position), distance);
+					if (distance > nearestDistance)
 					{
-						t = red;
+						nearest = red;
 					}
 				}
-				a.target = t;
+				a.target = nearest;
 			}
 		}
 

@@ -6,9 +6,9 @@ public partial class mc_hospital_bed : MeshInstance3D
 
 	public override void _Ready()
 	{
-		var _mat = GetNode<MeshInstance3D>("RootNode/cu_cat/Skeleton3D/cu_cat_mesh");
+		var mesh = GetNode<MeshInstance3D>("RootNode/cu_cat/Skeleton3D/cu_cat_mesh");
 		// A shallow copy, so the recolour leaves other meshes sharing the material untouched.
-		StandardMaterial3D mat = _mat.GetSurfaceOverrideMaterial(0).Duplicate(false) as StandardMaterial3D;
+		StandardMaterial3D mat = mesh.GetSurfaceOverrideMaterial(0).Duplicate(false) as StandardMaterial3D;
 		
 		if (redteam)
 		{
@@ -17,6 +17,6 @@ public partial class mc_hospital_bed : MeshInstance3D
 			mat.AlbedoColor = Colors.Blue;
 		}
 		
-		_mat.SetSurfaceOverrideMaterial(0, mat);
+		mesh.SetSurfaceOverrideMaterial(0, mat);
 	}
 }

@@ -13,7 +13,7 @@ public partial class DialogBox : ColorRect
     /// </summary>
     [Export] private sbyte lineNum = -1; //# valid dialog "keys" are preceded by their line number
     public byte gptdialog = 0; //usage not implemented
-    private const string dy = "res://GameData/Dialogue/Strings.json";
+    private const string StringsPath = "res://GameData/Dialogue/Strings.json";
 
     public void nextLine() //call this every time user makes a line progress request
     {
@@ -100,7 +100,7 @@ public partial class DialogBox : ColorRect
             RichText.Text = "";
             // Drops the first eight characters, the command word and its separator, so
             // "SETNAME%Ann" shows "Ann".
-            Name.Text = "[b]" + contx.Substring(8) + "[/b]";
+            NameLabel.Text = "[b]" + contx.Substring(8) + "[/b]";
             if (GetData().ContainsKey(key + (lineNum + 1))) { nextLine(); }
             else { Die(); }
         }
@@ -302,7 +302,7 @@ public partial class DialogBox : ColorRect
         tween.TweenProperty(this, "scale",
             new Vector2(1, 1), 0.5).SetTrans(Tween.TransitionType.Sine);
         RichText = GetNode<RichTextLabel>("Text");
-        Name = GetNode<RichTextLabel>("Name");
+        NameLabel = GetNode<RichTextLabel>("Name");
         // Resting text position. Every line slides back to this point.
         inittexpos = RichText.Position;
         // The first line only starts once the box has fully scaled in.
@@ -352,7 +352,7 @@ public partial class DialogBox : ColorRect
             return _strings;
         }
 
-        using var file = FileAccess.Open(dy, FileAccess.ModeFlags.Read);
+        using var file = FileAccess.Open(StringsPath, FileAccess.ModeFlags.Read);
         var fileStream = file.GetAsText();
         var container = JsonConvert.DeserializeObject<Dictionary<string, string>>(fileStream);
         _strings = container;
@@ -364,7 +364,7 @@ public partial class DialogBox : ColorRect
     public string text;
 
     private RichTextLabel
-        RichText, Name; //this is the path for the first "textbox", which each line of text will be plugged into
+        RichText, NameLabel; //this is the path for the first "textbox", which each line of text will be plugged into
 
     public string key; //the current index 
 

@@ -48,18 +48,18 @@ public partial class DressUpEvent : VisibleOnScreenNotifier3D
 	async void DoEvent()
 	{
 		AudioManager a = GetNode<AudioManager>("/root/AudioManager");
-		Node overlay = GetTree().CurrentScene;
+		Node scene = GetTree().CurrentScene;
 		a.StopAll();
-		overlay.GetNode<ColorRect>("UserInterface/ColorRect2").Visible = true;
+		scene.GetNode<ColorRect>("UserInterface/ColorRect2").Visible = true;
 		a.Play((int)AudioManager.Ids.Static, 1, 0, 1);
-		overlay.GetNode<Node3D>("EmotionEvents/Skin").Visible = true;
+		scene.GetNode<Node3D>("EmotionEvents/Skin").Visible = true;
 		// These timers keep running even while the tree is paused.
 		await ToSignal(GetTree().CreateTimer(5, true, false, false), SceneTreeTimer.SignalName.Timeout);
-		overlay.GetNode<ColorRect>("UserInterface/ColorRect2").Visible = false;
+		scene.GetNode<ColorRect>("UserInterface/ColorRect2").Visible = false;
 		a.StopAll();
 		a.Play((int)AudioManager.Ids.DemonLaugh, 1, 0, 1);
 		await ToSignal(GetTree().CreateTimer(3, true, false, false), SceneTreeTimer.SignalName.Timeout);
 		a.Play((int)AudioManager.Ids.dressup, 1, 0, 1);
-		overlay.GetNode<Node3D>("Shards/Emerod").Visible = true;
+		scene.GetNode<Node3D>("Shards/Emerod").Visible = true;
 	}
 }

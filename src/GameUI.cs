@@ -24,7 +24,7 @@ public partial class GameUI : Control
     private static bool aichat = false;
     private ushort aichatmsg;
 
-    private Control m;
+    private Control meter;
     private readonly Vector2 TEXREGIONVALUE = new Vector2(124, 150);
     private Control mobileui;
     private CanvasLayer canvas;
@@ -57,7 +57,7 @@ public partial class GameUI : Control
 
         Equip = GetTree().GetFirstNodeInGroup("Equip") as Ability;
 
-        m = GetNode<Control>("Meter");
+        meter = GetNode<Control>("Meter");
 
         cooldown = GetNode<TextureProgressBar>("Meter/Cooldown");
 
@@ -300,7 +300,7 @@ public partial class GameUI : Control
                 break;
         }
         //Ability cooldown
-        if (Equip != null) { if (Equip.cooldown > 0) { m.Visible = true; cooldown.Value = Equip.cooldown; } else { m.Visible = false; } }
+        if (Equip != null) { if (Equip.cooldown > 0) { meter.Visible = true; cooldown.Value = Equip.cooldown; } else { meter.Visible = false; } }
         //Handling message input
         if (focused && Input.IsActionJustPressed("send"))
         {

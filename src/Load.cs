@@ -70,13 +70,13 @@ public partial class Load : Control
     public async void ChangeScene()
     {
         
-        var volumelist = new Godot.Collections.Array();
-        // The loader fills volumelist with the progress fraction, from 0 to 1, at index 0.
-        var loadstatus = ResourceLoader.LoadThreadedGetStatus(SceneLoad,volumelist);
+        var progress = new Godot.Collections.Array();
+        // The loader fills progress with the fraction loaded, from 0 to 1, at index 0.
+        var loadstatus = ResourceLoader.LoadThreadedGetStatus(SceneLoad,progress);
         while (loadstatus != ResourceLoader.ThreadLoadStatus.Loaded)
         {
-            loadstatus = ResourceLoader.LoadThreadedGetStatus(SceneLoad,volumelist);
-            Progress.Value = (float)volumelist[0];
+            loadstatus = ResourceLoader.LoadThreadedGetStatus(SceneLoad,progress);
+            Progress.Value = (float)progress[0];
             Progress.QueueRedraw();
             // Polling every 0.02 s through a scene-tree timer lets the main loop keep running, so
             // the bar redraws and the tween plays.

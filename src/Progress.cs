@@ -6,15 +6,15 @@ using System.Collections.Generic;
 public partial class Progress : NinePatchRect
 {
 	[Export] GridContainer g;
-	List<TextureRect> trd = [];
+	List<TextureRect> tiles = [];
 	public override void _Ready()
 	{
-		// Every grid child is treated as a TextureRect tile, and trd keeps the grid's child order.
+		// Every grid child is treated as a TextureRect tile, and tiles keeps the grid's child order.
 		// Each handler is given the tile's node name, and TilePressed switches on that name, so
 		// renaming a tile in the scene changes which destination it maps to.
 		foreach (var c in g.GetChildren()) 
 		{
-			trd.Add(c as TextureRect); 
+			tiles.Add(c as TextureRect); 
 			(c as Control).GuiInput += (e) => TilePressed(e, c.Name); 
 		}  
 	}
@@ -36,9 +36,9 @@ public partial class Progress : NinePatchRect
 	/// </summary>
 	void updateTex()
 	{
-		for (int i = 0; i < trd.Count; i++)
+		for (int i = 0; i < tiles.Count; i++)
 		{
-			TextureRect tmp = trd[i] as TextureRect;
+			TextureRect tmp = tiles[i];
 			string nme = tmp.Name;
 			// The cases index up to 71, so the flag array must hold at least 72 entries, or an
 			// IndexOutOfRangeException is thrown.

@@ -9,7 +9,7 @@ public partial class luci : Control
 	private RichTextLabel textbox;
 	private byte lineNum;
 	private bool finished;
-	private TextureRect retard;
+	private TextureRect portrait;
 	[Export] public string key;
     private NinePatchRect BOX;
     private AudioManager AudioManager;
@@ -21,9 +21,9 @@ public partial class luci : Control
 		BOX = GetNode<NinePatchRect>("NinePatchRect");
 		textbox = GetNode<RichTextLabel>("NinePatchRect/textbox");
 		textbox.Text = getText();
-		retard = GetNode<TextureRect>("TextureRect");
+		portrait = GetNode<TextureRect>("TextureRect");
 		Tween tween = GetTree().CreateTween();
-		tween.TweenProperty(retard, "position", new Vector2(retard.Position.X - 258, retard.Position.Y), 3).SetTrans(Tween.TransitionType.Linear);
+		tween.TweenProperty(portrait, "position", new Vector2(portrait.Position.X - 258, portrait.Position.Y), 3).SetTrans(Tween.TransitionType.Linear);
 		tween.Finished += Start;
 
 	}
@@ -61,7 +61,7 @@ public partial class luci : Control
 		Tween tween = GetTree().CreateTween();
 		// Moves back the same 258 pixels the entry slid left, so both offsets must change
 		// together.
-		tween.TweenProperty(retard, "position", new Vector2(retard.Position.X + 258, retard.Position.Y), 5).SetTrans(Tween.TransitionType.Linear);
+		tween.TweenProperty(portrait, "position", new Vector2(portrait.Position.X + 258, portrait.Position.Y), 5).SetTrans(Tween.TransitionType.Linear);
 		tween.Finished += CleanUp;
 	}
 	private void CleanUp()

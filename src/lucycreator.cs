@@ -21,11 +21,11 @@ public partial class lucycreator : Area3D
 
         // Dictionary order decides priority: the first entry whose flag is still unset wins.
         if (responses != null)
-        foreach (var key in responses)
+        foreach (var entry in responses)
         {
-            if (!Flags.array[(ushort)key.Key])
+            if (!Flags.array[(ushort)entry.Key])
             {
-                response = key.Value;
+                response = entry.Value;
                 break;
             }
 

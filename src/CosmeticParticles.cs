@@ -1,5 +1,4 @@
 using Godot;
-using static Godot.GpuParticles3D;
 
 public partial class CosmeticParticles : GpuParticles3D
 {

@@ -1,8 +1,6 @@
 using System;
 using Godot;
-using Godot.Collections;
 using static Flags;
-using static Load;
 
 public partial class EscapeEmerod : Area3D
 {

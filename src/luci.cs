@@ -37,8 +37,7 @@ public partial class luci : Control
 		string jsonText = file.GetAsText();
 		Dictionary<string, string> dialogueData = JsonConvert.DeserializeObject<Dictionary<string, string>>(jsonText);
 		// A key absent from luci.json throws KeyNotFoundException here.
-		string text = dialogueData[key];
-		return text;
+		return dialogueData[key];
 	}
 
 	private async void DisplayText()

@@ -127,8 +127,8 @@ public class Flags
 			myAes.BlockSize = 128;
 			// All fields share one key and IV; each field is its own ciphertext and is stored on
 			// its own Base64 line.
-			byte[] encrypted = EncryptString(GameManager.currSkin.ToString(), myAes.Key, myAes.IV);
-			byte[] encryptedcount = EncryptString(cosmeticsarray, myAes.Key, myAes.IV);
+			byte[] skinstring = EncryptString(GameManager.currSkin.ToString(), myAes.Key, myAes.IV);
+			byte[] cosmeticsstring = EncryptString(cosmeticsarray, myAes.Key, myAes.IV);
 			byte[] savestring = EncryptString(savearray, myAes.Key, myAes.IV);
 			byte[] intstring = EncryptString(intarray, myAes.Key, myAes.IV);
 			byte[] emerodstring = EncryptString(GameManager.emerodcount.ToString(), myAes.Key, myAes.IV);
@@ -158,8 +158,8 @@ public class Flags
 			}
 			
 			save.StoreLine(Convert.ToBase64String(emerodstring));
-			save.StoreLine(Convert.ToBase64String(encryptedcount));
-			save.StoreLine(Convert.ToBase64String(encrypted));
+			save.StoreLine(Convert.ToBase64String(cosmeticsstring));
+			save.StoreLine(Convert.ToBase64String(skinstring));
 			save.StoreLine(Convert.ToBase64String(npoints));
 			save.StoreLine(Convert.ToBase64String(hpoints));
 			save.StoreLine(Convert.ToBase64String(apoints));
@@ -272,8 +272,8 @@ public class Flags
 			GameManager.customskinpath = save.GetLine();
 			GameManager.usecustomskin = bool.Parse(save.GetLine());
 			string emerodstring = save.GetLine();
-			string encryptedcount = save.GetLine();
-			string encrypted = save.GetLine();
+			string cosmeticsstring = save.GetLine();
+			string skinstring = save.GetLine();
 			string npoints = save.GetLine();
 			string hpoints = save.GetLine();
 			string apoints = save.GetLine();
@@ -318,8 +318,8 @@ public class Flags
 				myAes.IV = _IV;
 				byte[] encryptedarray = Convert.FromBase64String(savestring);
 				byte[] encryptedemerod = Convert.FromBase64String(emerodstring);
-				byte[] encryptedskin = Convert.FromBase64String(encrypted);
-				byte[] encryptedcosmetics = Convert.FromBase64String(encryptedcount);
+				byte[] encryptedskin = Convert.FromBase64String(skinstring);
+				byte[] encryptedcosmetics = Convert.FromBase64String(cosmeticsstring);
 				
 				byte[] encryptednpoints = Convert.FromBase64String(npoints);
 				byte[] encryptedhpoints= Convert.FromBase64String(hpoints);
@@ -356,11 +356,11 @@ public class Flags
 			// The flags and tracked values are deserialized into locals first and assigned only
 			// after both succeed, so a bad line (an empty one gives null) leaves the old arrays in
 			// place until ResetData runs.
-			bool[] temp = JsonConvert.DeserializeObject<bool[]>(savestring) ?? throw new FormatException();
+			bool[] loadedflags = JsonConvert.DeserializeObject<bool[]>(savestring) ?? throw new FormatException();
 			
-			int[] temp4 = JsonConvert.DeserializeObject<int[]>(intstring) ?? throw new FormatException();
-			array = temp;
-			ints = temp4;
+			int[] loadedints = JsonConvert.DeserializeObject<int[]>(intstring) ?? throw new FormatException();
+			array = loadedflags;
+			ints = loadedints;
 			GD.Print(string.Join("", ints));
 
 			save.Close();
@@ -390,9 +390,9 @@ public class Flags
 			// Create the streams used for encryption.
 			using (MemoryStream memoryStream = new MemoryStream())
 			{
-				using (CryptoStream msDecrypt = new CryptoStream(memoryStream, encryptor, CryptoStreamMode.Write))
+				using (CryptoStream csEncrypt = new CryptoStream(memoryStream, encryptor, CryptoStreamMode.Write))
 				{
-					using (StreamWriter writer = new StreamWriter(msDecrypt))
+					using (StreamWriter writer = new StreamWriter(csEncrypt))
 					{
 						writer.Write(input);
 					}
@@ -463,10 +463,10 @@ public class Flags
 		byte.Parse(save.GetLine());
 		save.GetLine();
 		string lasttime = save.GetLine();
-		byte[] a;
-		if (lasttime != string.Empty) a = Convert.FromBase64String(lasttime);
+		byte[] playtime;
+		if (lasttime != string.Empty) playtime = Convert.FromBase64String(lasttime);
 		else return null;
-		return new SlotPreview() { emerodcount = emerods, time = a };
+		return new SlotPreview() { emerodcount = emerods, time = playtime };
 	}
 	
 	/// <summary>
@@ -496,7 +496,7 @@ public class Flags
 			// the Base64 play time on the sixteenth line.
 			save.GetLine();
 			save.GetLine();
-			byte[] b = Convert.FromBase64String(save.GetLine());
+			byte[] playtime = Convert.FromBase64String(save.GetLine());
 			byte[] _key;
 			byte[] _IV;
 
@@ -528,7 +528,7 @@ public class Flags
 				
 				byte[] encryptedemerod = Convert.FromBase64String(encryptedcount);
 				
-				s = new SlotPreview() { emerodcount = ushort.Parse(DecryptString(encryptedemerod, myAes.Key, myAes.IV)), time = b };
+				s = new SlotPreview() { emerodcount = ushort.Parse(DecryptString(encryptedemerod, myAes.Key, myAes.IV)), time = playtime };
 			}
 			return s;
 		}

@@ -8,7 +8,7 @@ using System.Threading;
 
 public partial class KaiMultiplayer : Node{
 	public static Riptide.Client client;
-	private static GameManager mp;
+	private static GameManager gameManager;
 	public static byte rejectreason;
 
 	//Connection info
@@ -35,7 +35,7 @@ public partial class KaiMultiplayer : Node{
 	public static bool internalserver = false;
 	public static string address = "203.0.113.10:25595";
 	public static string skinserver = "https://skins.example:443";
-	private static Thread mr;
+	private static Thread skinThread;
 
 	/// <summary>
 	/// Guarded so a second call during an attempt or live session does nothing. Every successful
@@ -106,7 +106,7 @@ public partial class KaiMultiplayer : Node{
 		// Always keeps _Process polling the client while the tree is paused, so the connection
 		// keeps its heartbeat and messages still arrive.
 		ProcessMode = ProcessModeEnum.Always;
-		mp = GetNode<GameManager>("/root/GameManager");
+		gameManager = GetNode<GameManager>("/root/GameManager");
 	}
 
 	/// <summary>
@@ -278,19 +278,19 @@ public partial class KaiMultiplayer : Node{
 		// When custom content is off, the message is left unread and no download starts.
 		if(GameManager.LoadCustomContent == false){return;}
 		GD.Print("Got Custom Skin");
-		int basicid = recieve.GetInt();
+		int id = recieve.GetInt();
 		string url = recieve.GetString();
 		// A skin is downloaded only once per id. Later URLs for the same id are ignored until
 		// OnDrop removes the entry.
-		if(customskins.ContainsKey(basicid) == false){	
+		if(customskins.ContainsKey(id) == false){	
 			// The download blocks while polling, so it runs off the main thread. SkinLoaded is
 			// therefore raised on that worker thread.
-			mr = new Thread(() => {
-				customskins[basicid] = LoadCustomSkin(url);
-				AbilityEventArgs args = new AbilityEventArgs{id = basicid,};
+			skinThread = new Thread(() => {
+				customskins[id] = LoadCustomSkin(url);
+				AbilityEventArgs args = new AbilityEventArgs{id = id,};
 				SkinLoaded(null, args);
 			});
-			mr.Start();
+			skinThread.Start();
 		}
 	}
 	[Riptide.MessageHandler(7)]
@@ -358,7 +358,7 @@ public partial class KaiMultiplayer : Node{
 		Image image = new Image();
 		image.LoadPngFromBuffer(ImageData);
 		// This runs on a worker thread, so the call is deferred to the main thread.
-		mp.CallDeferred("PrintDebug", "Downloaded " + ImageData.Length + " bytes of data.", 2);
+		gameManager.CallDeferred("PrintDebug", "Downloaded " + ImageData.Length + " bytes of data.", (int)GameManager.OutputType.Success);
 		ImageTexture skin = new ImageTexture();
 		skin.SetImage(image);
 		return skin;

@@ -14,7 +14,7 @@ public partial class Options : Control
 	[Export] private CheckButton DCG;
 	[Export] private Label DCGDesc;
 
-	XRInterface d;
+	XRInterface xrInterface;
 
 	HttpRequest request;
 
@@ -336,13 +336,13 @@ public partial class Options : Control
 		string[] headers = { "Content-Type: multipart/form-data; boundary=\"BodyBoundaryHere\"", "Content-Length: " + byteArray.Length, "KAI: true" };
 		if(fileBytes.Length <= 1000000){request.RequestRaw(KaiMultiplayer.skinserver + "/upload.php", headers, HttpClient.Method.Post, byteArray);}
 
-		Control FusB = GetNode<Control>("CustomSkinRect/ScrollContainer/VBoxContainer");
+		Control VC = GetNode<Control>("CustomSkinRect/ScrollContainer/VBoxContainer");
 
 		// Files over 1,000,000 bytes are not uploaded and do not become the local skin. The list is
 		// cleared and the grid is shown again.
 		if(fileBytes.Length > 1000000)
 		{
-			foreach(Node n in FusB.GetChildren())
+			foreach(Node n in VC.GetChildren())
 			{
 				n.QueueFree();
 			}
@@ -368,7 +368,7 @@ public partial class Options : Control
 		GameManager.customskin = texture;
 		GetNode<Control>("CustomSkinRect").Visible = false;
 		GetNode<Control>("GridContainer").Visible = true;
-		foreach(Node n in FusB.GetChildren())
+		foreach(Node n in VC.GetChildren())
 		{
 			n.QueueFree();
 		}
@@ -399,7 +399,7 @@ public partial class Options : Control
         if (GameManager.VRmode)
         {
             //Engage VR mode
-            d = XRServer.FindInterface("SteamVR");
+            xrInterface = XRServer.FindInterface("SteamVR");
             GetViewport().UseXR = true;
         }
 	}

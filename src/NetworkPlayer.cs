@@ -1,6 +1,4 @@
 using Godot;
-using Riptide;
-using static Godot.TextServer;
 
 public partial class NetworkPlayer : CharacterBody3D
 {
@@ -15,7 +13,7 @@ public partial class NetworkPlayer : CharacterBody3D
 	Glasses remoteGlasses;
 	public Glasses.Types curremoteglasses;
 	AnimationPlayer Animation;
-	ushort i = 0;
+	ushort stillframes = 0;
 	public byte activeability = 0;
 	MeshInstance3D itemmodel;
 	public Vector3 looking;
@@ -118,8 +116,7 @@ public partial class NetworkPlayer : CharacterBody3D
             Quaternion TO = Quaternion.FromEuler(KaiMultiplayer.transforms[id].Rot);
             // Rotation eases 25% of the remaining arc per frame toward the synced Euler rotation,
             // so a jump in the received angle is smoothed over several frames.
-            Quaternion STEP = NOW.Slerp(TO, 0.25f);
-            Quaternion = STEP;
+            Quaternion = NOW.Slerp(TO, 0.25f);
             looking = KaiMultiplayer.transforms[id].Look;
         }
 
@@ -129,12 +126,12 @@ public partial class NetworkPlayer : CharacterBody3D
         Vector3 moved = (GlobalPosition.Abs() - OldPosition.Abs()).Abs();
         if (moved.X > 0.01f || moved.Y > 0.01f || moved.Z > 0.01f)
         {
-            i = 0;
+            stillframes = 0;
         }
-        else if (i < ushort.MaxValue)
+        else if (stillframes < ushort.MaxValue)
         {
             // Counts frames spent still, up to the ushort's top, so a long sleep stays asleep.
-            i++;
+            stillframes++;
         }
 
         if (Animation != null)
@@ -149,19 +146,19 @@ public partial class NetworkPlayer : CharacterBody3D
         // Walk restarts every frame while moving; the later states wait for the current clip to
         // finish. The exact counts 5, 600 and 900 match no branch, so on those frames the current
         // clip just keeps playing.
-        if (i < 5)
+        if (stillframes < 5)
         {
             Animation.Play("A_walk", -1, 1.5f);
         }
-        else if (i > 5 && i < 600 && !Animation.IsPlaying())
+        else if (stillframes > 5 && stillframes < 600 && !Animation.IsPlaying())
         {
             Animation.Play("A_idle", -1, 0.7f);
         }
-        else if (i > 600 && i < 900 && !Animation.IsPlaying())
+        else if (stillframes > 600 && stillframes < 900 && !Animation.IsPlaying())
         {
             Animation.Play("B_idle", -1, 1f);
         }
-        else if (i > 900 && !Animation.IsPlaying())
+        else if (stillframes > 900 && !Animation.IsPlaying())
         {
             Animation.Play("C_Sleep", -1, 1);
         }
@@ -192,7 +189,7 @@ public partial class NetworkPlayer : CharacterBody3D
 				default:
 					itemmodel.Visible = false;
 					break;
-				case 1:
+				case (byte)Ability.Equip.Sword:
 					itemmodel.Visible = true;
 					itemmodel.Mesh = swordmesh;
 					// Rotation here is set in radians, unlike the RotationDegrees used by the
@@ -202,93 +199,93 @@ public partial class NetworkPlayer : CharacterBody3D
                     Audio3D.Stream = Audio.GetStream(AudioManager.Ids.SwordEquip);
                     Audio3D.Play();
 					break;
-				case 2:
+				case (byte)Ability.Equip.Pickaxe:
 					itemmodel.Visible = true;
 					itemmodel.Mesh = pickaxemesh;
 					itemmodel.Rotation = new Vector3(25, 90, 0);
 					itemmodel.Scale = new Vector3(0.1f, 0.1f, 0.1f);
 					break;
-				case 3:
+				case (byte)Ability.Equip.Heartwand:
 					itemmodel.Visible = true;
 					itemmodel.Mesh = heartwandmesh;
 					itemmodel.RotationDegrees = new Vector3(0, -90, 45);
 					itemmodel.Scale = new Vector3(0.15f, 0.15f, 0.15f);
 					break;
-				case 255:
+				case (byte)Ability.Equip.Flag:
 					itemmodel.Visible = true;
-					// Items 255, 253 and 250 load their mesh each time they are equipped instead
+					// Flag, Moneybag and Flashlight load their mesh each time they are equipped instead
 					// of using the cache.
 					itemmodel.Mesh = GD.Load<ArrayMesh>("uid://boi8do050gjqw");
 					itemmodel.RotationDegrees = new Vector3(0, -90, 30);
 					itemmodel.Scale = new Vector3(0.05f, 0.05f, 0.05f);
 					break;
-				case 4:
+				case (byte)Ability.Equip.Crossbow:
 					itemmodel.Visible = true;
 					itemmodel.Mesh = crossbowmesh;
 					itemmodel.RotationDegrees = new Vector3(0, -180, 0);
 					itemmodel.Scale = new Vector3(0.25f, 0.25f, 0.25f);
 					break;
-				case 5:
+				case (byte)Ability.Equip.Flight:
 					itemmodel.Visible = true;
 					itemmodel.Mesh = flightwandmesh;
 					itemmodel.RotationDegrees = new Vector3(0, -90, 45);
 					itemmodel.Scale = new Vector3(0.15f, 0.15f, 0.15f);
 					break;
-				case 6:
+				case (byte)Ability.Equip.Spherewand:
 					itemmodel.Visible = true;
 					itemmodel.Mesh = spherewandmesh;
 					itemmodel.RotationDegrees = new Vector3(-37, 0, 0);
 					itemmodel.Scale = new Vector3(0.15f, 0.15f, 0.15f);
 					break;
-				case 253:
+				case (byte)Ability.Equip.Moneybag:
 					itemmodel.Visible = true;
 					itemmodel.Mesh = GD.Load<ArrayMesh>("uid://cnmlmnghrd3w4");
 					itemmodel.RotationDegrees = new Vector3(0, -90, 45);
 					itemmodel.Scale = new Vector3(0.15f, 0.15f, 0.15f);
 					break;
-				case 7:
+				case (byte)Ability.Equip.RPG:
 					itemmodel.Visible = true;
 					itemmodel.Mesh = rpgmesh;
 					itemmodel.RotationDegrees = new Vector3(0, -90, 0);
 					itemmodel.Scale = new Vector3(0.5f, 0.5f, 0.5f);
 					break;
-				case 8:
+				case (byte)Ability.Equip.Cubewand:
 					itemmodel.Visible = true;
                     itemmodel.Mesh = cubewandmesh;
                     itemmodel.RotationDegrees = new Vector3(0, -90, 40);
 					itemmodel.Scale = new Vector3(0.25f, 0.25f, 0.25f);
 					break;
-				case 9:
+				case (byte)Ability.Equip.Marker:
 					itemmodel.Visible = true;
 					itemmodel.Mesh = markermesh;
 					itemmodel.RotationDegrees = new Vector3(0, -90, 40);
 					itemmodel.Scale = new Vector3(0.5f, 0.5f, 0.5f);
 					break;
-				case 10:
+				case (byte)Ability.Equip.Coaster:
 					itemmodel.Visible = true;
                     itemmodel.Mesh = coasterwandmesh;
                     itemmodel.RotationDegrees = new Vector3(0, -90, 40);
 					itemmodel.Scale = new Vector3(0.5f, 0.5f, 0.5f);
 					break;
-				case 11:
+				case (byte)Ability.Equip.Catwand:
 					itemmodel.Visible = true;
                     itemmodel.Mesh = catwandmesh;
                     itemmodel.RotationDegrees = new Vector3(0, -90, 40);
 
 					itemmodel.Scale = Vector3.One * 0.25f;
 					break;
-				case 12:
+				case (byte)Ability.Equip.Rifle:
 					itemmodel.Visible = true;
                     itemmodel.Mesh = riflemesh;
                     itemmodel.RotationDegrees = new Vector3(0, -90, 0);
                     itemmodel.Scale = Vector3.One * 0.5f;
 
                     break;
-				case 250:
+				case (byte)Ability.Equip.Flashlight:
 					itemmodel.Visible = true;
 					itemmodel.Mesh = GD.Load<ArrayMesh>("uid://dlal32383y2ib");
 					itemmodel.RotationDegrees = new Vector3(85.7f, 65.2f, -118.6f);
-					// Equipping item 250 forces the light on. Flash is not null-checked here, but
+					// Equipping the Flashlight forces the light on. Flash is not null-checked here, but
 					// it is checked when the item is used.
 					Flash.Visible = true;
 					Audio3D.Stream = Audio.GetStream(AudioManager.Ids.ButtonPush);
@@ -315,13 +312,13 @@ public partial class NetworkPlayer : CharacterBody3D
     {
         // The clip projectile is the only ability that does not use the item model, so it is
         // allowed through when no item model exists.
-        if (!GodotObject.IsInstanceValid(itemmodel) && activeability != 252)
+        if (!GodotObject.IsInstanceValid(itemmodel) && activeability != (byte)Ability.Equip.CSShoot)
             return;
 
         switch (activeability)
         {
-            case 0:
-                // Ability 0 toggles. With nothing held it tries to pick up what the ray hits;
+            case (byte)Ability.Equip.Pickup:
+                // Pickup toggles. With nothing held it tries to pick up what the ray hits;
                 // otherwise it releases the held body. A zero UpdateV is sent before the reference
                 // is cleared so the body stops being pulled.
                 if (grab == null)
@@ -350,7 +347,7 @@ public partial class NetworkPlayer : CharacterBody3D
                     grab.Call("UpdateV", Vector3.Zero);
                 grab = null;
                 break;
-            case 1:
+            case (byte)Ability.Equip.Sword:
                 {
                     var tween = GetTree().CreateTween();
                     // The swing tweens X rotation by 10 radians over one second. The slash sound
@@ -365,14 +362,14 @@ public partial class NetworkPlayer : CharacterBody3D
                     };
                     break;
                 }
-            case 2:
+            case (byte)Ability.Equip.Pickaxe:
                 {
                     GetTree().CreateTween().TweenProperty(itemmodel, "rotation",
                             new Vector3(itemmodel.Rotation.X + 10f, itemmodel.Rotation.Y, itemmodel.Rotation.Z), 1.0)
                         .SetTrans(Tween.TransitionType.Linear);
                     break;
                 }
-            case 3:
+            case (byte)Ability.Equip.Heartwand:
                 {
                     var spawnitem = egg.Instantiate<Hold>();
                     // Spawns sit two units along the negated look vector, so the synced gaze
@@ -383,7 +380,7 @@ public partial class NetworkPlayer : CharacterBody3D
                     Audio3D.Play();
                     break;
                 }
-            case 4:
+            case (byte)Ability.Equip.Crossbow:
                 {
                     ThreeDDraw.drawLine(itemmodel.GlobalPosition, (itemmodel.GlobalPosition + -looking * 25),
                         Colors.HotPink, 0.15f);
@@ -391,11 +388,11 @@ public partial class NetworkPlayer : CharacterBody3D
                     Audio3D.Play();
                     break;
                 }
-            case 5:
+            case (byte)Ability.Equip.Flight:
                 Audio3D.Stream = Audio.GetStream(AudioManager.Ids.Dash);
                 Audio3D.Play();
                 break;
-            case 6:
+            case (byte)Ability.Equip.Spherewand:
                 {
                     var spawnitem = sphere.Instantiate<Hold>();
                     spawnitem.Position = itemmodel.GlobalPosition + -looking * 2;
@@ -404,7 +401,7 @@ public partial class NetworkPlayer : CharacterBody3D
                     Audio3D.Play();
                     break;
                 }
-            case 7:
+            case (byte)Ability.Equip.RPG:
                 {
                     var spawnitem = catbomb.Instantiate<missile>();
 
@@ -419,7 +416,7 @@ public partial class NetworkPlayer : CharacterBody3D
                     Audio3D.Play();
                     break;
                 }
-            case 8:
+            case (byte)Ability.Equip.Cubewand:
                 {
                     var spawnitem = square.Instantiate<Hold>();
                     spawnitem.Position = itemmodel.GlobalPosition + -looking * 2;
@@ -428,16 +425,16 @@ public partial class NetworkPlayer : CharacterBody3D
                     Audio3D.Play();
                     break;
                 }
-            case 9:
+            case (byte)Ability.Equip.Marker:
                 {
                     ThreeDDraw.drawCircle(itemmodel.GlobalPosition + -looking * 2, 3.5f, 0.5f);
                     break;
                 }
-            case 10:
+            case (byte)Ability.Equip.Coaster:
                 {
                     var spawnitem = coasternode.Instantiate<CoasterNode>();
                     spawnitem.Position = itemmodel.GlobalPosition + -looking * 2;
-                    Node LastScene = GetTree().CurrentScene;
+                    Node scene = GetTree().CurrentScene;
                     // A zero vector stands for "no previous node", so the first coaster piece is
                     // unlinked. A piece placed exactly at the origin would also be treated as a
                     // first piece.
@@ -446,7 +443,7 @@ public partial class NetworkPlayer : CharacterBody3D
                         spawnitem.previous = lastcoaster;
                     }
 
-                    LastScene.AddChild(spawnitem);
+                    scene.AddChild(spawnitem);
 
                     // Read after AddChild so the stored position is the piece's world position
                     // inside the scene.
@@ -455,7 +452,7 @@ public partial class NetworkPlayer : CharacterBody3D
                     Audio3D.Play();
                     break;
                 }
-            case 12:
+            case (byte)Ability.Equip.Rifle:
                 {
                     var spawnitem = explodeshell.Instantiate<ExplosiveShell>();
                     spawnitem.Position = itemmodel.GlobalPosition + -looking * 0.5f;
@@ -469,7 +466,7 @@ public partial class NetworkPlayer : CharacterBody3D
                     spawnitem.UpdateTV(tv);
                     break;
                 }
-            case 250:
+            case (byte)Ability.Equip.Flashlight:
                 {
                     if(Flash != null)
                     Flash.Visible = !Flash.Visible;
@@ -477,7 +474,7 @@ public partial class NetworkPlayer : CharacterBody3D
 					Audio3D.Play();
                     break;
                 }
-            case 252:
+            case (byte)Ability.Equip.CSShoot:
                 {
                     var spawnitem = csproj.Instantiate<CsProj>();
 					spawnitem.hostile = true;

@@ -424,38 +424,38 @@ public partial class FirstPersonPlayer : CharacterBody3D {
 			if (@event is InputEventMouseMotion mouseEvent && !GameManager.mobile) {
 				const float sc = 76;
 
-				var L1offset = ViewModelL.Position;
-				var R1offset = ViewModelR.Position;
+				var LPosOffset = ViewModelL.Position;
+				var RPosOffset = ViewModelR.Position;
 
-				var L2offset = ViewModelL.Rotation;
-				var R2offset = ViewModelR.Rotation;
+				var LRotOffset = ViewModelL.Rotation;
+				var RRotOffset = ViewModelR.Rotation;
 
 				//To change these values just modify the original positions calculated in the _Ready() function
 
 				//Take the values from _Ready and Limit the distance the gun can travel to left-right
 				ViewModelL.Position = new Vector3(
-					Mathf.Clamp(L1offset.X - (mouseEvent.Relative.X / sc) * GameManager.MouseSensitivity, ViewModelIdlePosL.X - 0.25f, ViewModelIdlePosL.X + 0.25f),
-					Mathf.Clamp(L1offset.Y - (mouseEvent.Relative.Y / 50) * GameManager.MouseSensitivity, ViewModelIdlePosL.Y - 0.05f, ViewModelIdlePosL.Y + 0.05f),
-					L1offset.Z
+					Mathf.Clamp(LPosOffset.X - (mouseEvent.Relative.X / sc) * GameManager.MouseSensitivity, ViewModelIdlePosL.X - 0.25f, ViewModelIdlePosL.X + 0.25f),
+					Mathf.Clamp(LPosOffset.Y - (mouseEvent.Relative.Y / 50) * GameManager.MouseSensitivity, ViewModelIdlePosL.Y - 0.05f, ViewModelIdlePosL.Y + 0.05f),
+					LPosOffset.Z
 				);
 				//Rotation
 				ViewModelL.Rotation = new Vector3(
-					Mathf.Clamp(L2offset.X - (mouseEvent.Relative.Y / sc) * GameManager.MouseSensitivity, ViewModelIdleRotL.X, ViewModelIdleRotL.X + 0.01f),
-					Mathf.Clamp(L2offset.Y - (mouseEvent.Relative.X / 50) * GameManager.MouseSensitivity, ViewModelIdleRotL.Y - 0.25f, ViewModelIdleRotL.Y),
-					L2offset.Z
+					Mathf.Clamp(LRotOffset.X - (mouseEvent.Relative.Y / sc) * GameManager.MouseSensitivity, ViewModelIdleRotL.X, ViewModelIdleRotL.X + 0.01f),
+					Mathf.Clamp(LRotOffset.Y - (mouseEvent.Relative.X / 50) * GameManager.MouseSensitivity, ViewModelIdleRotL.Y - 0.25f, ViewModelIdleRotL.Y),
+					LRotOffset.Z
 				);
 
 				//Take the values from _Ready and Limit the distance the gun can travel to left-right
 				ViewModelR.Position = new Vector3(
-					Mathf.Clamp(R1offset.X - (mouseEvent.Relative.X / sc) * GameManager.MouseSensitivity, ViewModelIdlePosR.X - 0.25f, ViewModelIdlePosR.X + 0.25f),
-					Mathf.Clamp(R1offset.Y - (mouseEvent.Relative.Y / 50) * GameManager.MouseSensitivity, ViewModelIdlePosR.Y - 0.05f, ViewModelIdlePosR.Y + 0.05f),
-					R1offset.Z
+					Mathf.Clamp(RPosOffset.X - (mouseEvent.Relative.X / sc) * GameManager.MouseSensitivity, ViewModelIdlePosR.X - 0.25f, ViewModelIdlePosR.X + 0.25f),
+					Mathf.Clamp(RPosOffset.Y - (mouseEvent.Relative.Y / 50) * GameManager.MouseSensitivity, ViewModelIdlePosR.Y - 0.05f, ViewModelIdlePosR.Y + 0.05f),
+					RPosOffset.Z
 				);
 				//Rotation
 				ViewModelR.Rotation = new Vector3(
-					Mathf.Clamp(R2offset.X - (mouseEvent.Relative.Y / sc) * GameManager.MouseSensitivity, ViewModelIdleRotR.X, ViewModelIdleRotR.X + 0.01f),
-					Mathf.Clamp(R2offset.Y - (mouseEvent.Relative.X / 50) * GameManager.MouseSensitivity, ViewModelIdleRotR.Y - 0.25f, ViewModelIdleRotR.Y),
-					R2offset.Z
+					Mathf.Clamp(RRotOffset.X - (mouseEvent.Relative.Y / sc) * GameManager.MouseSensitivity, ViewModelIdleRotR.X, ViewModelIdleRotR.X + 0.01f),
+					Mathf.Clamp(RRotOffset.Y - (mouseEvent.Relative.X / 50) * GameManager.MouseSensitivity, ViewModelIdleRotR.Y - 0.25f, ViewModelIdleRotR.Y),
+					RRotOffset.Z
 				);
 
 				//Do what do add our delta to the rotation

@@ -28,7 +28,7 @@ public partial class player : CharacterBody3D
 	/// </summary>
 	[Export]
 	public Ability Equip;
-	byte i = 0;
+	byte idleCount = 0;
 	public Node3D model;
 	AnimationPlayer Animation;
 	Skeleton3D skeleton;
@@ -280,18 +280,18 @@ public partial class player : CharacterBody3D
 			// Any movement restarts the idle counter. Idle then plays A_idle 4 times, B_idle 4
 			// times, and finally loops C_Sleep.
 			Animation.Play("A_walk", -1, 1.5f);
-			i=0;
+			idleCount=0;
 		}
 		else{
-			if( i < 4 && !Animation.IsPlaying() )
+			if( idleCount < 4 && !Animation.IsPlaying() )
 			{
 				Animation.Play("A_idle", -1, 0.7f);
-				i+=1;
+				idleCount+=1;
 			}
-			else if( i < 4*2 && !Animation.IsPlaying() )
+			else if( idleCount < 4*2 && !Animation.IsPlaying() )
 			{
 				Animation.Play("B_idle");
-				i+=1;
+				idleCount+=1;
 			}
 			else{
 				if(!Animation.IsPlaying()) Animation.Play("C_Sleep");

@@ -1,5 +1,4 @@
 using Godot;
-using Riptide;
 using System;
 
 public partial class CoasterNode : Area3D

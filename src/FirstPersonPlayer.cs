@@ -127,7 +127,7 @@ public partial class FirstPersonPlayer : CharacterBody3D {
 		//make model follow Camera Rotation so it looks right!
 		model.Rotation = new Vector3(
 			model.Rotation.X,
-			((Node3D)camera).Rotation.Y,
+			camera.Rotation.Y,
 			model.Rotation.Z
 		);
 		
@@ -171,7 +171,7 @@ public partial class FirstPersonPlayer : CharacterBody3D {
 
 		//~ dir: Vector3 contains input direction each frame so it's locally dependand.
 		// make it global
-		dir = rawDir.Rotated(dir, ((Node3D)this.camera).GlobalTransform.Basis.GetEuler().Y).Normalized();
+		dir = rawDir.Rotated(dir, this.camera.GlobalTransform.Basis.GetEuler().Y).Normalized();
 		int soundType = 0; // 0 default 1 grass 2 metal
 
 		// Add the gravity.
@@ -459,7 +459,7 @@ public partial class FirstPersonPlayer : CharacterBody3D {
 				);
 
 				//Do what do add our delta to the rotation
-				Vector3 CameraRot = ((Node3D)camera).RotationDegrees;
+				Vector3 CameraRot = camera.RotationDegrees;
 
 				CameraRot.X -= mouseEvent.Relative.Y * GameManager.MouseSensitivity;
 				CameraRot.Y -= mouseEvent.Relative.X * GameManager.MouseSensitivity;
@@ -469,7 +469,7 @@ public partial class FirstPersonPlayer : CharacterBody3D {
 				CameraRot.Y = Mathf.Wrap(CameraRot.Y, 0, 360);
 
 				//Update our Camera's RotationDegrees
-				((Node3D)camera).RotationDegrees = CameraRot;
+				camera.RotationDegrees = CameraRot;
 
 			}
 		}

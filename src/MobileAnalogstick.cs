@@ -42,7 +42,7 @@ public partial class MobileAnalogstick : Node2D
     {
 		if(@event is InputEventScreenDrag || (@event is InputEventScreenTouch && @event.IsPressed())){
 			// Presses without drag data stop here, so a tap alone never moves the knob.
-			if(@event as InputEventScreenDrag is not InputEventScreenDrag d){return;}
+			if(@event is not InputEventScreenDrag d){return;}
 			// Once a finger owns the stick it keeps control even after leaving the 64-pixel
 			// circle.
 			if((d.Position-GlobalPosition).Length() <= AnalogSize*GlobalScale.X || d.Index == outgoing_drag){

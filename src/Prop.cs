@@ -89,8 +89,7 @@ public partial class Prop : RigidBody3D
 
 		for (int i = 0; i < MaterialOverrides.Count; i++)
 		{
-			var temp = MaterialOverrides[i];
-			mesh.SetSurfaceOverrideMaterial(i, temp);
+			mesh.SetSurfaceOverrideMaterial(i, MaterialOverrides[i]);
 		}
 
         // Handle Physics Material Override

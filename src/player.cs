@@ -373,9 +373,8 @@ public partial class player : CharacterBody3D
 	}
 	public void Dash()
 	{
-		Transform3D transform = spring_arm.GlobalTransform; //Transform
 		// Overwrites all velocity, including vertical, with 15 along the camera's forward (-Z).
-		Velocity = -transform.Basis.Z * 15;
+		Velocity = -spring_arm.GlobalTransform.Basis.Z * 15;
 	}
 	public void rotateCamera(Vector3 rotate)
 	{

@@ -207,7 +207,7 @@ public partial class Ability : Node3D
 						activeability = unlocked[index];
 					}
 					RefreshAbility();
-					// RefreshAbility already plays sound 16 for the sword, so switching up to it
+					// RefreshAbility already plays SwordEquip for the sword, so switching up to it
 					// plays the sound twice.
 					if (activeability == Equip.Sword)
 					{

@@ -5,7 +5,6 @@ using System.Linq;
 
 public partial class FirstPersonGUI : Control
 {
-    // --- ADDITIONS: Pause Menu Node ---
     VBoxContainer PauseMenu;
     SubViewport viewport;
     Control InvParent;
@@ -65,7 +64,6 @@ public partial class FirstPersonGUI : Control
         Playa = GetTree().GetFirstNodeInGroup("Player") as FirstPersonPlayer;
         LoadIcons();
         Input.MouseMode = Input.MouseModeEnum.Captured;
-        // --- ADDITIONS: Find the Pause Menu node ---
         PauseMenu = GetNode<VBoxContainer>("PauseMenu");
         // (Ensure the node name in the scene matches EXACTLY)
 
@@ -242,7 +240,6 @@ public partial class FirstPersonGUI : Control
         foreach (Prop prop in ItemManager.Inventory)
         {
             TextureButton button = new TextureButton();
-            // Inside your loop:
             var popUp = new PopupMenu();
             button.AddChild(popUp);
             // IndexPressed reports the item position, so this order (0 Equip, 1 Drop, 2 Combine)
@@ -448,7 +445,7 @@ public partial class FirstPersonGUI : Control
                 BottomBar.Visible = true;
             }
         }
-        // --- ADDITIONS: Pause Menu Toggle using "pause" action ---
+        // Pause Menu Toggle using "pause" action
         if (@event.IsActionPressed("pause"))
         {
             // Toggle the PauseMenu's visibility.

@@ -8,7 +8,7 @@ public partial class RigidBodyDestruction : Area3D
 	{
 		if (body is RigidBody3D)
 			body.QueueFree();
-		// Warping happens only after CorrectKeyInput has run and while flag 47 is unset.
+		// Warping happens only after CorrectKeyInput has run and while OceanTempleRoom is unset.
 		if(body is player && warpactive && !Flags.array[(int)Flags.Saves.OceanTempleRoom])
 		{
 			var p = (player)body;

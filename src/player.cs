@@ -28,7 +28,7 @@ public partial class player : CharacterBody3D
 	/// </summary>
 	[Export]
 	public Ability Equip;
-	byte i = 0;
+	byte idleCount = 0;
 	public Node3D model;
 	AnimationPlayer Animation;
 	Skeleton3D skeleton;
@@ -280,18 +280,18 @@ public partial class player : CharacterBody3D
 			// Any movement restarts the idle counter. Idle then plays A_idle 4 times, B_idle 4
 			// times, and finally loops C_Sleep.
 			Animation.Play("A_walk", -1, 1.5f);
-			i=0;
+			idleCount=0;
 		}
 		else{
-			if( i < 4 && !Animation.IsPlaying() )
+			if( idleCount < 4 && !Animation.IsPlaying() )
 			{
 				Animation.Play("A_idle", -1, 0.7f);
-				i+=1;
+				idleCount+=1;
 			}
-			else if( i < 4*2 && !Animation.IsPlaying() )
+			else if( idleCount < 4*2 && !Animation.IsPlaying() )
 			{
 				Animation.Play("B_idle");
-				i+=1;
+				idleCount+=1;
 			}
 			else{
 				if(!Animation.IsPlaying()) Animation.Play("C_Sleep");
@@ -373,9 +373,8 @@ public partial class player : CharacterBody3D
 	}
 	public void Dash()
 	{
-		Transform3D transform = spring_arm.GlobalTransform; //Transform
 		// Overwrites all velocity, including vertical, with 15 along the camera's forward (-Z).
-		Velocity = -transform.Basis.Z * 15;
+		Velocity = -spring_arm.GlobalTransform.Basis.Z * 15;
 	}
 	public void rotateCamera(Vector3 rotate)
 	{

@@ -8,7 +8,7 @@ public partial class ChickenEgg : Hold
     /// comes 10 seconds in and the hatch at 50.
     /// </summary>
     private float i = 50f;
-    private PackedScene chicken;
+    private PackedScene chickenScene;
     private byte phase = 0;
     [Export]
     private AudioStreamPlayer3D Crack;
@@ -24,7 +24,7 @@ public partial class ChickenEgg : Hold
     public override void _Ready()
     {
         base._Ready();
-        chicken = ResourceLoader.Load<PackedScene>("uid://dc4mql8cdmv7o");
+        chickenScene = ResourceLoader.Load<PackedScene>("uid://dc4mql8cdmv7o");
         Mesh = GetNode<MeshInstance3D>("MeshInstance3D");
         // The material is duplicated so swapping crack textures changes only this egg, not every
         // egg sharing the mesh.
@@ -80,7 +80,7 @@ public partial class ChickenEgg : Hold
             {
                 Crack.Play();
                 Chirp.Play();
-                var cluck = chicken.Instantiate() as chicken;
+                var cluck = chickenScene.Instantiate() as chicken;
                 cluck.isFemale = isFemale;
                 cluck.Position = GlobalPosition;
                 // The egg is freed whether or not the limit allows the chick, so at the cap it

@@ -227,7 +227,7 @@ public partial class DialogNPC : CharacterBody3D
 	private void EmitS_SwapKey(string newKey) => ReplaceKey(newKey);
 	private void ToggleNavReady() => ready = true;
 	private void SETTOPRETALK() => state = pretalkstate;
-	private void TW1() => QueueFree();
+	private void FreeAfterFade() => QueueFree();
 
 	protected virtual void damageReaction(Node3D source)
 	{
@@ -329,7 +329,7 @@ public partial class DialogNPC : CharacterBody3D
             // A respawn only happens on this path; without useModel the node is freed at once.
             if (respawn == false)
             {
-                tween.Finished += TW1;
+                tween.Finished += FreeAfterFade;
             }
             else
             {
@@ -493,22 +493,22 @@ public partial class DialogNPC : CharacterBody3D
             Godot.Collections.Array<Node> nodes = GetTree().GetNodesInGroup(HostileToGroup);
             if (nodes.Count > 0)
             {
-                // S carries the previous minimum and S1 the new one, so closest only moves to a
+                // previousMin carries the previous minimum and minDistance the new one, so closest only moves to a
                 // strictly nearer node; for squared distances 10, 4 and 7 it ends on the second
                 // node, and a tie keeps the earlier one.
-                float S = 9999999f;
-                float S1 = 9999999f;
+                float previousMin = 9999999f;
+                float minDistance = 9999999f;
                 Node3D closest = null;
                 // Every member of HostileToGroup must be a Node3D, or this cast throws.
-                foreach (Node3D X in nodes)
+                foreach (Node3D node in nodes)
                 {
-                    if (X.IsInsideTree())
+                    if (node.IsInsideTree())
                     {
-                        S = S1;
-                        S1 = Math.Min((GlobalPosition).DistanceSquaredTo(X.GlobalPosition), S);
-                        if (S > S1)
+                        previousMin = minDistance;
+                        minDistance = Math.Min((GlobalPosition).DistanceSquaredTo(node.GlobalPosition), previousMin);
+                        if (previousMin > minDistance)
                         {
-                            closest = X;
+                            closest = node;
                         }
                     }
                 }

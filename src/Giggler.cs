@@ -11,22 +11,22 @@ public partial class Giggler : Area3D
 	/// </summary>
 	private static int gigglesUntilDigging = 0;
 
-	private player pp;
+	private player playa;
 
 	private bool captured = false;
 
 	public override void _Ready()
 	{
 		gigglesUntilDigging = 0;
-		pp = (player)GetTree().GetFirstNodeInGroup("Player");
-		TargetVector = pp.GlobalPosition;
+		playa = (player)GetTree().GetFirstNodeInGroup("Player");
+		TargetVector = playa.GlobalPosition;
 	}
 
 	public override void _PhysicsProcess(double delta)
 	{
 		if (!captured)
 		{
-			TargetVector = pp.GlobalPosition;
+			TargetVector = playa.GlobalPosition;
 		}
 		var dir = (TargetVector - GlobalPosition).Normalized();
 		// Fixed step of 0.08 units per physics tick, independent of delta, so speed follows the
@@ -42,7 +42,7 @@ public partial class Giggler : Area3D
 			if (!captured) GetTree().CreateTimer(10, processAlways: true).Timeout += reset;
 			captured = true;
 			// Snaps the player to the Giggler each tick, which is how the carry works.
-			pp.Position = Position;
+			playa.Position = Position;
 			TargetVector = new Vector3(player.initpos.X, player.initpos.Y + 20f, player.initpos.Z);
 		}
 	}
@@ -66,7 +66,7 @@ public partial class Giggler : Area3D
 			}
 			// Each entry adds 0.5 to the slowdown and each exit removes it, so the two must stay
 			// paired.
-			pp.speedsubtract += 0.5f;
+			playa.speedsubtract += 0.5f;
 		}
 	}
 
@@ -79,13 +79,13 @@ public partial class Giggler : Area3D
 			{
 				gigglesUntilDigging -= 1;
 			}
-			pp.speedsubtract -= 0.5f;
+			playa.speedsubtract -= 0.5f;
 		}
 	}
 
 	public void crossbowShot()
 	{
-		pp.speedsubtract = 0;
+		playa.speedsubtract = 0;
 		QueueFree();
 	}
 }

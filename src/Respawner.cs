@@ -17,25 +17,25 @@ public partial class Respawner : Node3D
 		{
 			// Template copy taken before the original can die; 15 keeps signals, groups, scripts
 			// and instancing.
-			var nokids = npc.Duplicate(15);
+			var npcCopy = npc.Duplicate(15);
 			npc.Death += () =>
 			{
-				AddChild(nokids);
-				SetRespawn(nokids);
+				AddChild(npcCopy);
+				SetRespawn(npcCopy);
 				// Duplicates again so the next death has a fresh copy to add.
-				nokids = nokids.Duplicate(15);
+				npcCopy = npcCopy.Duplicate(15);
 
 			};
 		}
 
 		else if (node is Enemy enemy)
 		{
-			var nomrh = enemy.Duplicate(15);
+			var enemyCopy = enemy.Duplicate(15);
 			enemy.Died += () =>
 			{
-				AddChild(nomrh);
-				SetRespawn(nomrh);
-				nomrh = nomrh.Duplicate(15);
+				AddChild(enemyCopy);
+				SetRespawn(enemyCopy);
+				enemyCopy = enemyCopy.Duplicate(15);
 
 			};
 		}

@@ -219,14 +219,14 @@ public partial class chicken : CharacterBody3D
 		if (goChirp == 5) {
 			Chirp.Play();
 		}
-		var nextratanum = new Vector3(
+		var offset = new Vector3(
 			(float)RandRange(-5, 5),
 			0,
 			(float)RandRange(-5, 5)
 		);
 		// Targets are random points within 5 units of the spawn position on each axis, snapped to
 		// the closest point on the navigation map so the chicken stays near home.
-		var targetpos = NavigationServer3D.MapGetClosestPoint(map, spawnpos + nextratanum);
+		var targetpos = NavigationServer3D.MapGetClosestPoint(map, spawnpos + offset);
 		NavAgent.TargetPosition = targetpos;
 	}
 	private void Wander(double delta) {

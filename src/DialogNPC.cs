@@ -149,10 +149,7 @@ public partial class DialogNPC : CharacterBody3D
 				if (4.5f - 1.5f > distance)//collision distance and attack distance, something wonky with 'distancesquared' but it works for now
 				{
 				Transform3D targettransform = GlobalTransform.LookingAt(new Vector3(target.GlobalPosition.X, GlobalPosition.Y, target.GlobalPosition.Z), Vector3.Up);
-				Quaternion quat = Quaternion;
-                Quaternion finalrot = quat.Slerp(targettransform.Basis.GetRotationQuaternion(), .25f); //rotate to look at target
-
-                Quaternion = finalrot;
+				Quaternion = Quaternion.Slerp(targettransform.Basis.GetRotationQuaternion(), .25f); //rotate to look at target
 				}
 			}
 		}
@@ -407,10 +404,7 @@ public partial class DialogNPC : CharacterBody3D
                     if (2 - 0.6f > distance)//collision distance and attack distance, something wonky with 'distancesquared' so we using the same range for now
 					{
 						Transform3D targettransform = GlobalTransform.LookingAt(new Vector3(target.GlobalPosition.X, GlobalPosition.Y, target.GlobalPosition.Z), Vector3.Up);
-						Quaternion quat = Quaternion;
-						Quaternion finalrot = quat.Slerp(targettransform.Basis.GetRotationQuaternion(), .25f); //rotate to look at target
-
-                        Quaternion = finalrot;
+						Quaternion = Quaternion.Slerp(targettransform.Basis.GetRotationQuaternion(), .25f); //rotate to look at target
                     }
 					else
 					{
@@ -435,8 +429,7 @@ public partial class DialogNPC : CharacterBody3D
 				// The integer offset lies in -20..20 on X and Z and is snapped to the closest
 				// navmesh point.
 				Vector3 TargetOffset = new Vector3(GD.RandRange(-WanderDistance, WanderDistance), 0, GD.RandRange(-WanderDistance, WanderDistance));
-				Vector3 FinalTargetPos = NavigationServer3D.MapGetClosestPoint(NavAgent.GetNavigationMap(), SpawnPos + TargetOffset);
-       			NavAgent.TargetPosition = FinalTargetPos;
+				NavAgent.TargetPosition = NavigationServer3D.MapGetClosestPoint(NavAgent.GetNavigationMap(), SpawnPos + TargetOffset);
 				return;
 			}
 			if (IsInstanceValid(NodeToFollow))
@@ -474,8 +467,7 @@ public partial class DialogNPC : CharacterBody3D
                 if (GlobalPosition.DistanceSquaredTo(NodeToFollow.GlobalPosition) < 400)
                 {
                     //do fleeing
-                    Vector3 FinalTargetPos = Position + -(Position.DirectionTo(NodeToFollow.GlobalPosition)) * 5;
-                    NavAgent.TargetPosition = FinalTargetPos;
+                    NavAgent.TargetPosition = Position + -(Position.DirectionTo(NodeToFollow.GlobalPosition)) * 5;
                 }
 			}
 			else
@@ -528,8 +520,7 @@ public partial class DialogNPC : CharacterBody3D
 	
 	protected void NavigateTo(Vector3 where)
 	{
-		Vector3 basePos = NavigationServer3D.MapGetClosestPoint(NavAgent.GetNavigationMap(), where);
-		NavAgent.TargetPosition = basePos;
+		NavAgent.TargetPosition = NavigationServer3D.MapGetClosestPoint(NavAgent.GetNavigationMap(), where);
 	}
     
 	protected virtual void Animate()

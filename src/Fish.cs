@@ -65,8 +65,7 @@ public partial class Fish : CharacterBody3D
 
         // TargetPosition is an offset, not a point; only its direction is used, so speed stays
         // constant regardless of distance.
-        Vector3 velocity = TargetPosition.Normalized() * speed;
-        Velocity = velocity;
+        Velocity = TargetPosition.Normalized() * speed;
 
         Animate();
 
@@ -93,8 +92,7 @@ public partial class Fish : CharacterBody3D
     private void _on_target()
     {
         if (wander) {
-            Vector3 tar = new Vector3((float)GD.RandRange(-nradius, nradius), 0, (float)GD.RandRange(-nradius, nradius));
-            TargetPosition = tar;
+            TargetPosition = new Vector3((float)GD.RandRange(-nradius, nradius), 0, (float)GD.RandRange(-nradius, nradius));
             return;
         }
 

@@ -31,9 +31,7 @@ public partial class Giggler : Area3D
 		var dir = (TargetVector - GlobalPosition).Normalized();
 		// Fixed step of 0.08 units per physics tick, independent of delta, so speed follows the
 		// physics rate.
-		var targetPos = dir * 0.08f;
-
-		Position += targetPos;
+		Position += dir * 0.08f;
 
 		// Stays true until reset runs, so this block repeats every tick; the 10 second timer starts
 		// only on the tick of capture.

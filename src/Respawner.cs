@@ -4,8 +4,7 @@ public partial class Respawner : Node3D
 {
 	public override void _Ready()
 	{
-		var children = GetChildren();
-		foreach (var n in children)
+		foreach (var n in GetChildren())
 		{
 			SetRespawn(n);
 		}

@@ -226,8 +226,7 @@ public partial class chicken : CharacterBody3D
 		);
 		// Targets are random points within 5 units of the spawn position on each axis, snapped to
 		// the closest point on the navigation map so the chicken stays near home.
-		var targetpos = NavigationServer3D.MapGetClosestPoint(map, spawnpos + offset);
-		NavAgent.TargetPosition = targetpos;
+		NavAgent.TargetPosition = NavigationServer3D.MapGetClosestPoint(map, spawnpos + offset);
 	}
 	private void Wander(double delta) {
 		var pos = this.Position;

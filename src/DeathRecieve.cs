@@ -7,8 +7,8 @@ public partial class DeathRecieve : Entities
 	[Export] private Node3D victim;
 	public override void _Ready()
 	{
-		// With flag 19 set, the victim is freed on load, so its death handler never reveals the
-		// door.
+		// With the IndoorRoom flag set, the victim is freed on load, so its death handler never
+		// reveals the door.
 		if (Flags.array[(int)Flags.Saves.IndoorRoom])
 		{
 			victim.QueueFree();

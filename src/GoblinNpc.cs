@@ -1,6 +1,5 @@
 using Godot;
 using System;
-using static Godot.DisplayServer;
 
 public partial class GoblinNpc : DialogNPC
 {

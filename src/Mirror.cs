@@ -12,7 +12,7 @@ public partial class Mirror : MeshInstance3D
 		GetViewport().SizeChanged += vpchanged;
 		// Renders at 1/1.25 of the window, so 1920x1080 becomes 1536x864.
 		GetNode<SubViewport>("SubViewport").Size = (Vector2I)((Vector2)GetWindow().Size / 1.25f);
-		playa = GetTree().GetFirstNodeInGroup("Player") as player; // Use GetTree() and GetFirstNodeInGroup
+		playa = GetTree().GetFirstNodeInGroup("Player") as player;
 		base._Ready();
 	}
 

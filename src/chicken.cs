@@ -2,7 +2,6 @@ using Godot;
 using static Godot.GD;
 using static Godot.Mathf;
 using static GameManager;
-using static System.Math;
 
 public partial class chicken : CharacterBody3D
 {

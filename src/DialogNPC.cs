@@ -149,10 +149,7 @@ public partial class DialogNPC : CharacterBody3D
 				if (4.5f - 1.5f > distance)//collision distance and attack distance, something wonky with 'distancesquared' but it works for now
 				{
 				Transform3D targettransform = GlobalTransform.LookingAt(new Vector3(target.GlobalPosition.X, GlobalPosition.Y, target.GlobalPosition.Z), Vector3.Up);
-				Quaternion quat = Quaternion;
-                Quaternion finalrot = quat.Slerp(targettransform.Basis.GetRotationQuaternion(), .25f); //rotate to look at target
-
-                Quaternion = finalrot;
+				Quaternion = Quaternion.Slerp(targettransform.Basis.GetRotationQuaternion(), .25f); //rotate to look at target
 				}
 			}
 		}
@@ -227,7 +224,7 @@ public partial class DialogNPC : CharacterBody3D
 	private void EmitS_SwapKey(string newKey) => ReplaceKey(newKey);
 	private void ToggleNavReady() => ready = true;
 	private void SETTOPRETALK() => state = pretalkstate;
-	private void TW1() => QueueFree();
+	private void FreeAfterFade() => QueueFree();
 
 	protected virtual void damageReaction(Node3D source)
 	{
@@ -329,7 +326,7 @@ public partial class DialogNPC : CharacterBody3D
             // A respawn only happens on this path; without useModel the node is freed at once.
             if (respawn == false)
             {
-                tween.Finished += TW1;
+                tween.Finished += FreeAfterFade;
             }
             else
             {
@@ -407,10 +404,7 @@ public partial class DialogNPC : CharacterBody3D
                     if (2 - 0.6f > distance)//collision distance and attack distance, something wonky with 'distancesquared' so we using the same range for now
 					{
 						Transform3D targettransform = GlobalTransform.LookingAt(new Vector3(target.GlobalPosition.X, GlobalPosition.Y, target.GlobalPosition.Z), Vector3.Up);
-						Quaternion quat = Quaternion;
-						Quaternion finalrot = quat.Slerp(targettransform.Basis.GetRotationQuaternion(), .25f); //rotate to look at target
-
-                        Quaternion = finalrot;
+						Quaternion = Quaternion.Slerp(targettransform.Basis.GetRotationQuaternion(), .25f); //rotate to look at target
                     }
 					else
 					{
@@ -435,8 +429,7 @@ public partial class DialogNPC : CharacterBody3D
 				// The integer offset lies in -20..20 on X and Z and is snapped to the closest
 				// navmesh point.
 				Vector3 TargetOffset = new Vector3(GD.RandRange(-WanderDistance, WanderDistance), 0, GD.RandRange(-WanderDistance, WanderDistance));
-				Vector3 FinalTargetPos = NavigationServer3D.MapGetClosestPoint(NavAgent.GetNavigationMap(), SpawnPos + TargetOffset);
-       			NavAgent.TargetPosition = FinalTargetPos;
+				NavAgent.TargetPosition = NavigationServer3D.MapGetClosestPoint(NavAgent.GetNavigationMap(), SpawnPos + TargetOffset);
 				return;
 			}
 			if (IsInstanceValid(NodeToFollow))
@@ -474,8 +467,7 @@ public partial class DialogNPC : CharacterBody3D
                 if (GlobalPosition.DistanceSquaredTo(NodeToFollow.GlobalPosition) < 400)
                 {
                     //do fleeing
-                    Vector3 FinalTargetPos = Position + -(Position.DirectionTo(NodeToFollow.GlobalPosition)) * 5;
-                    NavAgent.TargetPosition = FinalTargetPos;
+                    NavAgent.TargetPosition = Position + -(Position.DirectionTo(NodeToFollow.GlobalPosition)) * 5;
                 }
 			}
 			else
@@ -493,22 +485,22 @@ public partial class DialogNPC : CharacterBody3D
             Godot.Collections.Array<Node> nodes = GetTree().GetNodesInGroup(HostileToGroup);
             if (nodes.Count > 0)
             {
-                // S carries the previous minimum and S1 the new one, so closest only moves to a
+                // previousMin carries the previous minimum and minDistance the new one, so closest only moves to a
                 // strictly nearer node; for squared distances 10, 4 and 7 it ends on the second
                 // node, and a tie keeps the earlier one.
-                float S = 9999999f;
-                float S1 = 9999999f;
+                float previousMin = 9999999f;
+                float minDistance = 9999999f;
                 Node3D closest = null;
                 // Every member of HostileToGroup must be a Node3D, or this cast throws.
-                foreach (Node3D X in nodes)
+                foreach (Node3D node in nodes)
                 {
-                    if (X.IsInsideTree())
+                    if (node.IsInsideTree())
                     {
-                        S = S1;
-                        S1 = Math.Min((GlobalPosition).DistanceSquaredTo(X.GlobalPosition), S);
-                        if (S > S1)
+                        previousMin = minDistance;
+                        minDistance = Math.Min((GlobalPosition).DistanceSquaredTo(node.GlobalPosition), previousMin);
+                        if (previousMin > minDistance)
                         {
-                            closest = X;
+                            closest = node;
                         }
                     }
                 }
@@ -528,8 +520,7 @@ public partial class DialogNPC : CharacterBody3D
 	
 	protected void NavigateTo(Vector3 where)
 	{
-		Vector3 basePos = NavigationServer3D.MapGetClosestPoint(NavAgent.GetNavigationMap(), where);
-		NavAgent.TargetPosition = basePos;
+		NavAgent.TargetPosition = NavigationServer3D.MapGetClosestPoint(NavAgent.GetNavigationMap(), where);
 	}
     
 	protected virtual void Animate()

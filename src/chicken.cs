@@ -2,7 +2,6 @@ using Godot;
 using static Godot.GD;
 using static Godot.Mathf;
 using static GameManager;
-using static System.Math;
 
 public partial class chicken : CharacterBody3D
 {
@@ -219,15 +218,14 @@ public partial class chicken : CharacterBody3D
 		if (goChirp == 5) {
 			Chirp.Play();
 		}
-		var nextratanum = new Vector3(
+		var offset = new Vector3(
 			(float)RandRange(-5, 5),
 			0,
 			(float)RandRange(-5, 5)
 		);
 		// Targets are random points within 5 units of the spawn position on each axis, snapped to
 		// the closest point on the navigation map so the chicken stays near home.
-		var targetpos = NavigationServer3D.MapGetClosestPoint(map, spawnpos + nextratanum);
-		NavAgent.TargetPosition = targetpos;
+		NavAgent.TargetPosition = NavigationServer3D.MapGetClosestPoint(map, spawnpos + offset);
 	}
 	private void Wander(double delta) {
 		var pos = this.Position;

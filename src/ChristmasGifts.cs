@@ -1,5 +1,4 @@
 using Godot;
-using static Godot.Node;
 
 public partial class ChristmasGifts : Area3D
 {

@@ -1,5 +1,4 @@
 using Godot;
-using Godot.Bridge;
 
 [ScriptPath("res://Scripts/SceneScripts/Tower/MazeKey.cs")]
 public partial class MazeKey : Area3D {

@@ -1,5 +1,4 @@
 using Godot;
-using Godot.Bridge;
 
 [ScriptPath("res://Scripts/SceneScripts/Tower/MazeStarter.cs")]
 public partial class MazeStarter : Area3D {

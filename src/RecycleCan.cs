@@ -1,5 +1,4 @@
 using Godot;
-using Godot.Bridge;
 
 [ScriptPath("res://Scripts/SceneScripts/Tower/RecycleCan.cs")]
 public partial class RecycleCan : MeshInstance3D {

@@ -1,5 +1,4 @@
 using Godot;
-using Godot.Bridge;
 
 [ScriptPath("res://Scripts/SceneScripts/Tower/TowerDeath.cs")]
 public partial class TowerDeath : MeshInstance3D {

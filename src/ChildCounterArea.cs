@@ -49,9 +49,9 @@ public partial class ChildCounterArea : Area3D
 		_audioManager.Play((int)AudioManager.Ids.DemonLaugh);
 		
 		// Show the blood decal and hide the feed decal
-		var _blood_amount = (Godot.Node3D)GetNode<Godot.Decal>("blood");
+		var _blood_amount = GetNode<Godot.Decal>("blood");
 		_blood_amount.Visible = true;
-		var _feed = (Godot.Node3D)GetNode<Godot.Decal>("feed");
+		var _feed = GetNode<Godot.Decal>("feed");
 		_feed.Visible = false;
 		
 		// Mark this flag as true so the code above doesn't run again.

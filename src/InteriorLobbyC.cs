@@ -9,7 +9,7 @@ public partial class InteriorLobbyC : levelinit
         if (GD.RandRange (0, 500) == 0)
         {
             a.StopAll();
-            a.Play (167, 1.0f, 0.0f, 1f);
+            a.Play ((int)AudioManager.Ids.Hope, 1.0f, 0.0f, 1f);
         }
     }
 

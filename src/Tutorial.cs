@@ -137,15 +137,13 @@ public partial class Tutorial : levelinit
 		// step 4, which StepComplete ignores.
 		if (destroyedtargets >= 3)
 		{
-			// Passing 4 means Steps.TargetPractice.
-			StepComplete(4);
+			StepComplete((int)Steps.TargetPractice);
 		}
 	}
 
 	public void SleptInBed()
 	{
-		// Passing 6 means Steps.Emotions.
-		StepComplete(6);
+		StepComplete((int)Steps.Emotions);
 	}
 
 	private void _on_sign_3_dialog_trigger() //Talk
@@ -295,8 +293,7 @@ public partial class Tutorial : levelinit
 	{
 		if (body is player)
 		{
-			// Passing 7 means Steps.MovementTechniques.
-			StepComplete(7);
+			StepComplete((int)Steps.MovementTechniques);
 		}
 	}
 	private void _on_sleep_cat_body_entered(Node body)

@@ -106,7 +106,7 @@ public partial class race : Area3D
 			leIndicator.Visible = true;
 			leIndicator.Texture = ResourceLoader.Load<Texture2D>("uid://cxe4def7x8y8h");
 			GetTree().CreateTimer(4).Timeout += hideTexture;
-			Flags.SetFlagTrue(Flags.Saves.WonTheRace); // 2nd to last step
+			Flags.SetFlagTrue(Flags.Saves.WonTheRace);
 
 			if (key != null)
 			{

@@ -57,9 +57,9 @@ public partial class AlvetixWorld : levelinit
         // never triggers; done keeps the reward to a single run.
         if (!done && currentkeys == keysCollectedNeeded && currentenemiesdestroyed == enemiesDestroyedNeeded)
         {
-            var victory = GetNode<DialogNPC>("Entities/NPC");
+            var npc = GetNode<DialogNPC>("Entities/NPC");
 
-            victory.dialogKey = "AlvetixQuestComplete";
+            npc.dialogKey = "AlvetixQuestComplete";
 
             a.Play((int)Sounds.SECRET_INTERACT, 0.85f, 0f, 2f);
 

@@ -60,14 +60,14 @@ public partial class Button : Area3D
 				{
 					canpress = false;
 				}
-				function();
+				Press();
 			}
 		}
 	}
 	/// <summary>
 	/// Override to replace the press action; the base only emits Pressed.
 	/// </summary>
-	protected virtual void function()
+	protected virtual void Press()
 	{
 		EmitSignal(SignalName.Pressed);
 	}

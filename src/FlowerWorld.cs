@@ -4,7 +4,7 @@ using System;
 public partial class FlowerWorld : levelinit
 {
 	byte gifts = 0;
-	const byte reqage = 5;
+	const byte reqgifts = 5;
     private Godot.Environment env;
 	private Node NPC;
 	private Node3D reveal;
@@ -16,7 +16,7 @@ public partial class FlowerWorld : levelinit
 		Audio.Play((int)AudioManager.Ids.Whistle, 1);
 		
 		// Only the fifth gift plays the shard sound, because later gifts skip past the equality.
-		if (gifts == reqage)
+		if (gifts == reqgifts)
 		{
 			GetNode<AudioManager>("/root/AudioManager").Play((int)AudioManager.Ids.Success, 1.05f);
 			GetNode<Node3D>("Shards/Emerod").Visible = true;

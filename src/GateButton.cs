@@ -12,11 +12,11 @@ public partial class GateButton : Button
         // state.
         if (Flags.array[(int)Flags.Saves.UnlockedCityGate] == true)
         {
-            function();
+            Press();
         }
 	}
 	
-	protected override void function() {
+	protected override void Press() {
 		if (gate != null)
 		{
 			if (gate.Visible)

@@ -12,13 +12,13 @@ public partial class InMapWarp : Area3D
     {
         if (Visible == false) return; // Do nothing if the warp is not active
 
-        if (Body is player npc)
+        if (Body is player p)
         {
             // Positions are local, so the warp and target share a parent frame.
-            npc.Position = MarkerToWarpTo.Position;
-            npc.rotateCamera(MarkerToWarpTo.Rotation);
-            npc.SetVelocity(Vector3.Zero); // Reset velocity
-            npc.ApplyFloorSnap();
+            p.Position = MarkerToWarpTo.Position;
+            p.rotateCamera(MarkerToWarpTo.Rotation);
+            p.SetVelocity(Vector3.Zero); // Reset velocity
+            p.ApplyFloorSnap();
         }
         else if (Body is CharacterBody3D GenericNpc)
         {

@@ -7,7 +7,7 @@ public partial class MazeStarter : Area3D {
     /// Static so MazeKey can read it without a reference; any MazeStarter's _Ready resets it.
     /// </summary>
     public static bool started;
-    public SceneTreeTimer killme;
+    public SceneTreeTimer timer;
     public static bool won;
     [Export] private Label MazeTime;
     public override void _Ready() {
@@ -29,17 +29,17 @@ public partial class MazeStarter : Area3D {
             c.Visible = true;
         }
         // 300 seconds is the five-minute limit; processAlways is true so it runs while paused.
-        killme = GetTree().CreateTimer(300, true, false, false);
-        killme.Timeout += End;
+        timer = GetTree().CreateTimer(300, true, false, false);
+        timer.Timeout += End;
     }
     public override void _PhysicsProcess(double delta){
         if(started){
             // TimeLeft is truncated, so 12.9 seconds shows as 12.
-            MazeTime.Text = "Time Left:\n" + ((int)killme.TimeLeft).ToString();
+            MazeTime.Text = "Time Left:\n" + ((int)timer.TimeLeft).ToString();
         }
     }
     private void End(){
-        killme.Timeout -= End;
+        timer.Timeout -= End;
         MazeTime.Text = "";
         GameUI.showImg("uid://c4tfuy8h4nlwq", 10000);
         started = false;
@@ -65,7 +65,7 @@ public partial class MazeStarter : Area3D {
             }
             won = true;
             started = false;
-            killme.Timeout -= End;
+            timer.Timeout -= End;
             GetNode<AudioManager>("/root/AudioManager").Play((int)AudioManager.Sound.Maze);
             GameUI.showImg("uid://dyygecjtlw3b0", 5000);
             GetNode<Key>("/root/Tower/Shards/Key").Visible = true;

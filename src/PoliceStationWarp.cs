@@ -6,8 +6,8 @@ public partial class PoliceStationWarp : MeshInstance3D
 	{
 		if (body is player p && Visible)
 		{
-			AudioManager thebgm = GetNode<AudioManager>("/root/AudioManager");
-			thebgm.Play((int)AudioManager.Ids.Laugh);
+			AudioManager audio = GetNode<AudioManager>("/root/AudioManager");
+			audio.Play((int)AudioManager.Ids.Laugh);
 			p.GlobalPosition = new Vector3(-151, 339.38f, 2041);
 			p.SetVelocity(Vector3.Zero);
 			p.rotateCamera(p.getCamRotation());

@@ -320,18 +320,18 @@ public partial class Scatter : MultiMeshInstance3D
 				if (CreateCollision)
 				{
 					StaticBody3D body = new StaticBody3D();
-					CollisionShape3D trans = new CollisionShape3D();
+					CollisionShape3D shape = new CollisionShape3D();
 
 					body.Position = randomised.Origin;
 					// Each body copies the instance transform and shares one trimesh shape built
 					// from the multimesh mesh.
 					body.Scale = randomised.Basis.Scale;
 					body.Rotation = randomised.Basis.GetEuler();
-					trans.Shape = meshCollision;
+					shape.Shape = meshCollision;
 
 					rids.Add(body.GetRid());
 					AddChild(body);
-					body.AddChild(trans);
+					body.AddChild(shape);
 				}
 			}
 		}

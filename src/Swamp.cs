@@ -17,7 +17,7 @@ public partial class Swamp : levelinit
         GameManager.hascontrol = false;
 		GetNode<CanvasLayer>("%UserInterface").Visible = false;
 
-		Load dd = GetNode<Load>("/root/Load");
+		Load load = GetNode<Load>("/root/Load");
 		GetNode<Camera3D>("Camera3D").MakeCurrent();
 		GetNode<AnimationPlayer>("cucatmonster/AnimationPlayer").Play("cu_cat_spine|A_idle");
 		// LinearToDb(3) is about +9.5 dB of gain.
@@ -28,7 +28,7 @@ public partial class Swamp : levelinit
 		GameManager.lastscene = "uid://cf2161kl43edt";
 		Flags.SetFlagTrue(Flags.Saves.Trapped);
 		GetTree().CreateTimer(1).Timeout += () => {
-			dd.LoadScene("uid://cf2161kl43edt", true);
+			load.LoadScene("uid://cf2161kl43edt", true);
 		};
 	}
 	private void PropEntered(Node body)

@@ -159,17 +159,17 @@ public partial class Tutorial : levelinit
 		player.hp = 90;
 		Ability.unlocked.Add(Ability.Equip.Pickup);
 		// The three rabbits are placed 3 to 3.5 units apart along x, in front of Sign4.
-		var enemy = ResourceLoader.Load<PackedScene>("uid://crspyv51cdaj4");
-		Enemy en1 = enemy.Instantiate<Enemy>();
+		var enemyScene = ResourceLoader.Load<PackedScene>("uid://crspyv51cdaj4");
+		Enemy en1 = enemyScene.Instantiate<Enemy>();
 		en1.Position = new Vector3(-16, 139, 1204);
-		Enemy en2 = enemy.Instantiate<Enemy>();
+		Enemy en2 = enemyScene.Instantiate<Enemy>();
 		en2.Position = new Vector3(-13, 139, 1204);
-		Enemy en3 = enemy.Instantiate<Enemy>();
+		Enemy en3 = enemyScene.Instantiate<Enemy>();
 		en3.Position = new Vector3(-9.5f, 139, 1204);
-		var allen = GetNode<Node>("Entities");
-		allen.AddChild(en1);
-		allen.AddChild(en2);
-		allen.AddChild(en3);
+		var entities = GetNode<Node>("Entities");
+		entities.AddChild(en1);
+		entities.AddChild(en2);
+		entities.AddChild(en3);
 		// Each rabbit is added to the tree before becomeHostile and before the Died handlers are
 		// hooked up.
 		en1.becomeHostile();

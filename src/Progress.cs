@@ -48,17 +48,17 @@ public partial class Progress : NinePatchRect
 				// If the number of children == 3 that means its completely done
 				case "Outdoors":
 				{
-					// x counts earned marks for this tile. With arr[16] true and arr[17] false, x
+					// x counts earned marks for this tile. With OutdoorEmerod set and OutdoorRoom unset, x
 					// ends at 1 and the third mark stays hidden.
 					int x = 0;
 					// The child order matters. Index 0 and 1 are the single marks and index 2 is
 					// the combined mark, so every tile needs at least three TextureRect children.
 					var c = tmp.GetChildren();
-					if (arr[16]) {
+					if (arr[(int)Flags.Saves.OutdoorEmerod]) {
 						(c[0] as TextureRect).Visible = true;
 						x += 1;
 					}	
-					if (arr[17])
+					if (arr[(int)Flags.Saves.OutdoorRoom])
 					{
 						(c[1] as TextureRect).Visible = true;
 						x += 1;
@@ -72,18 +72,18 @@ public partial class Progress : NinePatchRect
 				case "Interior":
 				{
 					// Without the unlock flag, the tile keeps whatever texture the scene gave it.
-					if (arr[2]) 
+					if (arr[(int)Flags.Saves.EnteredCastle]) 
 					{
 						tmp.Texture = GD.Load<Texture2D>("uid://b13drnpt3v8o1");
 					}
 					int x = 0;
 					var c = tmp.GetChildren();
-					if (arr[18])
+					if (arr[(int)Flags.Saves.IndoorEmerod])
 					{	
 						(c[0] as TextureRect).Visible = true;
 						x += 1;
 					} 
-					if (arr[19])
+					if (arr[(int)Flags.Saves.IndoorRoom])
 					{
 						(c[1] as TextureRect).Visible = true;
 						x += 1;
@@ -96,20 +96,20 @@ public partial class Progress : NinePatchRect
 				}
 				case "HolidayTown":
 				{
-					if (arr[3]) 
+					if (arr[(int)Flags.Saves.VisitedHolidayTown]) 
 					{
 						tmp.Texture = GD.Load<Texture2D>("uid://d4f6q4qcbjwtt");
 					}
 					var c = tmp.GetChildren();
 					int x = 0;
-					// Here the first mark follows arr[5] and the second follows arr[4], the
-					// reverse of the numeric order the other tiles use.
-					if (arr[5])
+					// Here the first mark follows HolidayTownEmerod and the second follows HolidayTownRoom,
+					// the reverse of the flag order the other tiles use.
+					if (arr[(int)Flags.Saves.HolidayTownEmerod])
 					{
 						(c[0] as TextureRect).Visible = true;
 						x += 1;
 					} 
-					if (arr[4])
+					if (arr[(int)Flags.Saves.HolidayTownRoom])
 					{
 						(c[1] as TextureRect).Visible = true;
 						x += 1;
@@ -122,18 +122,18 @@ public partial class Progress : NinePatchRect
 				}
 				case "Factory":
 				{
-					if (arr[6]) 
+					if (arr[(int)Flags.Saves.VisitedFactory]) 
 					{
 						tmp.Texture = GD.Load<Texture2D>("uid://dx2bfw3lyg3d8");
 					}
 					int x = 0;
 					var c = tmp.GetChildren();
-					if (arr[7])
+					if (arr[(int)Flags.Saves.FactoryKey])
 					{
 						(c[0] as TextureRect).Visible = true;
 						x += 1;
 					}	
-					if (arr[8])
+					if (arr[(int)Flags.Saves.FactoryRoom])
 					{
 						(c[1] as TextureRect).Visible = true;
 						x += 1;
@@ -146,18 +146,18 @@ public partial class Progress : NinePatchRect
 				}
 				case "Ctf":
 				{
-					if (arr[9]) 
+					if (arr[(int)Flags.Saves.VisitedCtf]) 
 					{
 						tmp.Texture = GD.Load<Texture2D>("uid://olpfxwy2863v");
 					}
 					int x = 0;
 					var c = tmp.GetChildren();
-					if (arr[10]) 
+					if (arr[(int)Flags.Saves.CtfEmerod]) 
 					{	
 						(c[0] as TextureRect).Visible = true;
 						x += 1;
 					} 
-					if (arr[11])  
+					if (arr[(int)Flags.Saves.CtfRoom])  
 					{
 						(c[1] as TextureRect).Visible = true;
 						x += 1;
@@ -170,18 +170,18 @@ public partial class Progress : NinePatchRect
 				}
 				case "BrisaNia":
 				{
-					if (arr[12]) 
+					if (arr[(int)Flags.Saves.VisitedSL]) 
 					{
 						tmp.Texture = GD.Load<Texture2D>("uid://cye075qcfk3fu");
 					}
 					int x = 0;
 					var c = tmp.GetChildren();
-					if (arr[13])
+					if (arr[(int)Flags.Saves.SLEmerod])
 					{
 						(c[0] as TextureRect).Visible = true;
 						x += 1;
 					} 
-					if (arr[14]) 
+					if (arr[(int)Flags.Saves.SLRoom]) 
 					{
 						(c[1] as TextureRect).Visible = true;
 						x += 1;
@@ -195,18 +195,18 @@ public partial class Progress : NinePatchRect
 				case "Chess":
 				{
 					// The unlock flag 24 comes after the mark flags 22 and 23 for this tile.
-					if (arr[24]) 
+					if (arr[(int)Flags.Saves.VisitedChess]) 
 					{
 						tmp.Texture = GD.Load<Texture2D>("uid://hrt6m1ym11un");
 					}
 					int x = 0;
 					var c = tmp.GetChildren();
-					if (arr[22])
+					if (arr[(int)Flags.Saves.ChessKey])
 					{
 						(c[0] as TextureRect).Visible = true;
 						x += 1;
 					} 
-					if (arr[23])
+					if (arr[(int)Flags.Saves.ChessRoom])
 					{
 						(c[1] as TextureRect).Visible = true;
 						x += 1;
@@ -219,18 +219,18 @@ public partial class Progress : NinePatchRect
 				}
 				case "City":
 				{
-					if (arr[30])
+					if (arr[(int)Flags.Saves.VisitedCity])
 					{
 						tmp.Texture = GD.Load<Texture2D>("uid://bmjtj6v3mvosq");
 					}
 					var c = tmp.GetChildren();
 					int x = 0;
-					if (arr[31]) 
+					if (arr[(int)Flags.Saves.CityEmerod]) 
 					{
 						(c[0] as TextureRect).Visible = true;
 						x += 1;
 					} 
-					if (arr[32])
+					if (arr[(int)Flags.Saves.CityRoom])
 					{
 						(c[1] as TextureRect).Visible = true;
 						x += 1;
@@ -243,18 +243,18 @@ public partial class Progress : NinePatchRect
 				}
 				case "Cloudworld":
 				{
-					if (arr[33]) 
+					if (arr[(int)Flags.Saves.VisitedCloudWorld]) 
 					{
 						tmp.Texture = GD.Load<Texture2D>("uid://bt4ij5ish5sf2");
 					}
 					int x = 0;
 					var c = tmp.GetChildren();
-					if (arr[34]) 
+					if (arr[(int)Flags.Saves.CloudWorldEmerod]) 
 					{
 						(c[0] as TextureRect).Visible = true;
 						x += 1;
 					}
-					if (arr[35])
+					if (arr[(int)Flags.Saves.CloudWorldRoom])
 					{
 						(c[1] as TextureRect).Visible = true;
 						x += 1;
@@ -267,18 +267,18 @@ public partial class Progress : NinePatchRect
 				}
 				case "Tower":
 				{
-					if (arr[36])
+					if (arr[(int)Flags.Saves.VisitedTower])
 					{
 						tmp.Texture = GD.Load<Texture2D>("uid://bflrveloi6c6q");
 					}
 					int x = 0;
 					var c = tmp.GetChildren();
-					if (arr[37])
+					if (arr[(int)Flags.Saves.TowerKey])
 					{
 						(c[0] as TextureRect).Visible = true;
 						x += 1;
 					} 
-					if (arr[38])
+					if (arr[(int)Flags.Saves.TowerRoom])
 					{
 						(c[1] as TextureRect).Visible = true;
 						x += 1;
@@ -291,18 +291,18 @@ public partial class Progress : NinePatchRect
 				}
 				case "MilCamp":
 				{
-					if (arr[39])
+					if (arr[(int)Flags.Saves.VisitedMilCamp])
 					{
 						tmp.Texture = GD.Load<Texture2D>("uid://dnyjtlm7kl87h");
 					}
 					var c = tmp.GetChildren();
 					int x = 0;
-					if (arr[40])
+					if (arr[(int)Flags.Saves.MilCampEmerod])
 					{
 						(c[0] as TextureRect).Visible = true;
 						x += 1;
 					}
-					if (arr[41]) 
+					if (arr[(int)Flags.Saves.MilCampRoom]) 
 					{
 						(c[1] as TextureRect).Visible = true;
 						x += 1;
@@ -315,18 +315,18 @@ public partial class Progress : NinePatchRect
 				}
 				case "Cave":
 				{
-					if (arr[42])
+					if (arr[(int)Flags.Saves.VisitedCave])
 					{
 						tmp.Texture = GD.Load<Texture2D>("uid://00ttlddmsig2");
 					}
 					int x = 0;
 					var c = tmp.GetChildren();
-					if (arr[43])
+					if (arr[(int)Flags.Saves.CaveKey])
 					{
 						(c[0] as TextureRect).Visible = true;
 						x += 1;
 					}
-					if (arr[44])
+					if (arr[(int)Flags.Saves.CaveRoom])
 					{
 						(c[1] as TextureRect).Visible = true;
 						x += 1;
@@ -339,18 +339,18 @@ public partial class Progress : NinePatchRect
 				}
 				case "Dressup":
 				{
-					if (arr[48]) 
+					if (arr[(int)Flags.Saves.VisitedDressup]) 
 					{
 						tmp.Texture = GD.Load<Texture2D>("uid://detm0tcug81dx");
 					}
 					int x = 0;
 					var c = tmp.GetChildren();
-					if (arr[49])
+					if (arr[(int)Flags.Saves.DressupEmerod])
 					{
 						(c[0] as TextureRect).Visible = true;
 						x += 1;
 					}
-					if (arr[50])
+					if (arr[(int)Flags.Saves.DressupRoom])
 					{
 						(c[1] as TextureRect).Visible = true;
 						x += 1;
@@ -363,18 +363,18 @@ public partial class Progress : NinePatchRect
 				}
 				case "Oceantemple":
 				{
-					if (arr[45])
+					if (arr[(int)Flags.Saves.VisitedOceanTemple])
 					{
 						tmp.Texture = GD.Load<Texture2D>("uid://bvah2iad737he");
 					}
 					var c = tmp.GetChildren();
 					int x = 0;
-					if (arr[46]) 
+					if (arr[(int)Flags.Saves.OceanTempleEmerod]) 
 					{
 						(c[0] as TextureRect).Visible = true;
 						x += 1;
 					}  
-					if (arr[47])
+					if (arr[(int)Flags.Saves.OceanTempleRoom])
 					{
 						(c[1] as TextureRect).Visible = true;
 						x += 1;
@@ -387,18 +387,18 @@ public partial class Progress : NinePatchRect
 				}
 				case "InteriorB":
 				{
-					if (arr[27])
+					if (arr[(int)Flags.Saves.VisitedInteriorLobbyB])
 					{
 						tmp.Texture = GD.Load<Texture2D>("uid://brklrhi41s06w");
 					}
 					var c = tmp.GetChildren();
 					int x = 0;
-					if (arr[28]) 
+					if (arr[(int)Flags.Saves.InteriorLobbyBKey]) 
 					{
 						(c[0] as TextureRect).Visible = true;
 						x += 1;
 					} 
-					if (arr[29]) 
+					if (arr[(int)Flags.Saves.InteriorLobbyBRoom]) 
 					{
 						(c[1] as TextureRect).Visible = true;
 						x += 1;
@@ -411,18 +411,18 @@ public partial class Progress : NinePatchRect
 				}
 				case "Flowerworld":
 				{
-					if (arr[54])
+					if (arr[(int)Flags.Saves.VisitedFlowerworld])
 					{
 						tmp.Texture = GD.Load<Texture2D>("uid://c05v1qjcfm04f");
 					}
 					int x = 0;
 					var c = tmp.GetChildren();
-					if (arr[55])
+					if (arr[(int)Flags.Saves.FlowerworldEmerod])
 					{
 						(c[0] as TextureRect).Visible = true;
 						x += 1;
 					}
-					if (arr[56])
+					if (arr[(int)Flags.Saves.FlowerworldRoom])
 					{
 						(c[1] as TextureRect).Visible = true;
 						x += 1;
@@ -435,18 +435,18 @@ public partial class Progress : NinePatchRect
 				}
 				case "KittenGraveyard":
 				{
-					if (arr[57])
+					if (arr[(int)Flags.Saves.VisitedKittenGraveyard])
 					{
 						tmp.Texture = GD.Load<Texture2D>("uid://1qd0e0hyouy6");
 					}
 					var c = tmp.GetChildren();
 					int x = 0;
-					if (arr[58])
+					if (arr[(int)Flags.Saves.KittenGraveyardKey])
 					{
 						(c[0] as TextureRect).Visible = true;
 						x += 1;
 					} 
-					if (arr[59])
+					if (arr[(int)Flags.Saves.KittenGraveyardRoom])
 					{
 						(c[1] as TextureRect).Visible = true;
 						x += 1;
@@ -459,18 +459,18 @@ public partial class Progress : NinePatchRect
 				}
 				case "Musuem":
 				{
-					if (arr[60])
+					if (arr[(int)Flags.Saves.VisitedMusuem])
 					{
 						tmp.Texture = GD.Load<Texture2D>("uid://d3halh7spctg0");
 					}
 					var c = tmp.GetChildren();
 					int x = 0;
-					if (arr[61])
+					if (arr[(int)Flags.Saves.MusuemEmerod])
 					{
 						(c[0] as TextureRect).Visible = true;
 						x += 1;
 					} 
-					if (arr[62])
+					if (arr[(int)Flags.Saves.MusuemRoom])
 					{
 						(c[1] as TextureRect).Visible = true;
 						x += 1;
@@ -483,18 +483,18 @@ public partial class Progress : NinePatchRect
 				}
 				case "Swamp":
 				{
-					if (arr[63])
+					if (arr[(int)Flags.Saves.VisitedSwamp])
 					{
 						tmp.Texture = GD.Load<Texture2D>("uid://cqcx8wypd64pm");
 					}
 					var c = tmp.GetChildren();
 					int x = 0;
-					if (arr[64])
+					if (arr[(int)Flags.Saves.SwampKey])
 					{
 						(c[0] as TextureRect).Visible = true;
 						x += 1;
 					}
-					if (arr[65])
+					if (arr[(int)Flags.Saves.SwampRoom])
 					{
 						(c[1] as TextureRect).Visible = true;
 						x += 1;
@@ -508,18 +508,18 @@ public partial class Progress : NinePatchRect
 				case "Island":
 				{
 					//This is out of order because I aparently forgot to create its flags.
-					if (arr[66])
+					if (arr[(int)Flags.Saves.VisitedIsland])
 					{
 						tmp.Texture = GD.Load<Texture2D>("uid://d3halh7spctg0");
 					}
 					var c = tmp.GetChildren();
 					int x = 0;
-					if (arr[67])
+					if (arr[(int)Flags.Saves.IslandEmerod])
 					{
 						(c[0] as TextureRect).Visible = true;
 						x += 1;
 					} 
-					if (arr[68])
+					if (arr[(int)Flags.Saves.IslandRoom])
 					{
 						(c[1] as TextureRect).Visible = true;
 						x += 1;
@@ -532,18 +532,18 @@ public partial class Progress : NinePatchRect
 				}
 				case "AlvetixWorld":
 				{
-					if (arr[69])
+					if (arr[(int)Flags.Saves.VisitedSKWorld])
 					{
 						tmp.Texture = GD.Load<Texture2D>("uid://bx5cojni1mnej");
 					}
 					var c = tmp.GetChildren();
 					int x = 0;
-					if (arr[70])
+					if (arr[(int)Flags.Saves.SKWorldEmerod])
 					{
 						(c[0] as TextureRect).Visible = true;
 						x += 1;
 					} 
-					if (arr[71]) 
+					if (arr[(int)Flags.Saves.SKWorldRoom]) 
 					{
 						(c[1] as TextureRect).Visible = true;
 						x += 1;

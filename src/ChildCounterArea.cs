@@ -23,7 +23,7 @@ public partial class ChildCounterArea : Area3D
 		}
 		
 		// Get the Decal node (not strictly needed unless you use it further)
-		var _blood = GetNode<Godot.Decal>("NavigationRegion3D/feed"); 
+		var _regionFeed = GetNode<Godot.Decal>("NavigationRegion3D/feed"); 
 		
 		// Destroy all kittens
 		var _Kittens = GetTree().GetNodesInGroup("kittens");
@@ -49,8 +49,8 @@ public partial class ChildCounterArea : Area3D
 		_audioManager.Play((int)AudioManager.Ids.DemonLaugh);
 		
 		// Show the blood decal and hide the feed decal
-		var _blood_amount = GetNode<Godot.Decal>("blood");
-		_blood_amount.Visible = true;
+		var _blood = GetNode<Godot.Decal>("blood");
+		_blood.Visible = true;
 		var _feed = GetNode<Godot.Decal>("feed");
 		_feed.Visible = false;
 		

@@ -78,7 +78,7 @@ public partial class FirstPersonGUI : Control
         SaleLabel = GetNode<Label>("SaleLabel");
 
 
-        // Subscribe to the reload signal in AbilityControl.
+        // Subscribe to the reload signal in FirstPersonAbility.
         Playa.ability.Connect("PickedUp", new Callable(this, "ReloadBar"));
 
         // And also subscribe to the new selection signal.

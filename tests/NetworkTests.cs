@@ -36,7 +36,7 @@ public class NetworkTests : IDisposable
 	// The game started as Init starts it, online, with the player's name and cosmetics.
 	void Game(string name, byte skin, byte hat)
 	{
-		Boot.Start();
+		Boot.NewGame();
 		KaiMultiplayer.address = "127.0.0.1:" + relay.Port;
 		KaiMultiplayer.ids.Clear(); KaiMultiplayer.peerinfo.Clear(); KaiMultiplayer.channels.Clear(); KaiMultiplayer.transforms.Clear();
 		seen.Clear(); heard.Clear();

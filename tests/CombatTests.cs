@@ -28,7 +28,9 @@ public class CombatTests
 		var nav = e.GetNode<NavigationAgent3D>("NavigationAgent3D");
 
 		// Wandering: after 3 s a target within nradius 5 of the spawn, walked to at wanderspeed.
+		// One drawn where it stands is reached at once; the agent says so and the next comes 3 s later.
 		Boot.Step(185);
+		while (nav.TargetPosition == e.GlobalPosition) { e.Call("_on_navigation_finished"); Boot.Step(185); }
 		Assert.True(Mathf.Abs(nav.TargetPosition.X - 10) <= 5 && Mathf.Abs(nav.TargetPosition.Z) <= 5);
 		Assert.Equal(0.5f, nav.Velocity.Length(), 2);
 

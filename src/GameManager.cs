@@ -226,28 +226,22 @@ public partial class GameManager : Node
 		{
 			DebugOut.Modulate = new Color(1, 1, 1, 1);
 			DebugTimer = 5;
-			if (DebugOut.GetLineCount() >= 5)
+			// The lines are counted before this one is added.
+			bool full = DebugOut.GetLineCount() >= 5;
+			if (type == OutputType.Standard)
+				DebugOut.Text += string.Join(DebugOut.Text, ["\n" + TextOut]);
+			else if (type == OutputType.Error)
+				DebugOut.Text += string.Join(DebugOut.Text, ["\n[color=red]" + TextOut + "[/color]"]);
+			else if (type == OutputType.Success)
+				DebugOut.Text += string.Join(DebugOut.Text, ["\n[color=green]" + TextOut + "[/color]"]);
+			if (full)
 			{
-				if (type == OutputType.Standard)
-					DebugOut.Text += string.Join(DebugOut.Text, ["\n" + TextOut]);
-				else if (type == OutputType.Error)
-					DebugOut.Text += string.Join(DebugOut.Text, ["\n[color=red]" + TextOut + "[/color]"]);
-				else if (type == OutputType.Success)
-					DebugOut.Text += string.Join(DebugOut.Text, ["\n[color=green]" + TextOut + "[/color]"]);
 				// Splitting on each character of NewLine and dropping empty entries treats "\r\n"
 				// and "\n" alike; Skip(1) drops the oldest line so the log stays near five lines.
 				string[] BufferOutput = DebugOut.Text.Split(System.Environment.NewLine.ToCharArray(),
 					StringSplitOptions.RemoveEmptyEntries).Skip(1).ToArray();
 				DebugOut.Text = string.Join(System.Environment.NewLine, BufferOutput);
 			}
-			else if (type == OutputType.Standard)
-			{
-				DebugOut.Text += string.Join(DebugOut.Text, ["\n" + TextOut]);
-			}
-			else if (type == OutputType.Error)
-				DebugOut.Text += string.Join(DebugOut.Text, ["\n[color=red]" + TextOut + "[/color]"]);
-			else if (type == OutputType.Success)
-				DebugOut.Text += string.Join(DebugOut.Text, ["\n[color=green]" + TextOut + "[/color]"]);
 		}
 	}
 	

@@ -192,9 +192,7 @@ public partial class NetworkPlayer : CharacterBody3D
 				case (byte)Ability.Equip.Sword:
 					itemmodel.Visible = true;
 					itemmodel.Mesh = swordmesh;
-					// Rotation here is set in radians, unlike the RotationDegrees used by the
-					// other items, so 25 radians is roughly 1432 degrees.
-					itemmodel.Rotation = new Vector3(25, 0, 0);
+					itemmodel.RotationDegrees = new Vector3(25, 0, 0);
 					itemmodel.Scale = new Vector3(0.25f, 0.25f, 0.25f);
                     Audio3D.Stream = Audio.GetStream(AudioManager.Ids.SwordEquip);
                     Audio3D.Play();
@@ -202,7 +200,7 @@ public partial class NetworkPlayer : CharacterBody3D
 				case (byte)Ability.Equip.Pickaxe:
 					itemmodel.Visible = true;
 					itemmodel.Mesh = pickaxemesh;
-					itemmodel.Rotation = new Vector3(25, 90, 0);
+					itemmodel.RotationDegrees = new Vector3(25, 90, 0);
 					itemmodel.Scale = new Vector3(0.1f, 0.1f, 0.1f);
 					break;
 				case (byte)Ability.Equip.Heartwand:
